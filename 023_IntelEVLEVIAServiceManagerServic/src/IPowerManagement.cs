@@ -1,0 +1,54 @@
+using System;
+
+
+
+
+using System.Runtime.InteropServices;
+
+using Intel.EVLEVIA.Utils;
+
+
+
+namespace Intel.EVLEVIA.ServiceManager.Service
+
+{
+    /// <summary>
+
+    /// Specifies the interface of a system power management
+
+    /// </summary>    
+
+    interface IPowerManagement
+
+    {
+        /// <summary>
+
+        /// Suspends the system after the given number of seconds has elapsed
+
+        /// </summary>
+
+        /// <param name="secondsToSleepAfter">seconds to defer sleep mode </param>
+
+        /// <param name="evenOnUserActivity">if true sleep mode will deferred totaly</param>
+
+        void Suspend(UInt64 secondsToSleepAfter, bool evenOnUserActivity);
+
+
+
+        /// <summary>
+
+        /// Deferes the suspend state
+
+        /// </summary>        
+
+        void DeferUnattendendIdleTimer();
+
+        /// <param name="app">Specifies the application requesting the mode</param>
+
+        /// <param name="required">Specifies a value indicating whether the system is required</param>
+
+        void SetSystemRequiredMode(Guid app, bool required);
+
+    }
+
+}

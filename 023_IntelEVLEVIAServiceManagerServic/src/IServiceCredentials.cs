@@ -1,0 +1,36 @@
+using Intel.EVLEVIA.ServiceManager.Common;
+
+
+
+namespace Intel.EVLEVIA.ServiceManager.Service
+
+{
+    /// <summary>
+
+    /// Specifies the interface of the service state
+
+    /// </summary>
+
+    public interface IServiceCredentials
+
+    {
+
+        /// <summary>
+
+        /// Gets the service credentials
+
+        /// </summary>
+
+        ServiceCredentials Credentials { get; }
+
+        /// <summary>
+
+        /// Gets a value indicating whether the service is configured
+
+        /// </summary>
+
+        bool ServiceConfigured { get; }
+
+    }
+
+}
