@@ -25,10 +25,10 @@ namespace Intel.EVLEVIA.Security.Authenticode
         {
 
             EvleviaLogger _evleviaLogger = new EvleviaLogger();
-            // BaseDirectory ends with a separator, so this yields the base folder itself. For
-            // example, "C:\App\Bin\" becomes "C:\App\Bin", and the logger below is named
-            // "BinSignedCatalog".
-            string dir = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
+            // BaseDirectory may or may not end with a separator; either way this yields the base
+            // folder itself. For example, "C:\App\Bin\" becomes "C:\App\Bin", and the logger
+            // below is named "BinSignedCatalog".
+            string dir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
             var sCap = Path.GetFileName(dir);
             _evleviaLogger.Init(sCap + "SignedCatalog");
             _evleviaLogger.Info("*** SignedCatalog path: " + dir);

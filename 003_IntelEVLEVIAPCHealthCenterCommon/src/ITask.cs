@@ -5,14 +5,23 @@ namespace Intel.EVLEVIA.PCHealthCenter.Common
     public enum TaskType
     {
         /// <summary>
-        /// No explicit values are given, so members number 0 to 4 in declaration order; inserting
+        /// No explicit values are given, so members number from 0 in declaration order; inserting
         /// or reordering members changes the numbers of the ones after them.
         /// </summary>
         WindowsTaskScheduler,
         WindowsUpdate,
         DiskDefrag,
         WindowsBackupAndRestore,
-        ServiceTools
+        ServiceTools,
+        // Names the health center (020) and backup/recover (012) pieces use; numbered after the
+        // members above.
+        Default,
+        ISV,
+        Einstein,
+        HeartBeat,
+        IntelVersion,
+        PrivacyMode,
+        WindowsBackupRestore
     }
 
     // Enumeration representing the various states a task can be in
@@ -31,7 +40,21 @@ namespace Intel.EVLEVIA.PCHealthCenter.Common
         Disabled,                    //  Task is configured, but is currently disabled on the Windows Task Scheduler.
         Configured,                  //  Task is configured.  No additional information as to the result of the last run is available.
         Missed,                      //  TaskScheduler reports that this task missed its fixed run time.
-        Corrupted                    //  This task has been manually touched and has a corrupted configuration file.
+        Corrupted,                   //  This task has been manually touched and has a corrupted configuration file.
+        // Names the service pieces (012, 020) and the UIs (014) use; numbered after the members
+        // above.
+        Success,
+        Failure,
+        Unsuccessful,
+        CannotConfigure,
+        Unsupported,
+        TaskDisabled,
+        Not_Scheduled,
+        Misconfigured,
+        PcCorrupted,
+        Running,
+        Failed,
+        Ignored
     }
 
     // Enum used to represent the frequency with which the user has opted to run tasks
@@ -45,6 +68,11 @@ namespace Intel.EVLEVIA.PCHealthCenter.Common
         Daily,
         Weekly,
         Monthly,
-        LastDayOfTheMonth
+        LastDayOfTheMonth,
+        // Names the service pieces (012, 020) and the backup UI (010) use; numbered after the
+        // members above.
+        Disable,
+        Off,
+        Monthly_Last_Day
     }
 }

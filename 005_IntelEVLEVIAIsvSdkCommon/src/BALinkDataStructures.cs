@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Principal;
-using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
 using Microsoft.Win32;
 using System.Globalization;

@@ -40,6 +40,18 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Common
 
         Disabled = 22,
 
-        Corrupted = 23
+        Corrupted = 23,
+
+        // States the software monitor (016) reports; new values after the last, since the
+        // numbers are stored.
+        Blocked = 24,
+        Removed = 25,
+        NotResponding = 26,
+        PendingDisable = 27,
+        PendingEnable = 28,
+        Kill = 29,
+        NotFound = 30,
+        PartiallyRunning = 31,
+        Waiting = 32
     }
 }

@@ -114,7 +114,7 @@ namespace Intel.EVLEVIA.WindowsService
 
         private static void InitLogger()
         {
-            Logger.Init(LocalizedMessages.GetMessage(NonLocalizedMessagesId.ServiceName));
+            Logger.Init(LocalizedMessages.GetMessage(NonLocalizedMessagesId.ServiceEventLogName));
 
         }
 

@@ -22,7 +22,7 @@ namespace Intel.EVLEVIA.ConfigurationData
     [XmlRoot("ServiceData")]
     public sealed class ServiceData : XmlFile<ServiceData>, IServiceData
     {
-        public static readonly string Filename = GlobalApplicationInfo.ApplicationDataPath + LocalizedMessages.GetMessage(NonLocalizedMessagesId.DataConfigurationFile);
+        public static readonly string Filename = GlobalApplicationInfo.ApplicationDataPath + LocalizedMessages.GetMessage(NonLocalizedMessagesId.ServiceDataFileName);
  
         [Export]
         [XmlElement("UsbBlockingData")]

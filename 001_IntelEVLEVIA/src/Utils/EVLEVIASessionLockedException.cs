@@ -1,6 +1,5 @@
 using System;
 using Intel.EVLEVIA.Common.Configuration;
-using Intel.EVLEVIA.Utils.Resources;
 using System.Runtime.Serialization;
 
 namespace Intel.EVLEVIA.Utils
