@@ -1,3 +1,5 @@
+using Intel.EVLEVIA.ServiceManager.Common;
+
 namespace Intel.EVLEVIA.PCHealthCenter.Common
 {
     /// <summary>

@@ -16,6 +16,7 @@ using Intel.EVLEVIA.Common;
 using Intel.EVLEVIA.Common.Unsafe;
 using Intel.EVLEVIA.Utils;
 using AlarmClockList = Intel.Manageability.AlarmClock.AlarmClockList;
+using NetworkAdmin = Intel.Manageability.NetworkAdmin;
 using Realm = Intel.Manageability.ACL.Realm;
 
 namespace SynoLor
@@ -1157,7 +1158,7 @@ namespace SynoLor
                     var agentActions = new List<AgentAction>();
                     // Every agent gets a single action on the HeartbeatLost to Resurrected
                     // transition.
-                    var agentAction = new AgentAction(AgentState.HeartbeatLost, AgentState.Resurrected, true);
+                    var agentAction = new AgentAction(Intel.Manageability.AgentPresence.AgentState.HeartbeatLost, Intel.Manageability.AgentPresence.AgentState.Resurrected, true);
                     agentActions.Add(agentAction);
                     var agent = new Intel.Manageability.AgentPresence.Agent(agentData.ApplicationName, agentActions, agentData.StartupTimeout, agentData.HeartbeatTimeout);
 

@@ -34,6 +34,10 @@ namespace SynoLor
         None,
         ClientControlMode,
         AdminControlMode,
+        /// <summary>
+        /// Consumer firmware, which the product does not support; the managers here never report it.
+        /// </summary>
+        ProvisioningModeConsumer,
     }
 
     /// <summary>

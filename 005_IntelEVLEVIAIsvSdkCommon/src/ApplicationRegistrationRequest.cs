@@ -32,6 +32,17 @@ namespace Intel.EVLEVIA.IsvSdk.Common
     }
 
     /// <summary>
+    /// The answer to a registration: the application's id and its password, encrypted with the
+    /// public key the application sent.
+    /// </summary>
+    [Serializable]
+    public class EncryptedApplicationRegistrationInfo
+    {
+        public string Guid { get; set; }
+        public byte[] EncryptedPassword { get; set; }
+    }
+
+    /// <summary>
     /// Texts of the ISV input validation.
     /// </summary>
     public static class IsvResources

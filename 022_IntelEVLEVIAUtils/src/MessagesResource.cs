@@ -502,7 +502,8 @@ namespace Intel.EVLEVIA.Utils
     /// Members are numbered by position, from NoUpdateAvaliable at 0 to InstallInProgress at 4. The
     /// order matches the progress of an update: available, downloading, ready, installing. A
     /// default value of this type reads as NoUpdateAvaliable, and reordering the members changes
-    /// every stored or transmitted value.
+    /// every stored or transmitted value. NotNeeded (5) to IUpdateBundle2 (7) are what a download
+    /// reports it fetched; the update client (UpdateServiceCProxy.dll) uses the same numbers.
     /// </summary>
     public enum EvleviaUpdateStatus
     {
@@ -511,5 +512,17 @@ namespace Intel.EVLEVIA.Utils
         DownloadInProgress,
         ReadyToInstall,
         InstallInProgress,
+        /// <summary>
+        /// Nothing to download: there is no update.
+        /// </summary>
+        NotNeeded,
+        /// <summary>
+        /// An update of the older kind (IUpdateManager + IUpdateBundle), installed by its own means.
+        /// </summary>
+        IUpdateBundle,
+        /// <summary>
+        /// An update this program installs (IUpdateManager2 + IUpdateBundle2).
+        /// </summary>
+        IUpdateBundle2,
     }
 }

@@ -264,7 +264,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                 message.SendMailState = SendMailFrequency.None;
                 return;
             }
-            if (app.SendMailFrequency == SendMailFrequency.SendRightAway)
+            if (app.SendMailFrequency == SendMailFrequency.Immediately)
             {
                 if (IsErrorOrWarning(message))
                 {
@@ -447,7 +447,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
         {
             _logger.Verbose("Periodically sending mail");
             foreach (var app in _mailConfigData.AppMailSettings.Where(
-                s => s.SendMailFrequency == SendMailFrequency.Daily))
+                s => s.SendMailFrequency == SendMailFrequency.OnceAday))
             {
                 PeriodicallyMailSender(app);
             }
@@ -462,7 +462,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
             // This query is lazy and is enumerated again by SendMail and by the completion
             // handler. Messages whose state changes in the meantime drop out of later passes.
             var pendingMessages = _messages.EnumerateMessages().Where(msg => msg.ApplicationId.CompareTo(app.ApplicationId) == 0
-                                           && msg.SendMailState == SendMailFrequency.Daily);
+                                           && msg.SendMailState == SendMailFrequency.OnceAday);
             if (pendingMessages.Any(IsErrorOrWarning))
             {
                 SendMail(pendingMessages);
@@ -644,13 +644,13 @@ namespace Intel.EVLEVIA.ServiceManager.Service
             {
                 _mailConfigData.AppMailSettings.Remove(found);
                 /*Si granulaba los mensajes y quito todos la suscripcion*/
-                if (found.SendMailFrequency.Equals(SendMailFrequency.Daily))
+                if (found.SendMailFrequency.Equals(SendMailFrequency.OnceAday))
                 {
                     if (appMailSettings.SendMailFrequency.Equals(SendMailFrequency.None))
                     {
                         MarkAllMessagesAsSent(_messages.EnumerateMessages().Where(msg => msg.ApplicationId.Equals(appMailSettings.ApplicationId)));
                     }
-                    if (appMailSettings.SendMailFrequency.Equals(SendMailFrequency.SendRightAway))
+                    if (appMailSettings.SendMailFrequency.Equals(SendMailFrequency.Immediately))
                     {
                         PeriodicallyMailSender(appMailSettings);
                     }

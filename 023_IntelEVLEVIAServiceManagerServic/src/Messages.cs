@@ -2,7 +2,6 @@ using Intel.EVLEVIA.Common;
 using Intel.EVLEVIA.Common.Configuration;
 using Intel.EVLEVIA.Common.Contracts;
 using Intel.EVLEVIA.ConfigurationData;
-using Intel.EVLEVIA.ISO.CommunicationsModule;
 using Intel.EVLEVIA.ServiceManager.Common;
 using Intel.EVLEVIA.ServiceManager.Common.Contracts;
 using Intel.EVLEVIA.ServiceManager.MessageEvent;
@@ -12,7 +11,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading;
-using Intel.EVLEVIA.SynoLor.Common.EvleviaEntitlement;
 
 namespace Intel.EVLEVIA.ServiceManager.Service
 {
@@ -297,7 +295,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
       AddMessage(new EvleviaMessage
       {
         ApplicationName = GlobalApplicationInfo.ProductName,
-        ApplicationId = ServiceManager.Common.ServiceManager.ApplicationId,
+        ApplicationId = Common.ServiceManager.ApplicationId,
         EventTitle = LocalizedMessages.GetMessage(eventId),
         Message = string.Format(LocalizedMessages.GetMessage(messagesId), args),
         EventId = (int)eventId,

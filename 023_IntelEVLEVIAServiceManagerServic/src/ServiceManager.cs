@@ -3,6 +3,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
     using Intel.EVLEVIA.Common;
     using Intel.EVLEVIA.Common.Configuration;
     using Intel.EVLEVIA.Common.Contracts;
+    using Intel.EVLEVIA.Common.Unsafe;
     using Intel.EVLEVIA.ConfigurationData;
     using Intel.EVLEVIA.IsvSdk.Common;
     using Intel.EVLEVIA.ServiceManager.Common;
@@ -237,7 +238,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
 
             var fwMeManagementPassword = SecurityUtilsUnsafe.GenerateRandomStrongPassword(DefaultFwPasswordLength);
 
-            var status = SynoLor.Status.GenericError;
+            var status = SynoLor.Status.InternalError;
 
             status = EvleviaFwManager.Enroll(fwMeManagementPassword, serviceFwUserPassword);
 
@@ -1058,7 +1059,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                                 result = updateUtils.GetUpdateStatus(_sessionId, out updateStatus);
                                 if (result == 0)
                                 {
-                                    updateAvailable = updateStatus != EvleviaUpdateStatus.NoUpdate;
+                                    updateAvailable = updateStatus != EvleviaUpdateStatus.NoUpdateAvaliable;
                                     break;
                                 }
                             }
@@ -1451,7 +1452,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                     SynoLor.PowerPackage powerPackage;
                     var status = EvleviaFwManager.GetPowerPackage(fwPassword, out powerPackage);
 
-                    if (status != SynoLor.Status.Success || powerPackage != SynoLor.PowerPackage.Corporate)
+                    if (status != SynoLor.Status.Success || powerPackage != SynoLor.PowerPackage.S0)
                     {
                         _messages.AddMessageWithProductNameAsTitle(showMessage ? MessagesId.PowerPackageMatch : MessagesId.Empty, MessagesId.Empty, Common.SeverityLevel.Warning, Common.SeverityLevel.Warning);
                     }

@@ -55,9 +55,13 @@ namespace Intel.EVLEVIA.WindowsService.Tests
         {
             private readonly string _lockFile = Path.Combine(Path.GetTempPath(), "evlevia-test-" + Guid.NewGuid() + ".lock");
             private readonly long _logStart;
+            private readonly Process _display;
 
             private RunningService()
             {
+                // The service manager keeps a hidden window for system events: it needs a display.
+                var display = ":" + new Random().Next(100, 999);
+                _display = Process.Start(new ProcessStartInfo("Xvfb", display + " -nolisten tcp") { UseShellExecute = false });
                 _logStart = File.Exists(ServiceLog) ? new FileInfo(ServiceLog).Length : 0;
                 var bin = Path.Combine(FindRoot(), "bin");
                 var start = new ProcessStartInfo("mono-service",
@@ -67,6 +71,7 @@ namespace Intel.EVLEVIA.WindowsService.Tests
                     WorkingDirectory = bin
                 };
                 start.EnvironmentVariables["MONO_IOMAP"] = "all";
+                start.EnvironmentVariables["DISPLAY"] = display;
                 start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Path.GetTempPath(), "evlevia-eventlog");
                 Process.Start(start).WaitForExit();
             }
@@ -101,6 +106,7 @@ namespace Intel.EVLEVIA.WindowsService.Tests
                 var deadline = DateTime.Now.AddSeconds(30);
                 while (File.Exists(_lockFile) && DateTime.Now < deadline)
                     Thread.Sleep(250);
+                _display.Kill();
             }
 
             private string ReadLog()

@@ -10,7 +10,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Security.Principal;
 using System.Threading;
+using Mono.Unix;
 
 namespace System.Management
 {
@@ -326,7 +328,19 @@ namespace System.Management
                 {
                     if ((string)request["op"] != "subscribe")
                     {
-                        Wire.WriteFrame(stream, ProviderHost.Handle(request));
+                        // As WMI impersonates the caller, provider code sees the client's user, not the service's.
+                        Dictionary<string, object> reply;
+                        IPrincipal previous = Thread.CurrentPrincipal;
+                        Thread.CurrentPrincipal = CallerOf(client);
+                        try
+                        {
+                            reply = ProviderHost.Handle(request);
+                        }
+                        finally
+                        {
+                            Thread.CurrentPrincipal = previous;
+                        }
+                        Wire.WriteFrame(stream, reply);
                         continue;
                     }
                     ProviderHost.Subscriber subscriber = ProviderHost.Subscribe(request, stream);
@@ -355,6 +369,44 @@ namespace System.Management
                 }
                 client.Close();
             }
+        }
+
+        /// <summary>
+        /// The user owning the client's end of the connection: the uid of the /proc/net/tcp(6) line whose
+        /// local end is our peer and remote end is us. Only an ESTABLISHED line counts (a closing socket
+        /// may show uid 0). Unauthenticated when not found, never the service's own identity.
+        /// </summary>
+        private static IPrincipal CallerOf(TcpClient client)
+        {
+            try
+            {
+                var peer = (IPEndPoint)client.Client.RemoteEndPoint;
+                string table = peer.AddressFamily == AddressFamily.InterNetworkV6 ? "/proc/net/tcp6" : "/proc/net/tcp";
+                string peerText = ProcEndPoint(peer), localText = ProcEndPoint((IPEndPoint)client.Client.LocalEndPoint);
+                foreach (string line in File.ReadLines(table).Skip(1))
+                {
+                    // sl local_address rem_address st tx_queue:rx_queue tr:tm->when retrnsmt uid ...
+                    string[] columns = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (columns.Length > 7 && columns[1] == peerText && columns[2] == localText && columns[3] == "01")
+                    {
+                        string userName = new UnixUserInfo(uint.Parse(columns[7], CultureInfo.InvariantCulture)).UserName;
+                        return new WindowsPrincipal(new WindowsIdentity(userName));
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // Unknown owner or user: unauthenticated.
+            }
+            return new GenericPrincipal(new GenericIdentity(string.Empty), new string[0]);
+        }
+
+        /// <summary>An end point as /proc/net/tcp(6) writes it: the address as native-order 32-bit words, then the port, in hex.</summary>
+        private static string ProcEndPoint(IPEndPoint endPoint)
+        {
+            byte[] address = endPoint.Address.GetAddressBytes();
+            return string.Concat(Enumerable.Range(0, address.Length / 4).Select(i => BitConverter.ToUInt32(address, 4 * i).ToString("X8")))
+                + ":" + endPoint.Port.ToString("X4");
         }
 
         internal void Stop()

@@ -127,6 +127,7 @@ namespace System.Management
             }
         }
 
+        /// <summary>Delivers to the subscribers of this process's channel (a process that serves no channel has none).</summary>
         internal static void Fire(object eventData)
         {
             ProvidedClass pc = Describe(eventData.GetType());
@@ -134,32 +135,7 @@ namespace System.Management
             {
                 throw new ArgumentException(eventData.GetType() + " is not an [InstrumentationClass(InstrumentationType.Event)] class.");
             }
-            bool serving;
-            lock (Sync)
-            {
-                serving = _server != null;
-            }
-            if (serving)
-            {
-                Dispatch(pc.Key, RowOf(pc, eventData));
-                return;
-            }
-            try
-            {
-                Dictionary<string, object> request = WmiChannel.Request("fire", pc.Namespace, pc.Name);
-                request["row"] = RowOf(pc, eventData).ToRecord();
-                WmiChannel.Call(request);
-            }
-            catch (ManagementException e)
-            {
-                lock (Sync)
-                {
-                    if (e.ErrorCode == ManagementStatus.NotFound || !IsInstalled(pc.Key))
-                    {
-                        throw new DirectoryNotFoundException("The WMI schema of event class " + pc.Key + " is not installed.");
-                    }
-                }
-            }
+            Dispatch(pc.Key, RowOf(pc, eventData));
         }
 
         private static bool IsInstalled(string key)
@@ -237,7 +213,7 @@ namespace System.Management
             }
         }
 
-        /// <summary>Serves one channel request: ping, enum, get, params, invoke, put, delete, fire, schema.</summary>
+        /// <summary>Serves one channel request: ping, enum, get, params, invoke, put, delete, schema.</summary>
         internal static Dictionary<string, object> Handle(Dictionary<string, object> request)
         {
             try
@@ -307,9 +283,6 @@ namespace System.Management
                                 throw new ManagementException(ManagementStatus.NotFound, "Class " + key + " not found.");
                             }
                         }
-                        break;
-                    case "fire":
-                        Dispatch(key, WmiRow.FromRecord((Dictionary<string, object>)request["row"]));
                         break;
                     case "schema":
                         lock (Sync)
@@ -539,44 +512,28 @@ namespace System.Management
         /// <summary>Client values to the provider's types (char[] from string, int from long, enum from int, ...).</summary>
         private static object ConvertTo(object value, Type target)
         {
-            Type underlying = Nullable.GetUnderlyingType(target);
-            var array = value as Array;
             if (value == null || target.IsInstanceOfType(value))
             {
-                return value ?? (target.IsValueType && underlying == null ? Activator.CreateInstance(target) : null);
+                return value ?? (target.IsValueType ? Activator.CreateInstance(target) : null);
             }
-            if (underlying != null)
-            {
-                return ConvertTo(value, underlying);
-            }
-            if (target == typeof(char[]) && value is string)
-            {
-                return ((string)value).ToCharArray();
-            }
-            if (target == typeof(string) && value is char[])
-            {
-                return new string((char[])value);
-            }
-            if (target.IsEnum)
-            {
-                return value is string ? Enum.Parse(target, (string)value, true) : Enum.ToObject(target, ConvertTo(value, Enum.GetUnderlyingType(target)));
-            }
-            if (target == typeof(Guid))
-            {
-                return new Guid(value.ToString());
-            }
-            if (target.IsArray && array != null)
-            {
-                Array result = Array.CreateInstance(target.GetElementType(), array.Length);
-                for (int i = 0; i < array.Length; i++)
-                {
-                    result.SetValue(ConvertTo(array.GetValue(i), target.GetElementType()), i);
-                }
-                return result;
-            }
+            target = Nullable.GetUnderlyingType(target) ?? target;
+            var array = value as Array;
             try
             {
-                return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
+                if (target.IsArray && array != null)
+                {
+                    Array result = Array.CreateInstance(target.GetElementType(), array.Length);
+                    for (int i = 0; i < array.Length; i++)
+                    {
+                        result.SetValue(ConvertTo(array.GetValue(i), target.GetElementType()), i);
+                    }
+                    return result;
+                }
+                return target == typeof(char[]) ? value.ToString().ToCharArray()
+                    : target == typeof(string) && value is char[] ? new string((char[])value)
+                    : target.IsEnum ? Enum.ToObject(target, Convert.ChangeType(value, Enum.GetUnderlyingType(target), CultureInfo.InvariantCulture))
+                    : target == typeof(Guid) ? new Guid(value.ToString())
+                    : Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {

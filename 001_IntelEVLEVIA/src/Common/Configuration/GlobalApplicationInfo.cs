@@ -29,9 +29,29 @@ namespace Intel.EVLEVIA.Common.Configuration
             get { return Path.Combine(ApplicationDataPath, LocalizedMessages.GetMessage(NonLocalizedMessagesId.GuiData)); }
         }
 
+        private static string _productName;
+
+        /// <summary>
+        /// The id under which the main application's messages are kept.
+        /// </summary>
+        public static readonly Guid EvleviaUiGuid = new Guid("5d0d37c4-43b6-4c5b-9d36-6f0e8f1a2c11");
+
+        /// <summary>
+        /// The product name in the current culture; ResetData reads it anew after a culture change.
+        /// </summary>
         public static string ProductName
         {
-            get { return LocalizedMessages.GetMessage(MessagesId.ProductName); }
+            get { return _productName ?? (_productName = LocalizedMessages.GetMessage(MessagesId.ProductName)); }
+        }
+
+        public static string NonLocalizedProductName
+        {
+            get { return LocalizedMessages.GetUnlocalizedMessage(MessagesId.ProductName); }
+        }
+
+        public static void ResetData()
+        {
+            _productName = null;
         }
     }
 }

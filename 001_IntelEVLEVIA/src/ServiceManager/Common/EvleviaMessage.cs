@@ -21,6 +21,17 @@ namespace Intel.EVLEVIA.ServiceManager.Common
         public SeverityLevel EventSeverityLevel { get; set; }
         public SeverityLevel ApplicationSeverityLevel { get; set; }
         public SendMailFrequency SendMailState { get; set; }
+        /// <summary>
+        /// The English texts of the message, for the event log and the support log.
+        /// </summary>
+        public String UnlocalizedMessage { get; set; }
+        public String UnlocalizedEventTitle { get; set; }
+        public String UnlocloalizedApplicationName { get; set; }
+        /// <summary>
+        /// Whether the message offers a repair, and the (localized) name of that repair.
+        /// </summary>
+        public bool NeedRepair { get; set; }
+        public String RepairAction { get; set; }
 
         /// <summary>
         /// EventSubId, ApplicationId and Ignore are left out of this text, so messages that differ
@@ -31,6 +42,16 @@ namespace Intel.EVLEVIA.ServiceManager.Common
             return string.Format(
                 "ApplicationName: {0}\nTimestamp: {1}\nEventId: {2}\nEventTitle: {3}\nMessage: {4}\nEventSeverityLevel: {5}\nApplicationSeverityLevel: {6}\nSendMailState: {7}",
                 ApplicationName, Timestamp, EventId, EventTitle, Message, EventSeverityLevel, ApplicationSeverityLevel, SendMailState);
+        }
+
+        /// <summary>
+        /// The same as ToString, with the English texts.
+        /// </summary>
+        public string ToUnlocalizedString()
+        {
+            return string.Format(
+                "ApplicationName: {0}\nTimestamp: {1}\nEventId: {2}\nEventTitle: {3}\nMessage: {4}\nEventSeverityLevel: {5}\nApplicationSeverityLevel: {6}\nSendMailState: {7}",
+                UnlocloalizedApplicationName, Timestamp, EventId, UnlocalizedEventTitle, UnlocalizedMessage, EventSeverityLevel, ApplicationSeverityLevel, SendMailState);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ using Intel.EVLEVIA.Utils;
 
 
 
-namespace Intel.EVLEVIA.ServiceManager.Service
+namespace Intel.EVLEVIA.ServiceManager.Common.Contracts
 
 {
     /// <summary>
@@ -18,7 +18,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
 
     /// </summary>    
 
-    interface IPowerManagement
+    public interface IPowerManagement
 
     {
         /// <summary>

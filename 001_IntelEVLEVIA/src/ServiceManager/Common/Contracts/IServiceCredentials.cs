@@ -2,7 +2,7 @@ using Intel.EVLEVIA.ServiceManager.Common;
 
 
 
-namespace Intel.EVLEVIA.ServiceManager.Service
+namespace Intel.EVLEVIA.ServiceManager.Common.Contracts
 
 {
     /// <summary>

@@ -1,6 +1,4 @@
-using Intel.EVLEVIA.ServiceManager.Common;
-
-namespace Intel.EVLEVIA.PCHealthCenter.Common
+namespace Intel.EVLEVIA.ServiceManager.Common
 {
     /// <summary>
     /// Stored state of one severity bookkeeper entry: its level and whether the user ignores it.
