@@ -29,9 +29,9 @@ namespace Intel.EVLEVIA.ServiceManager.Common.Contracts
 
         /// <param name="secondsToSleepAfter">seconds to defer sleep mode </param>
 
-        /// <param name="evenOnUserActivity">if true sleep mode will deferred totaly</param>
+        /// <param name="forceCritical">if true the system sleeps even when an application or the user is active</param>
 
-        void Suspend(UInt64 secondsToSleepAfter, bool evenOnUserActivity);
+        void Suspend(UInt64 secondsToSleepAfter, bool forceCritical);
 
 
 
@@ -48,6 +48,11 @@ namespace Intel.EVLEVIA.ServiceManager.Common.Contracts
         /// <param name="required">Specifies a value indicating whether the system is required</param>
 
         void SetSystemRequiredMode(Guid app, bool required);
+
+        /// <summary>
+        /// Drops every request that keeps the system awake, as at an unconfigure.
+        /// </summary>
+        void ForceRevertPowerSchemeSettings();
 
     }
 

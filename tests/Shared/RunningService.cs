@@ -1,0 +1,159 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Intel.EVLEVIA.Common.Configuration;
+using Intel.EVLEVIA.Utils;
+using Xunit;
+
+namespace Intel.EVLEVIA.Tests
+{
+    /// <summary>
+    /// The service from the program's output folder, started as the README starts it (mono-service
+    /// with a display from Xvfb), optionally on a clear data folder.
+    /// </summary>
+    public sealed class RunningService : IDisposable
+    {
+        public static readonly string ServiceLog = Path.Combine(EvleviaLogger.LogFilePath,
+            LocalizedMessages.GetMessage(NonLocalizedMessagesId.ServiceEventLogName) + ".log");
+
+        public static readonly string Bin = Path.Combine(FindRoot(), "bin");
+
+        private readonly string _lockFile = Path.Combine(Path.GetTempPath(), "evlevia-test-" + Guid.NewGuid() + ".lock");
+        private readonly string _display = ":" + new Random().Next(100, 999);
+        private readonly Process _xvfb;
+        private readonly IDisposable _exclusive = Exclusive();
+        private long _logStart;
+
+        public RunningService() : this(true)
+        {
+        }
+
+        public RunningService(bool clearData)
+        {
+            if (clearData && Directory.Exists(GlobalApplicationInfo.ApplicationDataPath))
+                Directory.Delete(GlobalApplicationInfo.ApplicationDataPath, true);
+            _xvfb = Process.Start(new ProcessStartInfo("Xvfb", _display + " -nolisten tcp") { UseShellExecute = false });
+            Start();
+        }
+
+        /// <summary>
+        /// Starts the service and waits until it says it started.
+        /// </summary>
+        public void Start()
+        {
+            _logStart = File.Exists(ServiceLog) ? new FileInfo(ServiceLog).Length : 0;
+            var start = new ProcessStartInfo("mono-service",
+                string.Format("-d:\"{0}\" -l:{1} -m:evlevia-test Intel.SmallBusinessAdvantage.WindowsService.exe", Bin, _lockFile))
+            {
+                UseShellExecute = false
+            };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            start.EnvironmentVariables["DISPLAY"] = _display;
+            start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Path.GetTempPath(), "evlevia-eventlog");
+            Process.Start(start).WaitForExit();
+            WaitForLog(LocalizedMessages.GetMessage(MessagesId.ServiceStart));
+        }
+
+        /// <summary>
+        /// Stops the service as the README does and waits until it is gone.
+        /// </summary>
+        public void Stop()
+        {
+            if (!File.Exists(_lockFile))
+                return;
+            Process.Start("kill", File.ReadAllText(_lockFile).Trim()).WaitForExit();
+            var deadline = DateTime.Now.AddSeconds(30);
+            while (File.Exists(_lockFile) && DateTime.Now < deadline)
+                Thread.Sleep(100);
+        }
+
+        public void Restart()
+        {
+            Stop();
+            Start();
+        }
+
+        /// <summary>
+        /// The service log written since the last start, once it holds the text.
+        /// </summary>
+        public string WaitForLog(string text)
+        {
+            var deadline = DateTime.Now.AddSeconds(60);
+            var log = ReadLog();
+            while (DateTime.Now < deadline && !log.Contains(text))
+            {
+                Thread.Sleep(100);
+                log = ReadLog();
+            }
+            Assert.Contains(text, log);
+            return log;
+        }
+
+        public void Dispose()
+        {
+            Stop();
+            _xvfb.Kill();
+            _exclusive.Dispose();
+        }
+
+        /// <summary>
+        /// Test projects run at the same time, but the service's port and data folder are the
+        /// machine's: a test that uses them holds this lock.
+        /// </summary>
+        public static IDisposable Exclusive()
+        {
+            var lockFile = Path.Combine(Path.GetTempPath(), "evlevia-tests.lock");
+            while (true)
+            {
+                try
+                {
+                    var stream = new FileStream(lockFile, FileMode.CreateNew, FileAccess.Write, FileShare.Read, 64, FileOptions.DeleteOnClose);
+                    var pid = System.Text.Encoding.ASCII.GetBytes(Process.GetCurrentProcess().Id.ToString());
+                    stream.Write(pid, 0, pid.Length);
+                    stream.Flush();
+                    return stream;
+                }
+                catch (IOException)
+                {
+                    // A lock left by a test run that died is taken over.
+                    int holder;
+                    if (int.TryParse(ReadText(lockFile), out holder) && !Directory.Exists("/proc/" + holder))
+                        File.Delete(lockFile);
+                    Thread.Sleep(200);
+                }
+            }
+        }
+
+        private static string ReadText(string file)
+        {
+            try
+            {
+                return File.ReadAllText(file);
+            }
+            catch (IOException)
+            {
+                return "";
+            }
+        }
+
+        private string ReadLog()
+        {
+            if (!File.Exists(ServiceLog))
+                return "";
+            using (var stream = new FileStream(ServiceLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(Math.Min(_logStart, stream.Length), SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd();
+            }
+        }
+
+        private static string FindRoot()
+        {
+            var folder = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "EVLEVIA.slnx")))
+                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            return folder;
+        }
+    }
+}
