@@ -34,7 +34,15 @@ namespace Intel.EVLEVIA.Tests
             if (clearData && Directory.Exists(GlobalApplicationInfo.ApplicationDataPath))
                 Directory.Delete(GlobalApplicationInfo.ApplicationDataPath, true);
             _xvfb = Process.Start(new ProcessStartInfo("Xvfb", _display + " -nolisten tcp") { UseShellExecute = false });
-            Start();
+            try
+            {
+                Start();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         /// <summary>
