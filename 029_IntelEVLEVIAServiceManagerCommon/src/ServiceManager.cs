@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Management;
 using System.Security;
 using Intel.EVLEVIA.Utils;
@@ -17,6 +19,94 @@ namespace Intel.EVLEVIA.ServiceManager.Common
         public static readonly Guid ApplicationId = new Guid("a2b707c1-978e-49e4-a75e-4daf383eb04a");
 
         private const string ClassPath = @"root\SynoLor:EVLEVIA_ServiceManager";
+        private const string MailSettingPath = @"root\SynoLor:EVLEVIA_MailSetting";
+
+        /// <summary>
+        /// The service's messages (EVLEVIA_Messages).
+        /// </summary>
+        public static IEnumerable<EvleviaMessage> GetMessageList()
+        {
+            using (var messages = new ManagementClass(@"root\SynoLor:EVLEVIA_Messages"))
+            {
+                return messages.GetInstances().Cast<ManagementBaseObject>().Select(message => new EvleviaMessage
+                {
+                    Timestamp = (DateTime)message["Timestamp"],
+                    ApplicationName = (string)message["ApplicationName"],
+                    ApplicationId = new Guid((string)message["ApplicationId"]),
+                    EventId = (int)message["EventId"],
+                    EventTitle = (string)message["EventTitle"],
+                    Message = (string)message["Message"],
+                    EventSubId = (string)message["EventSubId"],
+                    Ignore = (bool)message["Ignore"],
+                    NeedRepair = (bool)message["NeedRepair"],
+                    RepairAction = (string)message["RepairAction"],
+                    EventSeverityLevel = (SeverityLevel)(int)message["EventSeverityLevel"],
+                    ApplicationSeverityLevel = (SeverityLevel)(int)message["ApplicationSeverityLevel"]
+                }).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The state of each of the service's applications (EVLEVIA_ApplicationState).
+        /// </summary>
+        public IEnumerable<ApplicationState> ApplicationsState()
+        {
+            using (var states = new ManagementClass(@"root\SynoLor:EVLEVIA_ApplicationState"))
+            {
+                return states.GetInstances().Cast<ManagementBaseObject>().Select(state => new ApplicationState
+                {
+                    ApplicationId = new Guid((string)state["ApplicationId"]),
+                    ApplicationSeverityLevel = (SeverityLevel)(int)state["ApplicationSeverityLevel"]
+                }).ToList();
+            }
+        }
+
+        public void IgnoreMessage(EvleviaMessage message, bool ignore)
+        {
+            Invoke("IgnoreMessage", "applicationName", message.ApplicationName, "applicationId", message.ApplicationId.ToString(),
+                   "eventId", message.EventId, "eventTitle", message.EventTitle, "message", message.Message,
+                   "eventSeverityLevel", (int)message.EventSeverityLevel, "applicationSeverityLevel", (int)message.ApplicationSeverityLevel,
+                   "eventSubId", message.EventSubId, "ignore", ignore);
+        }
+
+        public void Repair(EvleviaMessage message)
+        {
+            Invoke("Repair", "applicationId", message.ApplicationId.ToString(), "eventId", message.EventId, "eventSubId", message.EventSubId);
+        }
+
+        /// <summary>
+        /// The SMTP settings (EVLEVIA_MailSetting) and the computer name the mails give.
+        /// </summary>
+        public SmtpData GetSmtpConfiguration(out string computerName)
+        {
+            using (var settings = new ManagementClass(MailSettingPath))
+            {
+                var setting = settings.GetInstances().Cast<ManagementBaseObject>().First();
+                computerName = (string)setting["ComputerName"];
+                return new SmtpData
+                {
+                    Hostname = (string)setting["Host"],
+                    Port = (int)setting["Port"],
+                    Login = (string)setting["Login"],
+                    ServerAuthentication = (MailServerAuthentication)(int)setting["ServerAuthentication"],
+                    EnableSsl = (bool)setting["EnableSsl"]
+                };
+            }
+        }
+
+        public void SetSmtpConfiguration(SecureString servicePassword, SmtpData smtpData, string computerName)
+        {
+            InvokeOn(MailSettingPath, "SetSmtpConfiguration", "servicePassword", SecurityUtils.ToCharArray(servicePassword),
+                   "hostName", smtpData.Hostname, "port", smtpData.Port, "login", smtpData.Login, "password", smtpData.Password,
+                   "enableSsl", smtpData.EnableSsl, "serverAuthentication", (int)smtpData.ServerAuthentication, "ComputerName", computerName);
+        }
+
+        public void SendTestMail(SmtpData smtpData, string subject, string body)
+        {
+            InvokeOn(MailSettingPath, "SendTestMail", "subject", subject, "body", body, "hostName", smtpData.Hostname, "port", smtpData.Port,
+                   "login", smtpData.Login, "emailPassword", smtpData.Password, "enableSsl", smtpData.EnableSsl,
+                   "serverAuthentication", (int)smtpData.ServerAuthentication);
+        }
 
         public bool IsServiceConfigured()
         {
@@ -78,7 +168,12 @@ namespace Intel.EVLEVIA.ServiceManager.Common
         /// </summary>
         private static ManagementBaseObject Invoke(string method, params object[] namesAndValues)
         {
-            using (var managementClass = new ManagementClass(ClassPath))
+            return InvokeOn(ClassPath, method, namesAndValues);
+        }
+
+        private static ManagementBaseObject InvokeOn(string classPath, string method, params object[] namesAndValues)
+        {
+            using (var managementClass = new ManagementClass(classPath))
             {
                 var inParameters = managementClass.GetMethodParameters(method);
                 for (var i = 0; i < namesAndValues.Length; i += 2)

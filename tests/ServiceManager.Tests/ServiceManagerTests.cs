@@ -6,6 +6,7 @@ using System.Security;
 using Intel.EVLEVIA.ServiceManager.Common;
 using Intel.EVLEVIA.Tests;
 using Xunit;
+using static Intel.EVLEVIA.ServiceManager.Tests.Service;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -17,8 +18,6 @@ namespace Intel.EVLEVIA.ServiceManager.Tests
     /// </summary>
     public sealed class ServiceManagerTests : IDisposable
     {
-        private const string Password = "Passw0rd!x";
-        private const string Answer = "Rex-Answer1!";
         private readonly RunningService _service = new RunningService();
         private readonly Common.ServiceManager _client = new Common.ServiceManager();
 
@@ -133,36 +132,6 @@ namespace Intel.EVLEVIA.ServiceManager.Tests
             Assert.Equal(Status.ServiceNotConfigured, (Status)Enroll());
             Assert.Equal(Status.AccessDenied, Call("ChangeServicePassword", "newServicePassword", "N3w-Passw0rd".ToCharArray(), "currentServicePassword", "wrong".ToCharArray()));
             Assert.Equal(Status.InvalidArgument, Call("SetMessageFilter", "servicePassword", Password.ToCharArray(), "destinationId", 7, "applicationId", Guid.NewGuid().ToString(), "blockedSeverityLevel", 1));
-        }
-
-        private static int Enroll()
-        {
-            return (int)Call("EnrollService", "serviceFwUserPassword", "Fw-User-Pass1".ToCharArray(), "servicePassword", Password.ToCharArray(),
-                             "remediationQuestion", "Pet?", "remediationAnswer", Answer.ToCharArray());
-        }
-
-        private static Status Call(string method, params object[] namesAndValues)
-        {
-            return (Status)Convert.ToInt32(Invoke(method, namesAndValues)["ReturnValue"]);
-        }
-
-        private static ManagementBaseObject Invoke(string method, params object[] namesAndValues)
-        {
-            using (var managementClass = new ManagementClass(@"root\SynoLor:EVLEVIA_ServiceManager"))
-            {
-                var inParameters = managementClass.GetMethodParameters(method);
-                for (var i = 0; i < namesAndValues.Length; i += 2)
-                    inParameters[(string)namesAndValues[i]] = namesAndValues[i + 1];
-                return managementClass.InvokeMethod(method, inParameters, null);
-            }
-        }
-
-        private static SecureString Secure(string text)
-        {
-            var secure = new SecureString();
-            foreach (var c in text)
-                secure.AppendChar(c);
-            return secure;
         }
     }
 }

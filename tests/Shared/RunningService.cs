@@ -29,8 +29,13 @@ namespace Intel.EVLEVIA.Tests
         {
         }
 
-        public RunningService(bool clearData)
+        private readonly string _fakeTime;
+
+        /// <param name="clearData">start on a clear data folder</param>
+        /// <param name="fakeTime">the service's clock starts at this local time (libfaketime)</param>
+        public RunningService(bool clearData, string fakeTime = null)
         {
+            _fakeTime = fakeTime;
             if (clearData && Directory.Exists(GlobalApplicationInfo.ApplicationDataPath))
                 Directory.Delete(GlobalApplicationInfo.ApplicationDataPath, true);
             _xvfb = Process.Start(new ProcessStartInfo("Xvfb", _display + " -nolisten tcp") { UseShellExecute = false });
@@ -59,6 +64,12 @@ namespace Intel.EVLEVIA.Tests
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             start.EnvironmentVariables["DISPLAY"] = _display;
             start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Path.GetTempPath(), "evlevia-eventlog");
+            if (_fakeTime != null)
+            {
+                start.EnvironmentVariables["LD_PRELOAD"] = "/usr/lib/x86_64-linux-gnu/faketime/libfaketime.so.1";
+                start.EnvironmentVariables["FAKETIME"] = "@" + _fakeTime;
+                start.EnvironmentVariables["FAKETIME_DONT_FAKE_MONOTONIC"] = "1";
+            }
             Process.Start(start).WaitForExit();
             WaitForLog(LocalizedMessages.GetMessage(MessagesId.ServiceStart));
         }
@@ -70,9 +81,10 @@ namespace Intel.EVLEVIA.Tests
         {
             if (!File.Exists(_lockFile))
                 return;
-            Process.Start("kill", File.ReadAllText(_lockFile).Trim()).WaitForExit();
+            var pid = File.ReadAllText(_lockFile).Trim();
+            Process.Start("kill", pid).WaitForExit();
             var deadline = DateTime.Now.AddSeconds(30);
-            while (File.Exists(_lockFile) && DateTime.Now < deadline)
+            while (Directory.Exists("/proc/" + pid) && DateTime.Now < deadline)
                 Thread.Sleep(100);
         }
 

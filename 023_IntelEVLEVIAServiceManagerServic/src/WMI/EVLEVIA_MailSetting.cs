@@ -154,6 +154,38 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
                     true);
         }
 
+        /// <summary>
+        /// Sets who receives an application's alert mails and how often (SendMailFrequency).
+        /// </summary>
+        [ManagementTask]
+        public static int SetRecipientMailSettings(
+            char[] servicePassword,
+            string applicationId,
+            string[] recipientMails,
+            bool sendAlerts,
+            int sendMailFrequency)
+        {
+            if (!Enum.IsDefined(typeof(SendMailFrequency), sendMailFrequency))
+            {
+                return -2146893822;
+            }
+
+            return
+                SafeRunWmiTask(
+                    () => Imports.AppMailSetting.SetRecipientMailSettingConfiguration(
+                        new AppMailSettings
+                            {
+                                ApplicationId = new Guid(applicationId),
+                                RecipientMails = new List<string>(recipientMails),
+                                SendAlerts = sendAlerts,
+                                SendMailFrequency = (SendMailFrequency)sendMailFrequency
+                            }),
+                    SecurityUtilsUnsafe.ConvertToSecureString(servicePassword),
+                    true,
+                    true,
+                    true);
+        }
+
       /// <summary>
       /// Every enumerated mail setting carries this version as its key.
       /// </summary>
