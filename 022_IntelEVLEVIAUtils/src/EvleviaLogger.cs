@@ -81,6 +81,11 @@ namespace Intel.EVLEVIA.Utils
             Write(level, args == null || args.Length == 0 ? format : string.Format(format, args));
         }
 
+        public void Log(LoggingLevel level, Exception ex)
+        {
+            Write(level, ex.ToString());
+        }
+
         /// <summary>
         /// Writes to the Windows event log under the service's event-log source.
         /// </summary>

@@ -23,6 +23,7 @@ namespace Intel.EVLEVIA.Utils
         void SupportInfo(Exception ex, string message);
         void SupportInfo(MessagesId messageId);
         void Log(LoggingLevel level, string format, params object[] args);
+        void Log(LoggingLevel level, Exception ex);
         void LogStringEventLog(int eventId, string text, SeverityLevel severityLevel);
     }
 

@@ -472,6 +472,15 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
         }
 
         /// <summary>
+        /// Gets the whitelist; the first read takes the snapshot, as WhiteList does.
+        /// </summary>
+        /// <returns>Devices never blocked.</returns>
+        public List<UsbDevice> GetWhiteList()
+        {
+            return WhiteList;
+        }
+
+        /// <summary>
         /// Gets the usb devices currently connected.
         /// </summary>
         /// <returns>List of connected devices.</returns>
@@ -1828,9 +1837,13 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
         {
             // SetPolicy with a default policy updates, saves and starts an asynchronous rescan.
             // EnableAllDevices then runs on this thread, starting every service and enabling every
-            // non-ignored device. Dispose comes last and drops the watcher.
+            // non-ignored device. The whitelist is emptied and its snapshot undone here, as the
+            // service data's Clear gives the file new sections, not this instance's data. Dispose
+            // comes last and drops the watcher.
             SetPolicy(new UsbPolicy());
             EnableAllDevices();
+            WhiteList = new List<UsbDevice>();
+            _data.SnapShotCompleted = false;
            
             _serviceData.Save();
             Dispose();
