@@ -191,7 +191,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
                                     .ApplicationName,
                                 ExecutableType
                                     =
-                                    (ServiceManager.Common.SoftwareType)
+                                    (SoftwareType)
                                     softwareToMonitor
                                     .Type,
                                 Guid
@@ -228,14 +228,14 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
         {
             // On Windows 8.1 and later, fhsvc is added in memory only, without being saved, until
             // CheckAndSetFileHistory sees it running and persists it.
-            if (!this._softwareMonitorData.FileHistoryConfigured && WindowsVersion.Version >= OSVersion.WinWin81)
+            if (!this._softwareMonitorData.FileHistoryConfigured && WindowsVersion.Version > Utils.Version.Windows8)
             {
                 if (this._softwaresToMonitor.Find(sw => sw.ExecutableName == "fhsvc") == null)
                 {
                     this._softwaresToMonitor.Add(
                         new EVLEVIA_MonitoredSoftware("fhsvc")
                         {
-                            Type = (int)ServiceManager.Common.SoftwareType.Service,
+                            Type = (int)SoftwareType.Service,
                             ApplicationName = LocalizedMessages.GetMessage(MessagesId.SoftwareMonitor_FileHistoryServiceName),
                             Ignore = false,
                             FileCertInfoObject = new FileCertInfo(),
@@ -302,7 +302,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
             List<Agent> agents;
 
             var status = EvleviaFwManager.GetAllAgents(this._credentials.Credentials.FwUserPassword, out agents);
-            if (status != Status.StatusSuccess)
+            if (status != Status.Success)
             {
                 this._swMonitoringStatus = SeverityLevel.Error;
                 this._messages.AddMessage(SoftwareMonitorImpl.ApplicationId, MessagesId.SoftwareMonitor_ModuleName, MessagesId.SoftwareMonitor_UpdatePresenceError, SeverityLevel.Error, this._swMonitoringStatus);
@@ -314,7 +314,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
             foreach (var agent in agents.Where(agent => agent.ApplicationName != "SelfMonitoring"))
             {
                 status = EvleviaFwManager.DeleteAgent(this._credentials.Credentials.FwUserPassword, agent.ApplicationName);
-                if (status == Status.StatusSuccess)
+                if (status == Status.Success)
                 {
                     // A one-second pause follows each framework call; with many agents, reloading
                     // takes a few seconds while holding the lock.
@@ -336,7 +336,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
             // used to start and stop presence, so both must keep using the same name and length.
             var agent = new Agent(StringUtils.GetHashString(name, MaxAgentNameLength), this.Timeout, this.Timeout);
             var status = EvleviaFwManager.CreateOrUpdateAgentDefinition(this._credentials.Credentials.FwUserPassword, agent);
-            if (status != Status.StatusSuccess)
+            if (status != Status.Success)
             {
                 this._swMonitoringStatus = SeverityLevel.Error;
                 this._messages.AddMessage(SoftwareMonitorImpl.ApplicationId, MessagesId.SoftwareMonitor_ModuleName, MessagesId.SoftwareMonitor_UpdatePresenceError, SeverityLevel.Error, this._swMonitoringStatus);
@@ -344,7 +344,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
             }
             Thread.Sleep(1000);
             status = EvleviaFwManager.StartPresence(this._credentials.Credentials.FwUserPassword, agent.ApplicationName);
-            if (status == Status.StatusSuccess)
+            if (status == Status.Success)
             {
                 return true;
             }
@@ -386,10 +386,10 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
 
                         switch (softwareToMonitor.Type)
                         {
-                            case (int)ServiceManager.Common.SoftwareType.Process:
+                            case (int)SoftwareType.Process:
                                 softwareToMonitor.State = (int)this.GetProcessState(softwareToMonitor);
                                 break;
-                            case (int)ServiceManager.Common.SoftwareType.Service:
+                            case (int)SoftwareType.Service:
                                 softwareToMonitor.State = (int)this.GetServiceState(softwareToMonitor);
                                 break;
                             default:
@@ -458,12 +458,12 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
                                     this._swMonitoringStatus = SeverityLevel.Error;
 
                                     this._messages.AddMessageWithRepairOption(SoftwareMonitorImpl.ApplicationId, MessagesId.SoftwareMonitor_ModuleName, MessagesId.SoftwareMonitor_TransitionState,
-                                                                             MessagesId.Unknown, SeverityLevel.Error, this._swMonitoringStatus, softwareToMonitor.ApplicationName, softwareToMonitor.Type == (int)ServiceManager.Common.SoftwareType.Service ? MessagesId.ServiceRepairOption : MessagesId.Unknown, new object[] { softwareToMonitor.ApplicationName });
+                                                                             MessagesId.Unknown, SeverityLevel.Error, this._swMonitoringStatus, softwareToMonitor.ApplicationName, softwareToMonitor.Type == (int)SoftwareType.Service ? MessagesId.ServiceRepairOption : MessagesId.Unknown, new object[] { softwareToMonitor.ApplicationName });
 
                                     //  if an application got in transition state, we will stop the application presence heartbeat agent
                                     softwareToMonitor.State = (int)SoftwareState.NotResponding;
                                     var status = EvleviaFwManager.ShutdownPresence(this._credentials.Credentials.FwUserPassword, StringUtils.GetHashString(softwareToMonitor.ExecutableName, MaxAgentNameLength));
-                                    if (status != Status.StatusSuccess)
+                                    if (status != Status.Success)
                                     {
                                         this._messages.AddMessage(SoftwareMonitorImpl.ApplicationId, MessagesId.SoftwareMonitor_ModuleName, MessagesId.SoftwareMonitor_UpdatePresenceError, SeverityLevel.Error, this._swMonitoringStatus);
                                     }
@@ -517,11 +517,11 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
                                                 softwareToMonitor
                                                     .
                                                     ApplicationName,
-                                                softwareToMonitor.Type == (int)ServiceManager.Common.SoftwareType.Service ? MessagesId.ServiceRepairOption : MessagesId.Unknown,
+                                                softwareToMonitor.Type == (int)SoftwareType.Service ? MessagesId.ServiceRepairOption : MessagesId.Unknown,
                                                 new object[] { softwareToMonitor.ApplicationName });
 
                                             var status = EvleviaFwManager.ShutdownPresence(this._credentials.Credentials.FwUserPassword, StringUtils.GetHashString(softwareToMonitor.ExecutableName, MaxAgentNameLength));
-                                            if (status != Status.StatusSuccess)
+                                            if (status != Status.Success)
                                             {
                                                 this._messages.AddMessage(SoftwareMonitorImpl.ApplicationId, MessagesId.SoftwareMonitor_ModuleName, MessagesId.SoftwareMonitor_UpdatePresenceError, SeverityLevel.Error, this._swMonitoringStatus);
                                             }
@@ -598,7 +598,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
                     {
                         ExecutableName = "fhsvc",
                         ApplicationName = LocalizedMessages.GetMessage(MessagesId.SoftwareMonitor_FileHistoryServiceName),
-                        ExecutableType = ServiceManager.Common.SoftwareType.Service,
+                        ExecutableType = SoftwareType.Service,
                         Ignore = false,
                         FileCertInfoObject = new FileCertInfo(),
                         Pid = -1,
@@ -639,7 +639,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
                                          new object[] { monitoredSw.ApplicationName });
 
                 var status = EvleviaFwManager.StartPresence(this._credentials.Credentials.FwUserPassword, StringUtils.GetHashString(monitoredSw.ExecutableName, MaxAgentNameLength));
-                if (status != Status.StatusSuccess)
+                if (status != Status.Success)
                 {
                     this._swMonitoringStatus = SeverityLevel.Error;
                     this._messages.AddMessage(SoftwareMonitorImpl.ApplicationId, MessagesId.SoftwareMonitor_ModuleName, MessagesId.SoftwareMonitor_UpdatePresenceError, SeverityLevel.Error, this._swMonitoringStatus);
@@ -903,7 +903,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
         {
             List<Agent> agents;
             var status = EvleviaFwManager.GetAllAgents(this._credentials.Credentials.FwUserPassword, out agents);
-            if (status != Status.StatusSuccess)
+            if (status != Status.Success)
             {
                 this._swMonitoringStatus = SeverityLevel.Error;
                 this._messages.AddMessage(SoftwareMonitorImpl.ApplicationId, MessagesId.SoftwareMonitor_ModuleName, MessagesId.SoftwareMonitor_UpdatePresenceError, SeverityLevel.Error, this._swMonitoringStatus);
@@ -914,7 +914,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
             {
                 status = EvleviaFwManager.DeleteAgent(this._credentials.Credentials.FwUserPassword, agent.ApplicationName);
 
-                if (status != Status.StatusSuccess)
+                if (status != Status.Success)
                 {
                     this._swMonitoringStatus = SeverityLevel.Error;
                     this._messages.AddMessage(SoftwareMonitorImpl.ApplicationId, MessagesId.SoftwareMonitor_ModuleName, MessagesId.SoftwareMonitor_UpdatePresenceError, SeverityLevel.Error, this._swMonitoringStatus);
@@ -1007,7 +1007,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
 
                 // Matched by display name, not executable name; only services can be repaired.
                 var monitoredSoftware = this._softwaresToMonitor.FirstOrDefault(sw => sw.ApplicationName.Equals(serviceToStart));
-                if (monitoredSoftware != null && monitoredSoftware.Type == (int)ServiceManager.Common.SoftwareType.Service)
+                if (monitoredSoftware != null && monitoredSoftware.Type == (int)SoftwareType.Service)
                 {
                     // The restart runs on its own thread so the caller is not blocked while the
                     // service starts.
@@ -1233,7 +1233,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
                     this._messages.AddMessageWithRepairOption(SoftwareMonitorImpl.ApplicationId, MessagesId.SoftwareMonitor_ModuleName,
                         eventId == MessagesId.SoftwareMonitor_TransitionState ? MessagesId.SoftwareMonitor_TransitionState : MessagesId.ErrorState,
                         MessagesId.Unknown, SeverityLevel.Error, this._swMonitoringStatus,
-                        eventSubId, app.Type == (int)ServiceManager.Common.SoftwareType.Service ? MessagesId.ServiceRepairOption : MessagesId.Unknown,
+                        eventSubId, app.Type == (int)SoftwareType.Service ? MessagesId.ServiceRepairOption : MessagesId.Unknown,
                         new object[] { eventSubId });
                 }
             });
