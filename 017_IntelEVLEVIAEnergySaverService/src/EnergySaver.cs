@@ -103,7 +103,7 @@ namespace Intel.EVLEVIA.EnergySaver.Service
 
             List<AlarmClockSettings> allAlarmClocks;
             Status status = EvleviaFwManager.GetAllAlarmClockSettings(fwUserPassword, out allAlarmClocks);
-            if (status != Status.SUCCESS)
+            if (status != Status.Success)
             {
                 _logger.Log(LoggingLevel.Error, "Failed to disable Energy Saver alarm clock: Failed to get all alarm clocks: {0}", status);
                 return;
@@ -113,7 +113,7 @@ namespace Intel.EVLEVIA.EnergySaver.Service
             if (allAlarmClocks.Exists((alarmClockSettings => alarmClockSettings.Id == EnergySaverAlarmClockID)))
             {
                 status = EvleviaFwManager.DisableAlarmClockSettings(fwUserPassword, EnergySaverAlarmClockID);
-                if (status != Status.SUCCESS)
+                if (status != Status.Success)
                 {
                     _logger.Log(LoggingLevel.Error, "Failed to disable Energy Saver alarm clock: Failed to get all alarm clocks: {0}", status);
                     return;
@@ -617,7 +617,7 @@ namespace Intel.EVLEVIA.EnergySaver.Service
             var fwUserPassword = _serviceCredentials.Credentials.FwUserPassword;
             var status = EvleviaFwManager.GetAllAlarmClockSettings(fwUserPassword, out allAlarmClocks);
             // Any failure throws, so callers never compare against a stale or missing alarm list.
-            if (status != Status.SUCCESS || allAlarmClocks == null)
+            if (status != Status.Success || allAlarmClocks == null)
             {
                 _logger.Error(String.Format(SupportInfo.GetAlarmClockSettingsWithError, status, status));
                 _messages.AddMessage(EnergySaverImpl.ApplicationId, MessagesId.GeneralError,
