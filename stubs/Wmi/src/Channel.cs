@@ -284,6 +284,8 @@ namespace System.Management
         internal ChannelServer(IPEndPoint endPoint)
         {
             _listener = new TcpListener(endPoint);
+            // A restarted service takes its address again while the old connections wait out TIME_WAIT.
+            _listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             try
             {
                 _listener.Start();
