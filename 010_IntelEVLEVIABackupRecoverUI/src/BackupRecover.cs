@@ -15,7 +15,7 @@ using Intel.EVLEVIA.ServiceManager.Common;
 using Intel.EVLEVIA.ServiceManager.PCHealthCenter;
 using System.Management;
 using System.Text;
-using TaskFrequency = Intel.EVLEVIA.ServiceManager.Common.TaskFrequency;
+using TaskFrequency = Intel.EVLEVIA.PCHealthCenter.Common.TaskFrequency;
 using WmiBackupRecover = Intel.EVLEVIA.BackupRecover.Common.WMI.BackupRecover;
 
 

@@ -48,7 +48,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI
                 {
                     ExternalBackupTarget = current.ExternalBackupTarget,
                     LastTimeTaskRun = current.LastTimeTaskRun,
-                    BackupStatus = (Intel.EVLEVIA.ServiceManager.Common.TaskStatus)current.Status,
+                    BackupStatus = (Intel.EVLEVIA.PCHealthCenter.Common.TaskStatus)current.Status,
                     WindowsBackupTarget = current.WindowsBackupTarget,
                     NextTimeScheduled = current.NextTimeScheduled,
                     State = (BackupRecoverConfigurationState)current.State,
@@ -56,7 +56,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI
                     {
                         ScheduledDayOfMonth = current.ScheduledDayOfMonth,
                         ScheduledDayOfWeek = (DayOfWeek)current.ScheduledDayOfWeek,
-                        ScheduledInterval = (Intel.EVLEVIA.ServiceManager.Common.TaskFrequency)current.ScheduledInterval,
+                        ScheduledInterval = (Intel.EVLEVIA.PCHealthCenter.Common.TaskFrequency)current.ScheduledInterval,
                         ScheduledTimeOfDay = current.ScheduledTimeOfDay
                     }
                 };

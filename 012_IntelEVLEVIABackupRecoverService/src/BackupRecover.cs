@@ -10,7 +10,7 @@ using Intel.EVLEVIA.PCHealthCenter.Service;
 using Intel.EVLEVIA.ServiceManager.Common;
 using Intel.EVLEVIA.ServiceManager.Common.Contracts;
 using Intel.EVLEVIA.Utils;
-using TaskStatus = Intel.EVLEVIA.ServiceManager.Common.TaskStatus;
+using TaskStatus = Intel.EVLEVIA.PCHealthCenter.Common.TaskStatus;
 
 namespace Intel.EVLEVIA.BackupRecover.Service
 {

@@ -261,7 +261,36 @@ namespace HealthCenter.CleanupTool
                 // The relative part starts with a backslash, so Path.Combine keeps both parts
                 // instead of the second replacing the first.
                 string ieCookiesFolder = System.IO.Path.Combine(appDataFolder, AppContainerPath);
-                DeleteFolderContent(new System.IO.DirectoryInfo(ieCookiesFolder));
+                DeleteFolderContent(Folder(ieCookiesFolder));
+            }
+        }
+
+        /// <summary>
+        /// The folder at the path, its names matched regardless of case as on Windows (the paths
+        /// here are lowercased or cased at will, and a file system may tell case apart); null when
+        /// there is none.
+        /// </summary>
+        private static System.IO.DirectoryInfo Folder(string path)
+        {
+            try
+            {
+                if (string.IsNullOrEmpty(path))
+                {
+                    return null;
+                }
+                string full = System.IO.Path.GetFullPath(path.Replace('\\', System.IO.Path.DirectorySeparatorChar));
+                if (System.IO.Directory.Exists(full))
+                {
+                    return new System.IO.DirectoryInfo(full);
+                }
+                string parent = System.IO.Path.GetDirectoryName(full);
+                System.IO.DirectoryInfo folder = parent == null ? null : Folder(parent);
+                string name = System.IO.Path.GetFileName(full);
+                return folder == null ? null : Array.Find(folder.GetDirectories(), d => d.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+            }
+            catch (Exception)
+            {
+                return null;
             }
         }
 
@@ -276,7 +305,9 @@ namespace HealthCenter.CleanupTool
                 ieFolder = ((String)profile["LocalPath"]).ToLower(CultureInfo.InvariantCulture) + ieFolder;
             }
                                                                                
-            DeleteFolderContent(new System.IO.DirectoryInfo(ieFolder));
+            // A profile without a shell folder value (and no LocalSystem default) has no IE folder
+            // to empty; its Firefox folders are still cleaned.
+            DeleteFolderContent(Folder(ieFolder));
             //Firefox
             string ffFolder = "";
             if (alsoFireFox)
@@ -284,7 +315,7 @@ namespace HealthCenter.CleanupTool
                 // The Firefox profile root is fixed for each mode: Local for cache, Roaming for
                 // cookies.
                 ffFolder = ((String)profile["LocalPath"]).ToLower(CultureInfo.InvariantCulture) + (cookies? CookiesFireFoxFolder: TempFilesFireFoxFolder);
-                FindFolderAndDelete(new System.IO.DirectoryInfo(ffFolder), cookies? "cookies" :"cache");
+                FindFolderAndDelete(Folder(ffFolder), cookies? "cookies" :"cache");
             }
         }
 

@@ -8,7 +8,6 @@ using Intel.EVLEVIA.ServiceManager.Common;
 using Intel.EVLEVIA.ServiceManager.Common.Contracts;
 using Intel.EVLEVIA.Common.Contracts;
 using Intel.EVLEVIA.Common;
-using Intel.EVLEVIA.Common.Messages;
 using SynoLor;
 using TaskScheduler;
 using Intel.EVLEVIA.ConfigurationData;
@@ -131,8 +130,23 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
         private PowerBroadcastStatus? _wakePowerStatus = null;
 
         #region IApplication Members
+        /// <summary>
+        /// Schedules the recommended tasks that the health center does not have yet (by name). A
+        /// task that fails is reported by ScheduelTask and does not fail the configuration.
+        /// </summary>
         public void Configure()
         {
+            foreach (var taskData in DefaultTasks.Get().Where(task => !_data.TasksData.Exists(known => known.Name == task.Name)))
+            {
+                try
+                {
+                    ScheduelTask(taskData);
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error(ex);
+                }
+            }
         }
 
         public override string Name => LocalizedMessages.GetMessage(MessagesId.AppName);
@@ -269,6 +283,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
                             case TaskType.HeartBeat:
                             case TaskType.IntelVersion:
                             case TaskType.PrivacyMode:
+                            case TaskType.WindowsBackupRestore:
                                 return obj.TaskType.Equals(taskData.TaskType);
                             default:
                                 throw new ArgumentOutOfRangeException();
@@ -1412,7 +1427,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
                                     Guid = guid.ToString(),
                                     Name = task.Name,
                                     TaskType = TaskType.ISV,
-                                    TaskFrequency = task.TaskFrequency,
+                                    TaskFrequency = (TaskFrequency)task.TaskFrequency,
                                     IsSelected = true,
                                     ExecutionCommandArguments = task.ExecutionCommandArguments,
                                     ExecutionCommand = task.ExecutionCommandPath,

@@ -6,7 +6,7 @@ using Intel.EVLEVIA.Common;
 using Intel.EVLEVIA.Common.Configuration;
 using Intel.EVLEVIA.Common.UI;
 using Intel.EVLEVIA.Common.UI.Properties;
-using TaskStatus = Intel.EVLEVIA.ServiceManager.Common.TaskStatus;
+using TaskStatus = Intel.EVLEVIA.PCHealthCenter.Common.TaskStatus;
 
 namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
 {

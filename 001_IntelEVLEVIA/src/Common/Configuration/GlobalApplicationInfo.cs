@@ -44,6 +44,14 @@ namespace Intel.EVLEVIA.Common.Configuration
             get { return _productName ?? (_productName = LocalizedMessages.GetMessage(MessagesId.ProductName)); }
         }
 
+        /// <summary>
+        /// The health center's name in the current culture.
+        /// </summary>
+        public static string PcHealthAppName
+        {
+            get { return LocalizedMessages.GetMessage(MessagesId.PcHealthApplicationName); }
+        }
+
         public static string NonLocalizedProductName
         {
             get { return LocalizedMessages.GetUnlocalizedMessage(MessagesId.ProductName); }

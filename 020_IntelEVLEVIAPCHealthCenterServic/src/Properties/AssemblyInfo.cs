@@ -1,0 +1,3 @@
+using System.Management.Instrumentation;
+
+[assembly: WmiConfiguration(@"root\SynoLor", HostingModel = ManagementHostingModel.Decoupled)]
