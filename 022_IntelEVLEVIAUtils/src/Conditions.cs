@@ -1,28 +1,21 @@
 using System;
-using System.Globalization;
-using Microsoft.Win32;
 
 namespace Intel.EVLEVIA.Utils
 {
     /// <summary>
-    /// The product's licence term: the installation records the date on which it ends. Without a
-    /// recorded date, or once it has passed, the product counts as expired.
+    /// The product's licence term: the program carries the date on which it ends, and from that
+    /// day on the product counts as expired.
     /// </summary>
     public static class Conditions
     {
-        private const string ProductKey = @"Software\Intel\EVLEVIA";
-        private const string ExpirationDateValue = "ExpirationDate";
+        /// <summary>
+        /// The first day (UTC) on which the product is expired.
+        /// </summary>
+        private static readonly DateTime ExpirationDate = new DateTime(2027, 12, 31, 0, 0, 0, DateTimeKind.Utc);
 
         public static bool IsExpired()
         {
-            using (var key = Registry.LocalMachine.OpenSubKey(ProductKey))
-            {
-                DateTime expirationDate;
-                var recorded = key == null ? null : key.GetValue(ExpirationDateValue) as string;
-                return recorded == null
-                       || !DateTime.TryParse(recorded, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out expirationDate)
-                       || DateTime.UtcNow >= expirationDate.ToUniversalTime();
-            }
+            return DateTime.UtcNow >= ExpirationDate;
         }
     }
 }
