@@ -6,40 +6,16 @@ namespace Intel.EVLEVIA.Common.UI
     /// <summary>
     /// A command that runs a delegate. Its state is asked again whenever WPF requeries commands.
     /// </summary>
-    public class RelayCommand : ICommand
+    public class RelayCommand : RelayCommand<object>
     {
-        private readonly Action<object> _execute;
-        private readonly Predicate<object> _canExecute;
-
         public RelayCommand(Action<object> execute)
             : this(execute, null)
         {
         }
 
         public RelayCommand(Action<object> execute, Predicate<object> canExecute)
+            : base(execute, canExecute)
         {
-            if (execute == null)
-            {
-                throw new ArgumentNullException("execute");
-            }
-            _execute = execute;
-            _canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return _canExecute == null || _canExecute(parameter);
-        }
-
-        public void Execute(object parameter)
-        {
-            _execute(parameter);
         }
     }
 
