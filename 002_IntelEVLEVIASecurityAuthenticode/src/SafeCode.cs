@@ -54,6 +54,31 @@ namespace Intel.EVLEVIA.Security.Authenticode
             Environment.Exit(-1);
         }
 
+        /// <summary>
+        /// Checks the localized resource assemblies of the culture (the program folder's culture
+        /// subfolder): each must carry this program's strong name.
+        /// </summary>
+        public static void TestSafeLocalizationResources(string culture, Action<string, string> onError)
+        {
+            var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, culture ?? string.Empty);
+            if (string.IsNullOrEmpty(culture) || !Directory.Exists(folder))
+                return;
+            var executing = Assembly.GetExecutingAssembly().GetName();
+            var safeCode = new SafeCode();
+            bool ok;
+            try
+            {
+                ok = Directory.GetFiles(folder, "*.resources.dll")
+                              .All(file => StrongNameMatch(Assembly.ReflectionOnlyLoadFrom(file).GetName(), executing));
+            }
+            catch (Exception e)
+            {
+                safeCode._log.AppendLine(e.ToString());
+                ok = false;
+            }
+            safeCode.TestSafeCode(ok, onError);
+        }
+
         public static bool StrongNameMatch(AssemblyName assemblyName, AssemblyName reference)
         {
             var token = assemblyName.GetPublicKeyToken();

@@ -291,7 +291,15 @@ namespace Intel.EVLEVIA.IsvSdk.Common
         Unauthorized = -2146893816,
         InvalidOperation = -2146893819,
         NotExists = -214689300,
-        AlreadyExists = -214689299
+        AlreadyExists = -214689299,
+        // The main window's replies on the registration pipe, which sends the names: each has its
+        // own value so that its name is the one sent.
+        IsvFailed = -214689298,
+        IsvPermissionDenied = -214689297,
+        IsvParamMissing = -214689296,
+        IsvEvleviaPasswordNotSet = -214689295,
+        PasswordNotConfigure = -214689294,
+        IsvUserDecliendEula = -214689293
     }
 
     public enum IsvTaskFrequency

@@ -450,9 +450,13 @@ namespace Intel.EVLEVIA.Utils
         IntelPlainNameEnglish = 28705,
         IntelEnergySaverData = 28706,
         /// <summary>
-        /// 28707 is the highest value in use. The next free value is 28708.
+        /// 28708 is the highest value in use. The next free value is 28709.
         /// </summary>
         CommonUiSettingsDataXmlFile = 28707,
+        /// <summary>
+        /// The main application's log name.
+        /// </summary>
+        EvleviaProductAdvantageBoot = 28708,
     }
 
     /// <summary>
@@ -508,6 +512,10 @@ namespace Intel.EVLEVIA.Utils
     public enum EvleviaUpdateStatus
     {
         NoUpdateAvaliable,
+        /// <summary>
+        /// The main window's name for "no update" (NoUpdateAvaliable).
+        /// </summary>
+        Ok = NoUpdateAvaliable,
         UpdateAvailable,
         DownloadInProgress,
         ReadyToInstall,

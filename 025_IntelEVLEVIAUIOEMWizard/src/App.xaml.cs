@@ -32,6 +32,9 @@ namespace Intel.EVLEVIA.UI.OEMWizard
         private const int UnsupportedOperatingSystemErrorCode = 100;
         private const int EvleviaNotInstalledErrorCode = 101;
 
+        // The signed assemblies the wizard is composed from.
+        static readonly List<string> MefLoadedAssemblies = new List<string> { "Intel.EVLEVIA.UI.ConfigurationWizard.dll" };
+
         private Bootstrapper<RunableApp> _applicationBootstrap;
 
         [Import]
@@ -124,7 +127,7 @@ namespace Intel.EVLEVIA.UI.OEMWizard
 
         private void BootstraApplicationStart()
         {
-            _applicationBootstrap = new Bootstrapper<RunableApp> { ShowMainWindowsOnStart = false };
+            _applicationBootstrap = new Bootstrapper<RunableApp> { ShowMainWindowsOnStart = false, CatalogFiles = MefLoadedAssemblies };
 
             try
             {

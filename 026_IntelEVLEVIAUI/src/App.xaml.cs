@@ -29,7 +29,6 @@ using Intel.EVLEVIA.Common.UI;
 using Intel.EVLEVIA.Common.UI.Controls;
 using Intel.EVLEVIA.Common.UI.Services;
 using Intel.EVLEVIA.Common.UI.ViewModels;
-using Intel.EVLEVIA.GeneralSettings;
 using Intel.EVLEVIA.Security.Authenticode;
 using Intel.EVLEVIA.UI.Internal;
 using Intel.EVLEVIA.UI.Services;
@@ -40,7 +39,6 @@ using Intel.EVLEVIA.Common.UI.Extentions;
 using Microsoft.Win32;
 using Intel.EVLEVIA.ServiceManager.Common.WMI;
 using IsvCarouselApplications = Intel.EVLEVIA.ServiceManager.Common.WMI.IsvCarouselApplications;
-using Intel.EVLEVIA.Common.Exceptions;
 
 namespace Intel.EVLEVIA.UI
 {
@@ -318,6 +316,14 @@ namespace Intel.EVLEVIA.UI
 
         protected override void OnStartup(StartupEventArgs e)
         {
+            // The first-setup helper is this exe started by Launcher: it does its job and ends.
+            if (e.Args.Contains(InitWorker.Argument))
+            {
+                InitWorker.Run();
+                Shutdown();
+                return;
+            }
+
             // The instance check runs first. A second copy forwards its arguments to the running
             // one and exits with code 300 before anything else starts.
             ShutdownIfMultipleInstances(e);
@@ -400,8 +406,8 @@ namespace Intel.EVLEVIA.UI
             ViewModel.SelectItemFromCommandLine(e.Args);
             EvleviaLogger.Instance.Verbose("Check Unconfigure");
             // The callback runs only once the unconfigured prompt returns, or at once with false
-            // when no prompt is shown. A null result leaves configuration requested and skips the
-            // licences. If CheckUnconfigure throws, the callback never runs.
+            // when no prompt is shown or the check fails. A null result leaves configuration
+            // requested and skips the licences.
             CheckUnconfigure((result) => // callback after MessageBox has returns
             {
                 try
@@ -470,12 +476,15 @@ namespace Intel.EVLEVIA.UI
                     EvleviaLogger.Instance.Verbose("Showing is Configured message");
                     ViewModel.OpenConfigurationSettings = true;
                     ViewModel.ShowUnconfigureEvleviaPopup(callback);
-                }else callback(false);
+                    return;
+                }
             }
             catch (Exception e)
             {
                 EvleviaLogger.Instance.Error(e, SupportInfo.CheckUnconfigureFails);
             }
+            // No prompt, or the check failed: the callback still runs, so the licences are shown.
+            callback(false);
         }
         private bool AcceptEula()
         {

@@ -633,7 +633,7 @@ namespace EVLEVIA_Proxy
                 {                    
                     // The path is built by plain concatenation, so ApplicationDataPath must end
                     // with a directory separator.
-                    var serviceDataFilePath = GlobalApplicationInfo.ApplicationDataPath + LocalizedMessages.GetMessage(NonLocalizedMessagesId.BinFileName);
+                    var serviceDataFilePath = GlobalApplicationInfo.ApplicationDataPath + LocalizedMessages.GetMessage(NonLocalizedMessagesId.ServiceDataFileName);
                     EvleviaLogger.Instance.Info("trying to delete " + serviceDataFilePath);
                     if (File.Exists(serviceDataFilePath)) {
                         File.Delete(serviceDataFilePath);                        

@@ -26,6 +26,18 @@ namespace Intel.EVLEVIA.ServiceManager.Common
     }
 
     /// <summary>
+    /// The return codes the applets tell apart when a setting is refused: a missing administrator
+    /// right (the service's access denied), a service that must be configured again, and a
+    /// system that can't suspend (the service answers it with its general error code).
+    /// </summary>
+    public enum CommunicationLayerStatus
+    {
+        InsufficientPrivileges = Status.AccessDenied,
+        InsufficientPrivilegesReconfigure = Status.ServiceNotConfigured,
+        SuspendNotSupported = Status.GeneralError
+    }
+
+    /// <summary>
     /// A WMI method of the service answered with a return code other than success.
     /// </summary>
     [Serializable]

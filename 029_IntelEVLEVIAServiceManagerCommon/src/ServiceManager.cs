@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using System.Security;
+using Intel.EVLEVIA.IsvSdk.Common;
 using Intel.EVLEVIA.Utils;
 
 namespace Intel.EVLEVIA.ServiceManager.Common
@@ -135,6 +136,16 @@ namespace Intel.EVLEVIA.ServiceManager.Common
                    "remediationQuestion", remediationQuestion, "remediationAnswer", SecurityUtils.ToCharArray(remediationAnswer));
         }
 
+        /// <summary>
+        /// Configures the service: its password and the remediation question and answer.
+        /// </summary>
+        public void EnrollService(SecureString servicePassword, string remediationQuestion, SecureString remediationAnswer)
+        {
+            Invoke("EnrollServiceFull", "servicePassword", SecurityUtils.ToCharArray(servicePassword),
+                   "remediationQuestion", remediationQuestion, "remediationAnswer", SecurityUtils.ToCharArray(remediationAnswer),
+                   "forceFwConfiguration", false);
+        }
+
         public void SwitchServiceCulture(string languageTag)
         {
             Invoke("SwitchServiceCulture", "languageTag", languageTag);
@@ -161,6 +172,23 @@ namespace Intel.EVLEVIA.ServiceManager.Common
         public void ZeroLastUpdateDate()
         {
             Invoke("ZeroLastUpdateDate");
+        }
+
+        /// <summary>
+        /// Registers a third-party application with the service (its registration request);
+        /// the service's answer is the status, and registrationInfo what it returns.
+        /// </summary>
+        public IsvStatus RegisterIsvApplication(SecureString servicePassword, string applicationRequest, out string registrationInfo)
+        {
+            using (var managementClass = new ManagementClass(ClassPath))
+            {
+                var inParameters = managementClass.GetMethodParameters("RegisterIsvApplication");
+                inParameters["servicePassword"] = SecurityUtils.ToCharArray(servicePassword);
+                inParameters["applicationRequest"] = applicationRequest;
+                var outParameters = managementClass.InvokeMethod("RegisterIsvApplication", inParameters, null);
+                registrationInfo = (string)outParameters["registrationInfo"];
+                return (IsvStatus)Convert.ToInt32(outParameters["ReturnValue"]);
+            }
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ namespace Intel.EVLEVIA.EnergySaver.UI.ViewModel
     using Intel.EVLEVIA.Common.UI.Controls;
     using Intel.EVLEVIA.Common.UI.Extentions;
     using Intel.EVLEVIA.Common.UI.ViewModels;
+    using Intel.EVLEVIA.ServiceManager.Common;
     using Utils;
 
     /// <summary>

@@ -537,6 +537,86 @@ namespace Intel.EVLEVIA.Common.UI.Properties
         }
 
         /// <summary>
+        /// Run now
+        /// </summary>
+        public static string HealthCenter_RunNow
+        {
+            get { return ResourceManager.GetString("HealthCenter_RunNow", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Allow
+        /// </summary>
+        public static string UsbBlocker_AllowDevices
+        {
+            get { return ResourceManager.GetString("UsbBlocker_AllowDevices", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Refresh
+        /// </summary>
+        public static string UsbBlocker_Refresh
+        {
+            get { return ResourceManager.GetString("UsbBlocker_Refresh", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Remove
+        /// </summary>
+        public static string UsbBlocker_Remove
+        {
+            get { return ResourceManager.GetString("UsbBlocker_Remove", resourceCulture); }
+        }
+
+        /// <summary>
+        /// No device is allowed as an exception.
+        /// </summary>
+        public static string UsbBlocker_NoExceptions
+        {
+            get { return ResourceManager.GetString("UsbBlocker_NoExceptions", resourceCulture); }
+        }
+
+        /// <summary>
+        /// USB flash drives, external disks and card readers.
+        /// </summary>
+        public static string UsbBlocker_StorageDescription
+        {
+            get { return ResourceManager.GetString("UsbBlocker_StorageDescription", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Audio devices
+        /// </summary>
+        public static string UsbBlocker_AudioDevices
+        {
+            get { return ResourceManager.GetString("UsbBlocker_AudioDevices", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Headsets, speakers and microphones.
+        /// </summary>
+        public static string UsbBlocker_AudioDescription
+        {
+            get { return ResourceManager.GetString("UsbBlocker_AudioDescription", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Video devices
+        /// </summary>
+        public static string UsbBlocker_VideoDevices
+        {
+            get { return ResourceManager.GetString("UsbBlocker_VideoDevices", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Webcams and video capture devices.
+        /// </summary>
+        public static string UsbBlocker_VideoDescription
+        {
+            get { return ResourceManager.GetString("UsbBlocker_VideoDescription", resourceCulture); }
+        }
+
+        /// <summary>
         /// Import settings saved from another {0} PC, or export the settings o...
         /// </summary>
         public static string ImportExportSettingsViewModel_importSettingsDescription_

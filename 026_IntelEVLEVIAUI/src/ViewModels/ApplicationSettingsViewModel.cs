@@ -382,7 +382,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                 // cleared, and both null and unconfigured leave things as they are.
                 if (!isConfigured)
                 {
-                    ShieldImgSource = WindowsUtils.CreateSystemIcon(WindowsUtils.SHSTOCKICONID.SIID_SHIELD, WindowsUtils.SHGSI.SHGSI_SMALLICON | WindowsUtils.SHGSI.SHGSI_ICON);
+                    ShieldImgSource = ShellIcons.CreateSystemIcon(WindowsUtils.SHSTOCKICONID.SIID_SHIELD, WindowsUtils.SHGSI.SHGSI_SMALLICON | WindowsUtils.SHGSI.SHGSI_ICON);
                     ShieldVisible = true;
                 }
             }

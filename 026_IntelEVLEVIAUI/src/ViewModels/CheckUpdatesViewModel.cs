@@ -37,8 +37,8 @@ namespace Intel.EVLEVIA.UI.ViewModels
         public CheckUpdatesViewModel()
         {
             UseCustomLogo = GlobalApplicationInfo.LeftLogoExists;
-            CustomLogo1 = GlobalApplicationInfo.CustomLogoLeft;
-            CustomLogo2 = GlobalApplicationInfo.CustomLogoRight;
+            CustomLogo1 = GlobalApplicationInfo.CustomLogoLeft as BitmapImage;
+            CustomLogo2 = GlobalApplicationInfo.CustomLogoRight as BitmapImage;
             UseCustomProductName = StringUtils.ToLowerReplaceCopyrights(ProductName) != StringUtils.ToLowerReplaceCopyrights(LocalizedMessages.GetMessage(MessagesId.ProductName)); 
             _successIcon = new BitmapImage(new Uri(@"/RalreVan;component/Views/Images/successful_small.png", UriKind.Relative));
             // Each new instance reloads the stored never-remind setting into the shared static

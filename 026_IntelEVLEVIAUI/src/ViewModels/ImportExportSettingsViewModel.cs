@@ -1,5 +1,4 @@
 using System.Windows;
-using Intel.EVLEVIA.Common.Api;
 using Intel.EVLEVIA.Common.Configuration;
 using Intel.EVLEVIA.Common.UI;
 using Intel.EVLEVIA.Common.UI.Controls;

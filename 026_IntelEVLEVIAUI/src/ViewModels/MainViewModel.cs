@@ -93,8 +93,8 @@ namespace Intel.EVLEVIA.UI.ViewModels
                         : LocalizedMessages.GetMessage(MessagesId.LicenseText);
 
             UseCustomLogo = GlobalApplicationInfo.LeftLogoExists;
-            CustomLogo1 = GlobalApplicationInfo.CustomLogoLeft;
-            CustomLogo2 = GlobalApplicationInfo.CustomLogoRight;
+            CustomLogo1 = GlobalApplicationInfo.CustomLogoLeft as BitmapImage;
+            CustomLogo2 = GlobalApplicationInfo.CustomLogoRight as BitmapImage;
 
             // Both names are normalized with ToLowerReplaceCopyrights before comparing, so the
             // result does not depend on how they are written.

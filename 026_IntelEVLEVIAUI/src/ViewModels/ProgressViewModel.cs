@@ -9,7 +9,6 @@ using Intel.EVLEVIA.Common.Configuration;
 using Intel.EVLEVIA.Common.UI;
 using Intel.EVLEVIA.Common.UI.Controls;
 using Intel.EVLEVIA.ServiceManager.Common;
-using Intel.EVLEVIA.UI.Utils;
 using Intel.EVLEVIA.UI.Views;
 using Intel.EVLEVIA.Utils;
 using Application = System.Windows.Application;
@@ -80,8 +79,8 @@ namespace Intel.EVLEVIA.UI.ViewModels
             // Each construction replaces the static callback, utilities and download thread, and
             // starts a fresh download.
             UseCustomLogo = GlobalApplicationInfo.LeftLogoExists;
-            CustomLogo1 = GlobalApplicationInfo.CustomLogoLeft;
-            CustomLogo2 = GlobalApplicationInfo.CustomLogoRight;
+            CustomLogo1 = GlobalApplicationInfo.CustomLogoLeft as BitmapImage;
+            CustomLogo2 = GlobalApplicationInfo.CustomLogoRight as BitmapImage;
             UseCustomProductName = StringUtils.ToLowerReplaceCopyrights(ProductName) != StringUtils.ToLowerReplaceCopyrights(LocalizedMessages.GetMessage(MessagesId.ProductName));
 
             _successIcon = new BitmapImage(new Uri("/RalreVan;component/Views/Images/successful_small.png", UriKind.Relative));

@@ -7,7 +7,6 @@ using Intel.EVLEVIA.Common.UI.Controls;
 using Intel.EVLEVIA.Common.UI.ViewModels;
 using Intel.EVLEVIA.UI.Views;
 using Intel.EVLEVIA.Utils;
-using Intel.EVLEVIA.Utils.Collections;
 
 namespace Intel.EVLEVIA.UI.ViewModels
 { 

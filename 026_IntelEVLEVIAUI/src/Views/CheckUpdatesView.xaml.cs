@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Intel.EVLEVIA.UI.Models;
 using Intel.EVLEVIA.UI.ViewModels;
 using System.Windows;
 using System.Windows.Interop;

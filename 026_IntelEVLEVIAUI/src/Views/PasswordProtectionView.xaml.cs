@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Intel.EVLEVIA.Common.UI.CustomControls;
 using Intel.EVLEVIA.UI.ViewModels;
 using Intel.EVLEVIA.Utils;
-using Intel.EVLEVIA.Utils.Security;
 
 namespace Intel.EVLEVIA.UI.Views
 {

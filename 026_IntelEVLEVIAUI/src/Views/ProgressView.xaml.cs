@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Intel.EVLEVIA.UI.Models;
 using Intel.EVLEVIA.UI.ViewModels;
 
 namespace Intel.EVLEVIA.UI.Views

@@ -37,6 +37,11 @@ namespace Intel.EVLEVIA.Common.Configuration
         public static readonly Guid EvleviaUiGuid = new Guid("5d0d37c4-43b6-4c5b-9d36-6f0e8f1a2c11");
 
         /// <summary>
+        /// The energy saver's id: the service's EnergySaverImpl.ApplicationId.
+        /// </summary>
+        public static readonly Guid EnergySaverGuid = new Guid("2ad19030-c6ee-432c-8769-087be0d016c8");
+
+        /// <summary>
         /// The product name in the current culture; ResetData reads it anew after a culture change.
         /// </summary>
         public static string ProductName
@@ -56,6 +61,37 @@ namespace Intel.EVLEVIA.Common.Configuration
         {
             get { return LocalizedMessages.GetUnlocalizedMessage(MessagesId.ProductName); }
         }
+
+        /// <summary>
+        /// The wireless display applet's id.
+        /// </summary>
+        public static readonly Guid WirelessDisplayGuid = new Guid("0b7d4c5e-2f3a-4e61-9a8c-5d1e7f20b934");
+
+        /// <summary>
+        /// Whether the last update check of this process found an update.
+        /// </summary>
+        public static bool UpdateAvailable { get; set; }
+
+        /// <summary>
+        /// Set by a front end when its start failed beyond repair; it then composes nothing more.
+        /// </summary>
+        public static bool UnRecoverableErrorFound { get; set; }
+
+        /// <summary>
+        /// The OEM branding a front end reads from its settings (UiSettingsData): the logos are
+        /// the UI's image objects (BitmapImage), typed object so that this assembly holds no UI
+        /// types; the desktop icon is the icon file's path.
+        /// </summary>
+        public static object CustomLogoLeft { get; set; }
+
+        public static object CustomLogoRight { get; set; }
+
+        public static bool LeftLogoExists
+        {
+            get { return CustomLogoLeft != null; }
+        }
+
+        public static string DesktopIconOriginalString { get; set; }
 
         public static void ResetData()
         {

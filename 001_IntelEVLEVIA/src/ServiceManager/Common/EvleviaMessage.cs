@@ -76,6 +76,14 @@ namespace Intel.EVLEVIA.ServiceManager.Common
             if (ReferenceEquals(this, other)) return true;
             return other.ApplicationId.Equals(ApplicationId) && other.EventId == EventId && Equals(other.EventSubId, EventSubId);
         }
+
+        /// <summary>
+        /// Follows Equals, so that hashed collections (Distinct) find equal messages.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return ApplicationId.GetHashCode() ^ EventId ^ (EventSubId == null ? 0 : EventSubId.GetHashCode());
+        }
     }
 
     /// <summary>

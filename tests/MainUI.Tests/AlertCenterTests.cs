@@ -1,0 +1,52 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using Intel.EVLEVIA.ServiceManager.Common;
+using Intel.EVLEVIA.UI.ViewModels;
+using Xunit;
+
+namespace Intel.EVLEVIA.UI.Tests
+{
+    /// <summary>
+    /// What the action center lists from the alerts: the past week's alerts that need a repair,
+    /// newest first, one row per message.
+    /// </summary>
+    public class AlertCenterTests
+    {
+        private static readonly Guid HealthCenter = new Guid("c24357f1-6923-4202-944b-a76055e9365b");
+
+        [Fact]
+        public void ActionCenterListsEachRepairableMessageOnceNewestFirst()
+        {
+            var olderCopy = Alert(1, TimeSpan.FromHours(5), true);
+            var newest = Alert(1, TimeSpan.FromHours(1), true);
+            var other = Alert(2, TimeSpan.FromHours(3), true);
+            var noRepair = Alert(3, TimeSpan.FromHours(2), false);
+            var lastMonth = Alert(4, TimeSpan.FromDays(20), true);
+            var details = new AlertCenterDetailsViewModel
+            {
+                AllAlerts = new Collection<AlertTaskViewModel> { olderCopy, noRepair, newest, lastMonth, other },
+                Alerts = new ObservableCollection<AlertTaskViewModel>()
+            };
+
+            details.ApplyFilter(AlertCenterDetailsViewModel.AllAppsString);
+
+            Assert.Equal(new[] { newest, other }, details.Alerts.ToArray());
+        }
+
+        private static AlertTaskViewModel Alert(int eventId, TimeSpan age, bool needRepair)
+        {
+            return new AlertTaskViewModel(new EvleviaMessage
+            {
+                ApplicationId = HealthCenter,
+                ApplicationName = "PC Health Center",
+                EventId = eventId,
+                Message = "message " + eventId,
+                Timestamp = DateTime.Now - age,
+                EventSeverityLevel = SeverityLevel.Erroneous,
+                NeedRepair = needRepair,
+                RepairAction = "Run again"
+            });
+        }
+    }
+}
