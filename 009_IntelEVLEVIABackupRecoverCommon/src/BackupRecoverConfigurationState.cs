@@ -15,6 +15,12 @@ namespace Intel.EVLEVIA.BackupRecover.Common
         /// <summary>
         /// Values follow declaration order; reordering changes their integer values.
         /// </summary>
-        FileHistory
+        ConfiguredFileHistory,
+        // Other names of the states above, as the backup applet (010) reads them from the int
+        // that crosses WMI.
+        FileHistory = ConfiguredFileHistory,
+        Not_Configured = NotConfigured,
+        AlwaysInOfficeScenario = ConfiguredInTheOffice,
+        OutsideOfficeScenario = ConfiguredOutsideTheOffice
     }
 }

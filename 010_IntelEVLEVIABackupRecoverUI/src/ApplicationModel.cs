@@ -1,7 +1,6 @@
 using System.ComponentModel.Composition;
 using Intel.EVLEVIA.BackupRecover.Common;
 using Intel.EVLEVIA.Common;
-using Intel.EVLEVIA.Common.ConfigurationStore;
 using Intel.EVLEVIA.Common.Contracts;
 using Intel.EVLEVIA.Common.UI;
 using Intel.EVLEVIA.Common.UI.Properties;

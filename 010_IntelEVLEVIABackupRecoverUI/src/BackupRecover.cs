@@ -7,12 +7,13 @@ using Intel.EVLEVIA.BackupRecover.Common;
 using Intel.EVLEVIA.Common;
 using Intel.EVLEVIA.Common.Configuration;
 using Intel.EVLEVIA.Common.Contracts;
+using Intel.EVLEVIA.Common.UI.Contracts;
 using Intel.EVLEVIA.Common.UI.Properties;
 using Intel.EVLEVIA.BackupRecover.Common.WMI;
 using Intel.EVLEVIA.BackupRecover.UI.ViewModel;
 using Intel.EVLEVIA.Utils;
 using Intel.EVLEVIA.ServiceManager.Common;
-using Intel.EVLEVIA.ServiceManager.PCHealthCenter;
+using static Intel.EVLEVIA.ServiceManager.PCHealthCenter;
 using System.Management;
 using System.Text;
 using TaskFrequency = Intel.EVLEVIA.PCHealthCenter.Common.TaskFrequency;
@@ -188,6 +189,32 @@ namespace Intel.EVLEVIA.BackupRecover.UI
         public IApplicationModel Application
         {
             get { return _application; }
+        }
+
+        /// <summary>
+        /// The main UI's settings dialog (exported by the main UI).
+        /// </summary>
+        [Import]
+        public IApplicationSettings ApplicationSettings { get; set; }
+
+        /// <summary>
+        /// Creates the backup partition through the service (EVLEVIA_BackupRecover.CreatePartition
+        /// with the service password); true when the service returns 0.
+        /// </summary>
+        public bool CreatePartition(string password)
+        {
+            Func<bool> func = () => WmiBackupRecover.CreatePartition(password.ToCharArray()) == 0;
+
+            return EvleviaServiceController.ServiceRestarter(func);
+        }
+
+        /// <summary>
+        /// Opens Windows Backup's setup (sdclt.exe /configure, elevated) and waits until it closes;
+        /// a failure to start it is logged.
+        /// </summary>
+        public static void LaunchWindowsBackup()
+        {
+            new BackupRestoreBehavior().LaunchBackup(null);
         }
 
         public static bool ConfigureState()

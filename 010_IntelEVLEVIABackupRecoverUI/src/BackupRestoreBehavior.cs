@@ -8,7 +8,7 @@ using Intel.EVLEVIA.BackupRecover.UI.ViewModel;
 using Intel.EVLEVIA.Common;
 using Intel.EVLEVIA.Common.UI.Properties;
 using Intel.EVLEVIA.PCHealthCenter.Common;
-using Intel.EVLEVIA.ServiceManager.PCHealthCenter;
+using static Intel.EVLEVIA.ServiceManager.PCHealthCenter;
 using Intel.EVLEVIA.Utils;
 using WmiBackupRecover = Intel.EVLEVIA.BackupRecover.Common.WMI.BackupRecover;
 

@@ -108,6 +108,11 @@ namespace Intel.EVLEVIA.BackupRecover.Service
         /// Starts the file history.
         /// </summary>
         void StartFileHistory();
+
+        /// <summary>
+        /// Creates the backup partition.
+        /// </summary>
+        void CreatePartition();
     }
 
 }

@@ -182,6 +182,12 @@ namespace Intel.EVLEVIA.BackupRecover.Service
             _backupRecoverState.BackupRecoverStateChange(BackupRecoverConfigurationState.ConfiguredFileHistory);
         }
 
+        public void CreatePartition()
+        {
+            _context.Data.BackupPartition = new PartitionManager().CreatePartition(BackupPartitionInfo.Size, BackupPartitionInfo.NewPartitionLabelName);
+            _backupRecoverState.BackupRecoverStateChange(BackupRecoverConfigurationState.HasPartition);
+        }
+
         public void BackupRecoverStop()
         {
             _context.Logger.Verbose("BackupRecoverService Stopping");

@@ -53,7 +53,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
             Context.WindowsBackupRestoreTask.StartWatchingForUpdates();
 
             // The File History log is watched only on Windows 8.1 and later.
-            if (WindowsVersion.Version >= WindowsVersionNumber.Windows81)
+            if (WindowsVersion.Version >= Utils.Version.Windows81)
             {
                 StartWatchingForFileHistoryUpdates();
             }
@@ -125,7 +125,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
             {
                 // The current user hasn't selected the task. Update the task to be off and notify the user if he enters Health Center.
                 var td = GetHealthCenterTask().TaskData;
-                td.TaskFrequency = TaskFrequency.Off;
+                td.TaskFrequency = TaskFrequency.Disable;
                 Context.HealthCenter.ScheduelTask(td);
             }
 

@@ -228,7 +228,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
         {
             // On Windows 8.1 and later, fhsvc is added in memory only, without being saved, until
             // CheckAndSetFileHistory sees it running and persists it.
-            if (!this._softwareMonitorData.FileHistoryConfigured && WindowsVersion.Version > Utils.Version.Windows8)
+            if (!this._softwareMonitorData.FileHistoryConfigured && WindowsVersion.Version >= Utils.Version.Windows81)
             {
                 if (this._softwaresToMonitor.Find(sw => sw.ExecutableName == "fhsvc") == null)
                 {

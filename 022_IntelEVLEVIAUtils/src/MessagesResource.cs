@@ -466,12 +466,17 @@ namespace Intel.EVLEVIA.Utils
     {
         /// <summary>
         /// The values are explicit, so comparisons such as "at least Windows7" follow the numeric
-        /// order 0 &lt; 1 &lt; 2. EarlierVersion is also the default value of an unassigned field
+        /// order 0 &lt; 1 &lt; 2 &lt; 3. EarlierVersion is also the default value of an unassigned field
         /// of this type.
         /// </summary>
         EarlierVersion = 0,
+        /// <summary>
+        /// The earliest Windows the product runs on, before Windows 7.
+        /// </summary>
+        Vista = EarlierVersion,
         Windows7 = 1,
         Windows8 = 2,
+        Windows81 = 3,
     };
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace Intel.EVLEVIA.Utils
     public static class WindowsVersion
     {
         /// <summary>
-        /// Windows 6.1 is Windows7, 6.2 Windows8, anything older EarlierVersion. A newer Windows,
+        /// Windows 6.1 is Windows7, 6.2 Windows8, 6.3 Windows81, anything older EarlierVersion. A newer Windows,
         /// and any other operating system, gives the newest value the enum holds.
         /// </summary>
         public static Version Version

@@ -15,7 +15,6 @@ using Intel.EVLEVIA.Common.UI.Properties;
 using Intel.EVLEVIA.PCHealthCenter.Common;
 using Intel.EVLEVIA.ServiceManager;
 using Intel.EVLEVIA.ServiceManager.Common;
-using Intel.EVLEVIA.UI.ViewModels;
 using Intel.EVLEVIA.Utils;
 using Microsoft.Win32;
 using Intel.EVLEVIA.BackupRecover.UI.View;
@@ -238,7 +237,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
             if (e.Cancelled || e.Error != null || !(bool)e.Result)
             {
                 MessageBoxView.Error(Resources.BackupRecover_OutsideOfficeScenarioViewModel_CreatePartitionFailed);
-                if (e.Error != null) SingletonEvleviaLogger.Instance.Error(e.Error.ToString());
+                if (e.Error != null) EvleviaLogger.Instance.Error(e.Error.ToString());
 
                 // The creating step goes back on the stack so that, after the user picks a drive
                 // again, the next step is another creation attempt.
@@ -382,7 +381,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
             // If no stored password is available, the user is sent to set one. Only if both checks
             // fail does the wizard return to drive selection.
             if(loginService.GetPassword(out password) || 
-                ApplicationSettingsViewModel.CheckConfiguredAndDirectToSetPasswordDialog())            
+                Service.ApplicationSettings.CheckConfiguredAndDirectToSetPasswordDialog())            
             {
                 _createPartitionbackgroundWorker.RunWorkerAsync(password);
             }

@@ -5,17 +5,20 @@ using System.Windows.Input;
 namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
 {
     /// <summary>
-    /// Both commands take the owning Window as their parameter, and both currently do nothing when
-    /// run.
+    /// Both commands take the owning Window as their parameter. Restore files opens File History's
+    /// restore; the Windows restore command does nothing when run.
     /// </summary>
     class RestoreFilesDetailsViewModel : ViewModelBase
     {
+        public IBackupRecover Service { get; set; }
+
         public ICommand RestoreFilesCommand
         {
             get
             {
                 return new RelayCommand<System.Windows.Window>(p =>
-                {                    
+                {
+                    Service.BrowseRetoredFiles();
                 });
             }
         }

@@ -10,7 +10,6 @@ using Intel.EVLEVIA.Common.UI.ViewModels;
 using Intel.EVLEVIA.Utils;
 using Intel.EVLEVIA.Common.UI.Properties;
 using Intel.EVLEVIA.PCHealthCenter.Common;
-using Intel.EVLEVIA.UI.ViewModels;
 
 namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
 {
@@ -37,11 +36,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
             ShowAlertSettings = true;
             // Alert settings are shown by default. ShowAlertNotConfigured is the inverse flag,
             // kept in step through the paired setters.
-            AlertsViewModel = new AlertsViewModel(BackupRecoverImpl.ApplicationId)
-                                  {
-                                      GenerateNewApplicationSettingsView =
-                                          ApplicationSettingsViewModel.GenerateNewApplicationSettingsView()
-                                  };
+            AlertsViewModel = new AlertsViewModel(BackupRecoverImpl.ApplicationId);
         }
 
         public AlertsViewModel AlertsViewModel { get; set; }

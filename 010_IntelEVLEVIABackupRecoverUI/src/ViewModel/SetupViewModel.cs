@@ -6,7 +6,6 @@ using Intel.EVLEVIA.Common.UI.Extentions;
 using Intel.EVLEVIA.Common.UI.Properties;
 using Intel.EVLEVIA.Common.UI.ViewModels;
 using Intel.EVLEVIA.Utils;
-using IntelSmallBusinessAdvantage;
 
 namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
 {
@@ -112,15 +111,16 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
             switch (e.Value)
             {
                 case "LaunchWindowsBackup":
-                    // A failure to start Windows Backup is logged and swallowed so the setup
-                    // screen stays open.
+                    // A failure to start Windows Backup or to keep the in-office scenario is logged
+                    // and swallowed so the setup screen stays open.
                     try
                     {
                         BackupRecover.LaunchWindowsBackup();
+                        BackupRecover.ConfigureState();
                     }
                     catch (Exception ex)
                     {
-                        SingletonEvleviaLogger.Instance.Error(ex);
+                        EvleviaLogger.Instance.Error(ex);
                     }
                     break;
                 case "OutOfOfficeScenarioStep":

@@ -185,6 +185,13 @@ namespace Intel.EVLEVIA.BackupRecover.Service.WMI
         /// </summary>
         /// <returns></returns>
         [ManagementTask]
+        public static int CreatePartition(char[] servicePassword)
+        {
+            return SafeRunWmiTask(() => Imports.BackupRecover.CreatePartition(),
+                                  SecurityUtils.ConvertToSecureString(ref servicePassword), true);
+        }
+
+        [ManagementTask]
         public static int StartFileHistory(char[] servicePassword)
         {
             // The char array is passed by ref into the secure-string conversion, and true makes

@@ -92,6 +92,7 @@ namespace Intel.EVLEVIA.Common.Configuration
             GlobalApplicationInfo.CustomLogoLeft = ToImage(data.CustomLogoLeftFile);
             GlobalApplicationInfo.CustomLogoRight = ToImage(data.CustomLogoRightFile);
             GlobalApplicationInfo.DesktopIconOriginalString = string.IsNullOrEmpty(data.DesktopIconFile) ? null : data.DesktopIconFile;
+            GlobalApplicationInfo.BackgroundColor = data.BackgroundColor;
         }
 
         private static BitmapImage ToImage(string file)

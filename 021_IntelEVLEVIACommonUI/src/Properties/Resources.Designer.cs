@@ -1471,5 +1471,197 @@ namespace Intel.EVLEVIA.Common.UI.Properties
         {
             get { return ResourceManager.GetString("YES", resourceCulture); }
         }
+
+        /// <summary>
+        /// Back up now
+        /// </summary>
+        public static string BackupRecover_BackUpNow
+        {
+            get { return ResourceManager.GetString("BackupRecover_BackUpNow", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Restore files
+        /// </summary>
+        public static string BackupRecover_RestoreFiles
+        {
+            get { return ResourceManager.GetString("BackupRecover_RestoreFiles", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Open File History to browse the saved versions of your files and restore the ones you need.
+        /// </summary>
+        public static string BackupRecover_RestoreFilesDescription
+        {
+            get { return ResourceManager.GetString("BackupRecover_RestoreFilesDescription", resourceCulture); }
+        }
+
+        /// <summary>
+        /// PC always in the office
+        /// </summary>
+        public static string BackupRecover_AlwaysInOffice
+        {
+            get { return ResourceManager.GetString("BackupRecover_AlwaysInOffice", resourceCulture); }
+        }
+
+        /// <summary>
+        /// The PC is backed up by Windows Backup on a schedule.
+        /// </summary>
+        public static string BackupRecover_AlwaysInOfficeDescription
+        {
+            get { return ResourceManager.GetString("BackupRecover_AlwaysInOfficeDescription", resourceCulture); }
+        }
+
+        /// <summary>
+        /// The PC keeps a backup on a partition of its own disk and a second one on an external drive.
+        /// </summary>
+        public static string BackupRecover_OutsideOfficeDescription
+        {
+            get { return ResourceManager.GetString("BackupRecover_OutsideOfficeDescription", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Which scenario fits?
+        /// </summary>
+        public static string BackupRecover_ScenarioHelp
+        {
+            get { return ResourceManager.GetString("BackupRecover_ScenarioHelp", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Choose "PC always in the office" for a desktop that stays connected to the office: Windows Backup saves it on a schedule. Choose "PC used outside the office" for a PC that travels: a backup partition is created on its disk so that backups run anywhere, and an external drive keeps a second copy.
+        /// </summary>
+        public static string BackupRecover_ScenarioHelpText
+        {
+            get { return ResourceManager.GetString("BackupRecover_ScenarioHelpText", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Change backup schedule
+        /// </summary>
+        public static string BackupRecover_ChangeBackupSchedule
+        {
+            get { return ResourceManager.GetString("BackupRecover_ChangeBackupSchedule", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Change external backup schedule
+        /// </summary>
+        public static string BackupRecover_ChangeExternalBackupSchedule
+        {
+            get { return ResourceManager.GetString("BackupRecover_ChangeExternalBackupSchedule", resourceCulture); }
+        }
+
+        /// <summary>
+        /// A backup partition {0} of {1} GB ({2}% of the disk space) will be created.
+        /// </summary>
+        public static string BackupRecover_PartitionDrive
+        {
+            get { return ResourceManager.GetString("BackupRecover_PartitionDrive", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Creating the backup partition. This can take several minutes.
+        /// </summary>
+        public static string BackupRecover_CreatingVolume
+        {
+            get { return ResourceManager.GetString("BackupRecover_CreatingVolume", resourceCulture); }
+        }
+
+        /// <summary>
+        /// The backup partition {0} is ready. Launch Windows Backup and choose it as the backup destination.
+        /// </summary>
+        public static string BackupRecover_StorageVolumeComplete
+        {
+            get { return ResourceManager.GetString("BackupRecover_StorageVolumeComplete", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Windows Backup is set up. Next, choose a drive for the external backup.
+        /// </summary>
+        public static string BackupRecover_WindowsBackupComplete
+        {
+            get { return ResourceManager.GetString("BackupRecover_WindowsBackupComplete", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Choose a drive for the external backup:
+        /// </summary>
+        public static string BackupRecover_ExternalBackup
+        {
+            get { return ResourceManager.GetString("BackupRecover_ExternalBackup", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Browse network
+        /// </summary>
+        public static string BackupRecover_BrowseNetwork
+        {
+            get { return ResourceManager.GetString("BackupRecover_BrowseNetwork", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Refresh
+        /// </summary>
+        public static string BackupRecover_Refresh
+        {
+            get { return ResourceManager.GetString("BackupRecover_Refresh", resourceCulture); }
+        }
+
+        /// <summary>
+        /// {0:N0} of {1:N0} bytes free
+        /// </summary>
+        public static string BackupRecover_FreeSpace
+        {
+            get { return ResourceManager.GetString("BackupRecover_FreeSpace", resourceCulture); }
+        }
+
+        /// <summary>
+        /// The backup is set up.
+        /// </summary>
+        public static string BackupRecover_SetupComplete
+        {
+            get { return ResourceManager.GetString("BackupRecover_SetupComplete", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Storage volume
+        /// </summary>
+        public static string BackupRecover_StepStorageVolume
+        {
+            get { return ResourceManager.GetString("BackupRecover_StepStorageVolume", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Local backup
+        /// </summary>
+        public static string BackupRecover_StepLocalBackup
+        {
+            get { return ResourceManager.GetString("BackupRecover_StepLocalBackup", resourceCulture); }
+        }
+
+        /// <summary>
+        /// External backup
+        /// </summary>
+        public static string BackupRecover_StepExternalBackup
+        {
+            get { return ResourceManager.GetString("BackupRecover_StepExternalBackup", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Send e-mail alerts for backup events
+        /// </summary>
+        public static string BackupRecover_SendAlerts
+        {
+            get { return ResourceManager.GetString("BackupRecover_SendAlerts", resourceCulture); }
+        }
+
+        /// <summary>
+        /// Recipients (separate addresses with ;)
+        /// </summary>
+        public static string BackupRecover_Recipients
+        {
+            get { return ResourceManager.GetString("BackupRecover_Recipients", resourceCulture); }
+        }
     }
 }

@@ -42,6 +42,11 @@ namespace Intel.EVLEVIA.Common.Configuration
         public static readonly Guid EnergySaverGuid = new Guid("2ad19030-c6ee-432c-8769-087be0d016c8");
 
         /// <summary>
+        /// The backup and recover applet's id: the service's BackupRecoverImpl.ApplicationId.
+        /// </summary>
+        public static readonly Guid BackupRecoverGuid = new Guid("3a42fd7a-7e4a-4b60-ad1e-51c51f269b0d");
+
+        /// <summary>
         /// The product name in the current culture; ResetData reads it anew after a culture change.
         /// </summary>
         public static string ProductName
@@ -92,6 +97,11 @@ namespace Intel.EVLEVIA.Common.Configuration
         }
 
         public static string DesktopIconOriginalString { get; set; }
+
+        /// <summary>
+        /// The background the OEM chose for the front ends (UiSettingsData).
+        /// </summary>
+        public static BackgroundColorTheme BackgroundColor { get; set; }
 
         public static void ResetData()
         {
