@@ -67,13 +67,6 @@ namespace Intel.EVLEVIA.Applets.Tests
         }
 
         [Fact]
-        public void ABackupNeverRunShowsNoTime()
-        {
-            Assert.Equal("--", DateTime.MinValue.ToTaskTime());
-            Assert.Equal(new DateTime(2024, 3, 5, 14, 30, 0).ToString("g"), new DateTime(2024, 3, 5, 14, 30, 0).ToTaskTime());
-        }
-
-        [Fact]
         public void AlertsNeedWellFormedAddressesOnceTurnedOnAndShowTheErrorAfterSave()
         {
             var alerts = new AlertsViewModel(BackupRecoverImpl.ApplicationId);

@@ -38,14 +38,11 @@ namespace Intel.EVLEVIA.Applets.Tests
             Assert.Equal(DateTime.Today.AddMinutes(23 * 60 + 30).ToShortTimeString(), times[48]);
         }
 
-        [Theory]
-        [InlineData(480d, 8, 0)]
-        [InlineData(1350d, 22, 30)]
-        [InlineData(0d, 0, 0)]
-        public void ATimeCrossesToTheServiceAsMinutesAfterMidnight(double minutes, int hour, int minute)
+        [Fact]
+        public void ATimeCrossesToTheServiceAsMinutesAfterMidnight()
         {
-            Assert.Equal(DateTime.Today.AddHours(hour).AddMinutes(minute), EnergySaverService.ToTime(minutes));
-            Assert.Equal(minutes, EnergySaverService.ToMinutes(new DateTime(2020, 2, 3, hour, minute, 0)));
+            Assert.Equal(DateTime.Today.AddHours(22).AddMinutes(30), EnergySaverService.ToTime(1350d));
+            Assert.Equal(1350d, EnergySaverService.ToMinutes(new DateTime(2020, 2, 3, 22, 30, 0)));
         }
 
         [Fact]

@@ -10,22 +10,15 @@ namespace Intel.EVLEVIA.Applets.Tests
     /// </summary>
     public class HealthCenterTests
     {
-        [Theory]
-        [InlineData(TaskStatus.None)]
-        [InlineData(TaskStatus.Configured)]
-        [InlineData(TaskStatus.Disabled)]
-        [InlineData(TaskStatus.NotConfigured)]
-        [InlineData(TaskStatus.Misconfigured)]
-        [InlineData(TaskStatus.PcCorrupted)]
-        [InlineData(TaskStatus.Running)]
-        [InlineData(TaskStatus.Failed)]
-        [InlineData(TaskStatus.Incomplete)]
-        [InlineData(TaskStatus.Successful)]
-        [InlineData(TaskStatus.Not_Scheduled)]
-        [InlineData(TaskStatus.Ignored)]
-        public void EachStateTheServiceReportsHasAText(TaskStatus status)
+        [Fact]
+        public void EachStateTheServiceReportsHasAText()
         {
-            Assert.False(string.IsNullOrEmpty(status.ToDisplayName()));
+            foreach (var status in new[] { TaskStatus.None, TaskStatus.Configured, TaskStatus.Disabled, TaskStatus.NotConfigured,
+                                           TaskStatus.Misconfigured, TaskStatus.PcCorrupted, TaskStatus.Running, TaskStatus.Failed,
+                                           TaskStatus.Incomplete, TaskStatus.Successful, TaskStatus.Not_Scheduled, TaskStatus.Ignored })
+            {
+                Assert.False(string.IsNullOrEmpty(status.ToDisplayName()));
+            }
         }
 
     }
