@@ -13,10 +13,11 @@ namespace Intel.EVLEVIA.BackupRecover.Service
 
         public override void Start()
         {
-            // The task is checked once before subscribing, so a task enabled before start is
-            // picked up without waiting for an update.
-            WindowsBackupRestoreTaskUpdate(null);
+            // The task is checked once after subscribing, so a task enabled before start is
+            // picked up without waiting for an update, and a state change it causes unsubscribes
+            // this state.
             base.Start();
+            WindowsBackupRestoreTaskUpdate(null);
         }
 
         protected override void WindowsBackupRestoreTaskUpdate(string name)
