@@ -9,8 +9,9 @@ namespace Intel.EVLEVIA.Utils
     public static class WindowsVersion
     {
         /// <summary>
-        /// Windows 6.1 is Windows7, 6.2 Windows8, 6.3 Windows81, anything older EarlierVersion. A newer Windows,
-        /// and any other operating system, gives the newest value the enum holds.
+        /// Windows 6.1 is Windows7, 6.2 Windows8, 6.3 Windows81, anything older EarlierVersion. A
+        /// newer Windows gives the newest value the enum holds. Any other operating system reads as
+        /// Windows8: it has none of File History's service and log that Windows 8.1 brings.
         /// </summary>
         public static Version Version
         {
@@ -20,7 +21,7 @@ namespace Intel.EVLEVIA.Utils
                 var os = Environment.OSVersion;
                 if (os.Platform != PlatformID.Win32NT)
                 {
-                    return newest;
+                    return Version.Windows8;
                 }
 
                 var number = os.Version.Major * 10 + os.Version.Minor;

@@ -61,15 +61,10 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Tests
                           "applicationNames", names.Select(name => name + " app").ToArray(), "types", types);
         }
 
-        /// <summary>
-        /// The monitored programs, without the File History service (fhsvc) that the monitor
-        /// itself watches on Windows 8.1 and later until File History is configured.
-        /// </summary>
         private static Dictionary<string, ManagementBaseObject> Rows()
         {
             using (var monitored = new ManagementClass(@"root\SynoLor:EVLEVIA_MonitoredSoftware"))
-                return monitored.GetInstances().Cast<ManagementBaseObject>().Where(row => (string)row["ExecutableName"] != "fhsvc")
-                    .ToDictionary(row => (string)row["ExecutableName"]);
+                return monitored.GetInstances().Cast<ManagementBaseObject>().ToDictionary(row => (string)row["ExecutableName"]);
         }
 
         private static EvleviaMessage WaitForMessage(Func<EvleviaMessage, bool> match)
