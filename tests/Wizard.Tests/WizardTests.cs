@@ -20,6 +20,11 @@ namespace Intel.EVLEVIA.UI.ConfigurationWizard.Tests
             var kept = files.Select(file => File.Exists(file) ? File.ReadAllBytes(file) : null).ToArray();
             try
             {
+                foreach (var file in files)
+                    File.Delete(file);
+                // Nothing saved: the wizard starts from the main window's own applets.
+                Assert.Contains(ApplicationsSettings.Load(), app => app.Guid == GlobalApplicationInfo.EnergySaverGuid);
+
                 var applet = new ApplicationModelBase { Guid = Guid.NewGuid(), ApplicationName = "Applet" };
                 var custom = new ApplicationModelBase
                 {

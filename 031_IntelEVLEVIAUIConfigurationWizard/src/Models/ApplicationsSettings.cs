@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Intel.EVLEVIA.Common.Configuration;
 using Intel.EVLEVIA.Common.Contracts;
+using Intel.EVLEVIA.PCHealthCenter.Common;
+using Intel.EVLEVIA.UsbBlocker.Common;
+using Intel.EVLEVIA.Utils;
 
 namespace Intel.EVLEVIA.UI.ConfigurationWizard.Models
 {
@@ -12,7 +15,9 @@ namespace Intel.EVLEVIA.UI.ConfigurationWizard.Models
     public static class ApplicationsSettings
     {
         /// <summary>
-        /// The saved applications in their saved order; those the order leaves out follow.
+        /// The saved applications in their saved order; those the order leaves out follow. With
+        /// nothing saved, the main window's own applets: once a list is saved, the main window
+        /// shows only the tiles it names.
         /// </summary>
         public static List<ApplicationModelBase> Load()
         {
@@ -23,7 +28,19 @@ namespace Intel.EVLEVIA.UI.ConfigurationWizard.Models
                 .Distinct()
                 .ToList();
             ordered.AddRange(data.AllApplications.Where(app => app != null && !ordered.Contains(app)));
+            if (ordered.Count == 0)
+            {
+                ordered.Add(Applet(GlobalApplicationInfo.EnergySaverGuid, MessagesId.EnergySaverApplicationName));
+                ordered.Add(Applet(GlobalApplicationInfo.BackupRecoverGuid, MessagesId.DataBackupAndRestoreApplicationName));
+                ordered.Add(Applet(HealthCenterImpl.ApplicationId, MessagesId.PcHealthApplicationName));
+                ordered.Add(Applet(UsbBlockerImpl.ApplicationId, MessagesId.UsbBlockingApplicationName));
+            }
             return ordered;
+        }
+
+        private static ApplicationModelBase Applet(System.Guid guid, MessagesId name)
+        {
+            return new ApplicationModelBase { Guid = guid, ApplicationName = LocalizedMessages.GetMessage(name) };
         }
 
         /// <summary>
