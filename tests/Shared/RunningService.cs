@@ -83,7 +83,8 @@ namespace Intel.EVLEVIA.Tests
                 return;
             var pid = File.ReadAllText(_lockFile).Trim();
             Process.Start("kill", pid).WaitForExit();
-            var deadline = DateTime.Now.AddSeconds(30);
+            // Under load the pieces may take long to stop; the next start needs the channel free.
+            var deadline = DateTime.Now.AddSeconds(180);
             while (Directory.Exists("/proc/" + pid) && DateTime.Now < deadline)
                 Thread.Sleep(100);
         }
