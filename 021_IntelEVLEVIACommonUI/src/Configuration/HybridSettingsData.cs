@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
 using Intel.EVLEVIA.Utils;
@@ -33,12 +31,7 @@ namespace Intel.EVLEVIA.Common.Configuration
         [XmlIgnore]
         public BitmapImage WelcomeWindowImage
         {
-            get
-            {
-                return StringUtils.IsTrimmedStringNullOrEmpty(WelcomeWindowImageFile) || !File.Exists(WelcomeWindowImageFile)
-                    ? null
-                    : new BitmapImage(new Uri(Path.GetFullPath(WelcomeWindowImageFile), UriKind.Absolute));
-            }
+            get { return UiSettingsData.ToImage(WelcomeWindowImageFile); }
         }
 
         /// <summary>

@@ -95,7 +95,10 @@ namespace Intel.EVLEVIA.Common.Configuration
             GlobalApplicationInfo.BackgroundColor = data.BackgroundColor;
         }
 
-        private static BitmapImage ToImage(string file)
+        /// <summary>
+        /// The image of an image file; null when the path is empty or the file is missing.
+        /// </summary>
+        internal static BitmapImage ToImage(string file)
         {
             if (StringUtils.IsTrimmedStringNullOrEmpty(file) || !File.Exists(file))
                 return null;
