@@ -20,7 +20,7 @@ namespace Intel.EVLEVIA.Tests
         public static readonly string Bin = Path.Combine(FindRoot(), "bin");
 
         private readonly string _lockFile = Path.Combine(Path.GetTempPath(), "evlevia-test-" + Guid.NewGuid() + ".lock");
-        private readonly string _display = ":" + new Random().Next(100, 999);
+        private readonly string _display;
         private readonly Process _xvfb;
         private readonly IDisposable _exclusive = Exclusive();
         private long _logStart;
@@ -38,7 +38,9 @@ namespace Intel.EVLEVIA.Tests
             _fakeTime = fakeTime;
             if (clearData && Directory.Exists(GlobalApplicationInfo.ApplicationDataPath))
                 Directory.Delete(GlobalApplicationInfo.ApplicationDataPath, true);
-            _xvfb = Process.Start(new ProcessStartInfo("Xvfb", _display + " -nolisten tcp") { UseShellExecute = false });
+            // Xvfb picks a free display and names it once it takes clients: the service manager's hidden window opens it at start.
+            _xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true });
+            _display = ":" + _xvfb.StandardOutput.ReadLine();
             try
             {
                 Start();
@@ -114,7 +116,9 @@ namespace Intel.EVLEVIA.Tests
         public void Dispose()
         {
             Stop();
-            _xvfb.Kill();
+            // Stopped, not killed, so that it removes its display's lock file.
+            Process.Start("kill", _xvfb.Id.ToString()).WaitForExit();
+            _xvfb.WaitForExit(10000);
             _exclusive.Dispose();
         }
 
