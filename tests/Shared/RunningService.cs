@@ -38,8 +38,9 @@ namespace Intel.EVLEVIA.Tests
             _fakeTime = fakeTime;
             if (clearData && Directory.Exists(GlobalApplicationInfo.ApplicationDataPath))
                 Directory.Delete(GlobalApplicationInfo.ApplicationDataPath, true);
-            // Xvfb picks a free display and names it once it takes clients: the service manager's hidden window opens it at start.
-            _xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true });
+            // Xvfb picks a free display and names it once it takes clients; it stays up when its last client leaves (no reset),
+            // so the service manager's hidden window never meets a display in the middle of a reset.
+            _xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -noreset") { UseShellExecute = false, RedirectStandardOutput = true });
             _display = ":" + _xvfb.StandardOutput.ReadLine();
             try
             {
