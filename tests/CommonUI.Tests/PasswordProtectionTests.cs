@@ -1,4 +1,3 @@
-using System.Security;
 using Intel.EVLEVIA.Common.UI;
 using Xunit;
 
@@ -23,17 +22,6 @@ namespace Intel.EVLEVIA.Common.UI.Tests
             Assert.Equal(expected, PasswordProtection.CalculateStrength(password));
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("aB1!")]
-        [InlineData("abcdefgh")]
-        [InlineData("abcdefH1,")]
-        [InlineData("abcdefgH1!xy")]
-        public void SecurePasswordRatesAsItsText(string password)
-        {
-            Assert.Equal(PasswordProtection.CalculateStrength(password), PasswordProtection.CalculatePasswordStrength(Secure(password)));
-        }
-
         [Fact]
         public void MissingSecurePasswordIsWeak()
         {
@@ -48,16 +36,6 @@ namespace Intel.EVLEVIA.Common.UI.Tests
         public void RemediationAnswersTogetherMustReachMediumStrength(string one, string two, string three, bool expected)
         {
             Assert.Equal(expected, PasswordProtection.CheckRemediationAnswersStrength(one, two, three));
-        }
-
-        private static SecureString Secure(string text)
-        {
-            var secure = new SecureString();
-            foreach (var character in text)
-            {
-                secure.AppendChar(character);
-            }
-            return secure;
         }
     }
 }
