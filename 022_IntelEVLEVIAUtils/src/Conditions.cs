@@ -1,21 +1,29 @@
 using System;
+using System.Globalization;
+using Microsoft.Win32;
 
 namespace Intel.EVLEVIA.Utils
 {
     /// <summary>
-    /// The product's licence term: the program carries the date on which it ends, and from that
-    /// day on the product counts as expired.
+    /// The product's licence term: the installation records the date on which it ends under the
+    /// product's registry key. Without a recorded date, with one that is not a date, or once it
+    /// has passed, the product counts as expired.
     /// </summary>
     public static class Conditions
     {
-        /// <summary>
-        /// The first day (UTC) on which the product is expired.
-        /// </summary>
-        private static readonly DateTime ExpirationDate = new DateTime(2027, 12, 31, 0, 0, 0, DateTimeKind.Utc);
+        private const string ProductKey = @"Software\Intel\Intel(R) Small Business Advantage";
+        private const string ExpirationDateValue = "ExpirationDate";
 
         public static bool IsExpired()
         {
-            return DateTime.UtcNow >= ExpirationDate;
+            using (var key = Registry.LocalMachine.OpenSubKey(ProductKey))
+            {
+                DateTime expirationDate;
+                var recorded = key == null ? null : key.GetValue(ExpirationDateValue) as string;
+                return recorded == null
+                       || !DateTime.TryParse(recorded, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out expirationDate)
+                       || DateTime.UtcNow >= expirationDate;
+            }
         }
     }
 }

@@ -7,7 +7,8 @@ namespace Intel.EVLEVIA.UI.Tests
 {
     /// <summary>
     /// The start of the main application: one instance per user, whose command line a second
-    /// start hands on, and service calls that start the service and try again once.
+    /// start hands on, service calls that start the service and try again once, and the licence
+    /// term that stops the start.
     /// </summary>
     public class StartTests
     {
@@ -38,6 +39,12 @@ namespace Intel.EVLEVIA.UI.Tests
 
             Assert.Throws<InvalidOperationException>(() =>
                 EvleviaServiceController.ServiceGetInstancesRestarter<int>(() => { throw new InvalidOperationException("still down"); }));
+        }
+
+        [Fact]
+        public void WithNoRecordedTermTheProductIsExpired()
+        {
+            Assert.True(Conditions.IsExpired());
         }
     }
 }
