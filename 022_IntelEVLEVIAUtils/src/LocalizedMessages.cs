@@ -9,8 +9,10 @@ namespace Intel.EVLEVIA.Utils
     /// </summary>
     public static class LocalizedMessages
     {
+        // Names are matched ignoring case, as the resource compiler keeps them: it drops a name
+        // that differs from another only in case, so EMPTY reads the Empty entry.
         private static readonly ResourceManager Resources =
-            new ResourceManager("Intel.EVLEVIA.Utils.MessagesResource", typeof(LocalizedMessages).Assembly);
+            new ResourceManager("Intel.EVLEVIA.Utils.MessagesResource", typeof(LocalizedMessages).Assembly) { IgnoreCase = true };
 
         /// <summary>
         /// The culture of the localized texts; the current UI culture until set.
