@@ -109,6 +109,26 @@ namespace Intel.EVLEVIA.ServiceManager.Common
                    "serverAuthentication", (int)smtpData.ServerAuthentication);
         }
 
+        /// <summary>
+        /// Who receives an application's alert mails (EVLEVIA_MailSetting), whether they are sent
+        /// and how often.
+        /// </summary>
+        public string[] GetRecipientMailSettings(Guid applicationId, out bool sendAlerts, out SendMailFrequency sendMailFrequency)
+        {
+            var settings = InvokeOn(MailSettingPath, "GetRecipientMailSettings", "applicationId", applicationId.ToString());
+            sendAlerts = (bool)settings["sendAlerts"];
+            sendMailFrequency = (SendMailFrequency)(int)settings["sendMailFrequency"];
+            return (string[])settings["recipientMails"];
+        }
+
+        public void SetRecipientMailSettings(SecureString servicePassword, Guid applicationId, string[] recipientMails, bool sendAlerts,
+                                             SendMailFrequency sendMailFrequency)
+        {
+            InvokeOn(MailSettingPath, "SetRecipientMailSettings", "servicePassword", SecurityUtils.ToCharArray(servicePassword),
+                     "applicationId", applicationId.ToString(), "recipientMails", recipientMails, "sendAlerts", sendAlerts,
+                     "sendMailFrequency", (int)sendMailFrequency);
+        }
+
         public bool IsServiceConfigured()
         {
             return (bool)Invoke("IsServiceConfigured")["isServiceConfigured"];

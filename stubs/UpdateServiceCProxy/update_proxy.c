@@ -41,10 +41,11 @@ enum
     UPDATE_BUNDLE2 = 7
 };
 
-/* Callback events. */
+/* Callback events. The end of a download is its return with UPDATE_BUNDLE2, not the done event
+ * (1): the caller's handler of that event stops the downloading thread, which is the thread that
+ * calls back here. */
 enum
 {
-    EVENT_DONE = 1,
     EVENT_PROGRESS = 2
 };
 
@@ -186,10 +187,6 @@ static int download(Session *session, const char *source, SetEventCallback callb
     {
         unlink(session->package);
         session->package[0] = '\0';
-    }
-    else if (callback != NULL)
-    {
-        callback(EVENT_DONE, NULL, 1, userData);
     }
 
     return result;

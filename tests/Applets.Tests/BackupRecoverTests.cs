@@ -8,7 +8,10 @@ using Intel.EVLEVIA.BackupRecover.UI.ViewModel;
 using Intel.EVLEVIA.Common.Contracts;
 using Intel.EVLEVIA.Common.UI.Contracts;
 using Intel.EVLEVIA.Common.UI.ViewModels;
+using Intel.EVLEVIA.ServiceManager.Common;
+using Intel.EVLEVIA.Tests;
 using Xunit;
+using static Intel.EVLEVIA.ServiceManager.Tests.Service;
 using Res = Intel.EVLEVIA.Common.UI.Properties.Resources;
 
 namespace Intel.EVLEVIA.Applets.Tests
@@ -16,7 +19,8 @@ namespace Intel.EVLEVIA.Applets.Tests
     /// <summary>
     /// The backup applet's screens: the scenario page shows the scenario the service keeps, the
     /// outside-office wizard starts where the backup partition leaves it, the summary's File
-    /// History frequency and times, and the e-mail alerts' addresses.
+    /// History frequency and times, and the e-mail alerts' addresses and their round trip to the
+    /// service.
     /// </summary>
     public class BackupRecoverTests
     {
@@ -84,6 +88,23 @@ namespace Intel.EVLEVIA.Applets.Tests
             alerts.Recipients = "it@example.com, boss@example.com";
             Assert.True(alerts.IsValid);
             Assert.Equal(new[] { "it@example.com", "boss@example.com" }, alerts.RecipientMails);
+        }
+
+        [Fact]
+        public void TheAlertsTabSavesTheRecipientsToTheServiceAndShowsThemAgain()
+        {
+            using (new RunningService())
+            {
+                Enroll();
+                new AlertsViewModel(BackupRecoverImpl.ApplicationId) { SendAlerts = true, Recipients = "it@example.com, boss@example.com" }
+                    .Save(Secure(Password));
+
+                var alerts = new AlertsViewModel(BackupRecoverImpl.ApplicationId);
+                Assert.True(alerts.SendAlerts);
+                Assert.Equal(new[] { "it@example.com", "boss@example.com" }, alerts.RecipientMails);
+                Assert.Equal((int)SendMailFrequency.Immediately, (int)InvokeOn("EVLEVIA_MailSetting", "GetRecipientMailSettings",
+                    "applicationId", BackupRecoverImpl.ApplicationId.ToString())["sendMailFrequency"]);
+            }
         }
 
         /// <summary>

@@ -1,7 +1,9 @@
 using System;
+using System.Security;
 using System.Windows;
 using System.Windows.Input;
 using Intel.EVLEVIA.Common.UI;
+using Intel.EVLEVIA.Common.UI.Controls;
 using Intel.EVLEVIA.Common.UI.Extentions;
 using Intel.EVLEVIA.Common.UI.Properties;
 using Intel.EVLEVIA.Common.UI.ViewModels;
@@ -78,11 +80,25 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
         private void Save(Window window)
         {
             // Fields are revalidated first so the alert errors show before validity is checked
-            // again; the window closes only when the settings pass.
+            // again; the window closes only when the settings pass and the service saved them.
             DetailsViewModel.AlertsViewModel.InvalidateFields();
 
             if (!DetailsViewModel.AlertsViewModel.IsValid)
                 return;
+
+            SecureString password;
+            if (!new LoginService().GetPassword(out password))
+                return;
+            try
+            {
+                DetailsViewModel.AlertsViewModel.Save(password);
+            }
+            catch (Exception ex)
+            {
+                EvleviaLogger.Instance.Error(ex);
+                MessageBoxView.Error(Resources.InternalError);
+                return;
+            }
 
             if (window != null)
                 window.Close();

@@ -1,24 +1,37 @@
 using System;
 using System.Linq;
 using System.Net.Mail;
+using System.Security;
 using Intel.EVLEVIA.Common.UI.Properties;
+using Intel.EVLEVIA.ServiceManager.Common;
+using Intel.EVLEVIA.Utils;
 
 namespace Intel.EVLEVIA.Common.UI.ViewModels
 {
     /// <summary>
     /// The e-mail alerts of one application, as its setup dialog edits them: whether its alerts
     /// are mailed, and to which addresses (separated by ';' or ','). Valid when alerts are off, or
-    /// on with at least one address and every address well formed.
+    /// on with at least one address and every address well formed. The settings are read from the
+    /// service when created and saved to it by Save.
     /// </summary>
     public class AlertsViewModel : ViewModelBase
     {
         private const string RecipientsField = "Recipients";
         private bool _sendAlerts;
         private string _recipients;
+        private SendMailFrequency _sendMailFrequency;
 
         public AlertsViewModel(Guid applicationId)
         {
             ApplicationId = applicationId;
+            try
+            {
+                _recipients = string.Join("; ", new ServiceManager.Common.ServiceManager().GetRecipientMailSettings(applicationId, out _sendAlerts, out _sendMailFrequency));
+            }
+            catch (Exception exception)
+            {
+                EvleviaLogger.Instance.Error(exception);
+            }
         }
 
         public Guid ApplicationId { get; private set; }
@@ -53,6 +66,16 @@ namespace Intel.EVLEVIA.Common.UI.ViewModels
                                                     .Where(address => address.Length > 0)
                                                     .ToArray();
             }
+        }
+
+        /// <summary>
+        /// Saves the settings with the service password; alerts turned on keep the frequency the
+        /// service had, or are mailed right away when it had none.
+        /// </summary>
+        public void Save(SecureString servicePassword)
+        {
+            var frequency = SendAlerts && _sendMailFrequency == SendMailFrequency.None ? SendMailFrequency.Immediately : _sendMailFrequency;
+            new ServiceManager.Common.ServiceManager().SetRecipientMailSettings(servicePassword, ApplicationId, RecipientMails, SendAlerts, frequency);
         }
 
         public override string this[string columnName]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Management.Instrumentation;
 using System.Security;
 using Intel.EVLEVIA.Common.Contracts;
@@ -184,6 +185,23 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
                     true,
                     true,
                     true);
+        }
+
+        /// <summary>
+        /// Who receives an application's alert mails, whether they are sent and how often
+        /// (SendMailFrequency); an application with no settings has none.
+        /// </summary>
+        [ManagementTask]
+        public static int GetRecipientMailSettings(string applicationId, out string[] recipientMails, out bool sendAlerts, out int sendMailFrequency)
+        {
+            AppMailSettings settings;
+            var result = SafeRunWmiTask(() => Imports.AppMailSetting.EnumerateAppMailSettings()
+                                                     .FirstOrDefault(s => s.ApplicationId == new Guid(applicationId)), out settings);
+            settings = settings ?? new AppMailSettings();
+            recipientMails = settings.RecipientMails.ToArray();
+            sendAlerts = settings.SendAlerts;
+            sendMailFrequency = (int)settings.SendMailFrequency;
+            return result;
         }
 
       /// <summary>
