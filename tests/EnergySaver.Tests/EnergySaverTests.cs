@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Management;
-using Intel.EVLEVIA.ConfigurationData;
 using Intel.EVLEVIA.EnergySaver.Common;
 using Intel.EVLEVIA.ServiceManager.Common;
 using Intel.EVLEVIA.Tests;
@@ -29,29 +28,22 @@ namespace Intel.EVLEVIA.EnergySaver.Tests
         }
 
         [Fact]
-        public void SchedulingADayIsRefusedAsThisMachineCannotSuspend()
-        {
-            _service = new RunningService();
-            var log = _service.WaitForLog("Started Intel.EVLEVIA.EnergySaver.Service.EnergySaverServicePiece");
-            Assert.Contains("Registered EnergySaver", log);
-            Enroll();
-
-            // The suspend check comes first, so a sleep before the wake is refused the same way.
-            Assert.Equal(Status.GeneralError, ScheduleTask(DayOfWeek.Monday, true, 480, 1320));
-            Assert.Equal(Status.GeneralError, ScheduleTask(DayOfWeek.Tuesday, true, 1320, 480));
-            Assert.Empty(Instances("EVLEVIA_EnergySaverTasks"));
-            Assert.Equal((int)ConfigurationStatus.NotConfigured, Instances("EVLEVIA_EnergySaver").Single()["ConfigurationStatus"]);
-            Assert.Contains(ServiceManagerClient.GetMessageList(),
-                            m => m.ApplicationId == EnergySaverImpl.ApplicationId && m.EventId == (int)MessagesId.SuspendNotSupported);
-        }
-
-        [Fact]
-        public void StoredDaysAreReadBackAndArmTheAlarmClockAndTheTimers()
+        public void ScheduledDaysAreStoredReadBackAndArmTheAlarmClockAndTheTimers()
         {
             // Monday 09:00: Monday's wake has passed and Friday is unselected, so the next wake is
             // next Monday; the next sleep is tonight, its timer 15 minutes before.
-            StartWithDays("2025-01-06 09:00:00", Day(DayOfWeek.Monday, true, 480, 1320), Day(DayOfWeek.Friday, false, 420, 1200));
+            Start("2025-01-06 09:00:00");
+            Assert.Equal((int)ConfigurationStatus.NotConfigured, Instances("EVLEVIA_EnergySaver").Single()["ConfigurationStatus"]);
+            Assert.Equal(Status.Success, ScheduleTask(DayOfWeek.Monday, true, 480, 1320));
+            Assert.Equal(Status.Success, ScheduleTask(DayOfWeek.Friday, false, 420, 1200));
 
+            var log = _service.WaitForLog("Setting sleep timer expiration");
+            Assert.Contains("Setting Energy Saver alarm clock: " + At(new DateTime(2025, 1, 13, 8, 0, 0)), log);
+            Assert.Contains("Setting wake timer expiration: " + At(new DateTime(2025, 1, 13, 8, 0, 0)) + ".", log);
+            Assert.Contains("(minus warning time of 900 seconds): " + At(new DateTime(2025, 1, 6, 21, 45, 0)) + ".", log);
+
+            // Stored: the days and the status come back after a restart.
+            _service.Restart();
             var days = Instances("EVLEVIA_EnergySaverTasks").ToDictionary(t => (DayOfWeek)(int)t["DayOfWeek"]);
             Assert.Equal(2, days.Count);
             Assert.True((bool)days[DayOfWeek.Monday]["IsSelected"]);
@@ -59,11 +51,6 @@ namespace Intel.EVLEVIA.EnergySaver.Tests
             Assert.Equal(1320d, days[DayOfWeek.Monday]["SleepTimeOfDayInMinutes"]);
             Assert.False((bool)days[DayOfWeek.Friday]["IsSelected"]);
             Assert.Equal((int)ConfigurationStatus.Active, Instances("EVLEVIA_EnergySaver").Single()["ConfigurationStatus"]);
-
-            var log = _service.WaitForLog("Setting sleep timer expiration");
-            Assert.Contains("Setting Energy Saver alarm clock: " + At(new DateTime(2025, 1, 13, 8, 0, 0)), log);
-            Assert.Contains("Setting wake timer expiration: " + At(new DateTime(2025, 1, 13, 8, 0, 0)) + ".", log);
-            Assert.Contains("(minus warning time of 900 seconds): " + At(new DateTime(2025, 1, 6, 21, 45, 0)) + ".", log);
         }
 
         [Fact]
@@ -71,31 +58,46 @@ namespace Intel.EVLEVIA.EnergySaver.Tests
         {
             // Monday 09:00. Wednesday has no wake and sleeps at minute 1500, that is Thursday 01:00;
             // nothing checks a sleep before the wake or a minute past the day.
-            StartWithDays("2025-01-06 09:00:00",
-                          Day(DayOfWeek.Monday, true, 480, 300),
-                          Day(DayOfWeek.Tuesday, false, 420, 1200),
-                          Day(DayOfWeek.Wednesday, true, -1, 1500),
-                          Day(DayOfWeek.Thursday, true, 450, 1380));
+            Start("2025-01-06 09:00:00");
+            ScheduleTask(DayOfWeek.Monday, true, 480, 300);
+            ScheduleTask(DayOfWeek.Tuesday, false, 420, 1200);
+            ScheduleTask(DayOfWeek.Wednesday, true, -1, 1500);
+            Assert.Equal(Status.Success, ScheduleTask(DayOfWeek.Thursday, true, 450, 1380));
 
-            var log = _service.WaitForLog("Setting sleep timer expiration");
-            Assert.Contains("Setting wake timer expiration: " + At(new DateTime(2025, 1, 9, 7, 30, 0)) + ".", log);
-            Assert.Contains("(minus warning time of 900 seconds): " + At(new DateTime(2025, 1, 9, 0, 45, 0)) + ".", log);
+            // Each call arms the timers again: the last ones count.
+            var log = _service.WaitForLog("Setting wake timer expiration: " + At(new DateTime(2025, 1, 9, 7, 30, 0)) + ".");
+            Assert.EndsWith("(minus warning time of 900 seconds): " + At(new DateTime(2025, 1, 9, 0, 45, 0)) + ".", LastLine(log, "Setting sleep timer expiration"));
         }
 
         [Fact]
         public void TheWakeTimerFiresAtTheWakeTime()
         {
-            StartWithDays("2025-01-06 07:59:30", Day(DayOfWeek.Monday, true, 480, 1320));
+            Start("2025-01-06 07:59:30");
+            Assert.Equal(Status.Success, ScheduleTask(DayOfWeek.Monday, true, 480, 1320));
             var log = _service.WaitForLog("Wake timer is due.");
             Assert.Contains("Setting wake timer expiration: " + At(new DateTime(2025, 1, 6, 8, 0, 0)) + ".", log);
-            // Deferring the idle timer is a Windows power call: its own handling logs its absence.
-            _service.WaitForLog("Windows power management is not available");
+        }
+
+        [Fact]
+        public void TheSleepTimerWarnsFifteenMinutesBeforeTheSleepTime()
+        {
+            // Monday 21:44:30; the sleep at 22:00 warns at 21:45 and asks for a suspend 900 seconds later.
+            Start("2025-01-06 21:44:30");
+            Assert.Equal(Status.Success, ScheduleTask(DayOfWeek.Monday, true, 480, 1320));
+            _service.WaitForLog("Sleep timer is due.");
+            // The warning is posted right after that log line.
+            Func<bool> warned = () => ServiceManagerClient.GetMessageList().Any(m => m.ApplicationId == EnergySaverImpl.ApplicationId && m.EventId == (int)MessagesId.SleepTimeReached);
+            var deadline = DateTime.Now.AddSeconds(30);
+            while (!warned() && DateTime.Now < deadline)
+                System.Threading.Thread.Sleep(200);
+            Assert.True(warned());
         }
 
         [Fact]
         public void UnconfigureClearsTheDays()
         {
-            StartWithDays(null, Day(DayOfWeek.Monday, true, 480, 1320));
+            Start(null);
+            Assert.Equal(Status.Success, ScheduleTask(DayOfWeek.Monday, true, 480, 1320));
             Assert.NotEmpty(Instances("EVLEVIA_EnergySaverTasks"));
 
             new ServiceManagerClient().UnconfigureService(Secure(Password));
@@ -104,24 +106,17 @@ namespace Intel.EVLEVIA.EnergySaver.Tests
         }
 
         /// <summary>
-        /// Starts the service configured, with the days stored as ScheduleTask stores them: that
-        /// call is refused here (see the first test), so the test writes the service's data file.
+        /// Starts the service on a clear data folder and configures it.
         /// </summary>
-        private void StartWithDays(string fakeTime, params EnergySaverDataItem[] days)
+        private void Start(string fakeTime)
         {
             _service = new RunningService(true, fakeTime);
             Enroll();
-            _service.Stop();
-            var data = ServiceData.Load(EvleviaLogger.Instance);
-            data.EnergySaverData.ConfigurationStatus = ConfigurationStatus.Active;
-            data.EnergySaverData.TasksData.AddRange(days);
-            data.Save();
-            _service.Start();
         }
 
-        private static EnergySaverDataItem Day(DayOfWeek day, bool selected, double wake, double sleep)
+        private static string LastLine(string log, string text)
         {
-            return new EnergySaverDataItem { DayOfWeek = day, IsSelected = selected, WakeTimeOfDayInMinutes = wake, SleepTimeOfDayInMinutes = sleep };
+            return log.Split('\n').Last(line => line.Contains(text)).TrimEnd('\r');
         }
 
         private static Status ScheduleTask(DayOfWeek day, bool selected, double wake, double sleep)
