@@ -111,18 +111,6 @@ namespace Intel.EVLEVIA.BackupRecover.Tests
                 return tasks.GetInstances().Cast<ManagementBaseObject>().SingleOrDefault(task => Convert.ToInt32(task["TaskType"]) == (int)TaskType.WindowsBackupRestore);
         }
 
-        internal static T WaitFor<T>(Func<T> read, Func<T, bool> done)
-        {
-            var deadline = DateTime.Now.AddSeconds(30);
-            T value = read();
-            while (!done(value) && DateTime.Now < deadline)
-            {
-                System.Threading.Thread.Sleep(250);
-                value = read();
-            }
-            return value;
-        }
-
         [Fact]
         public void BeforeTheServiceIsConfiguredConfigureAndStartFileHistoryAreRefused()
         {

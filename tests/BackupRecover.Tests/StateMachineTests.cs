@@ -15,6 +15,7 @@ using Intel.EVLEVIA.Tests;
 using Intel.EVLEVIA.Utils;
 using Xunit;
 using static Intel.EVLEVIA.BackupRecover.Tests.BackupRecoverTests;
+using static Intel.EVLEVIA.ServiceManager.Tests.Service;
 using Piece = Intel.EVLEVIA.BackupRecover.Service.BackupRecover;
 using State = Intel.EVLEVIA.BackupRecover.Common.BackupRecoverConfigurationState;
 

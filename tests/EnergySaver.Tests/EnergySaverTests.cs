@@ -86,11 +86,8 @@ namespace Intel.EVLEVIA.EnergySaver.Tests
             Assert.Equal(Status.Success, ScheduleTask(DayOfWeek.Monday, true, 480, 1320));
             _service.WaitForLog("Sleep timer is due.");
             // The warning is posted right after that log line.
-            Func<bool> warned = () => ServiceManagerClient.GetMessageList().Any(m => m.ApplicationId == EnergySaverImpl.ApplicationId && m.EventId == (int)MessagesId.SleepTimeReached);
-            var deadline = DateTime.Now.AddSeconds(30);
-            while (!warned() && DateTime.Now < deadline)
-                System.Threading.Thread.Sleep(200);
-            Assert.True(warned());
+            Assert.True(WaitFor(() => ServiceManagerClient.GetMessageList().Any(m => m.ApplicationId == EnergySaverImpl.ApplicationId && m.EventId == (int)MessagesId.SleepTimeReached),
+                                warned => warned));
         }
 
         [Fact]

@@ -83,18 +83,6 @@ namespace Intel.EVLEVIA.PCHealthCenter.Tests
             return ServiceManagerClient.GetMessageList().FirstOrDefault(m => m.ApplicationId == HealthCenterImpl.ApplicationId && m.EventId == (int)eventId && m.EventSubId == task);
         }
 
-        internal static T WaitFor<T>(Func<T> read, Func<T, bool> done)
-        {
-            var deadline = DateTime.Now.AddSeconds(30);
-            T value = read();
-            while (!done(value) && DateTime.Now < deadline)
-            {
-                Thread.Sleep(250);
-                value = read();
-            }
-            return value;
-        }
-
         internal static ITaskFolder Scheduler()
         {
             ITaskService service = new TaskScheduler.TaskScheduler();

@@ -5,6 +5,7 @@ using Intel.EVLEVIA.Tests;
 using Intel.EVLEVIA.Utils;
 using TaskScheduler;
 using Xunit;
+using static Intel.EVLEVIA.ServiceManager.Tests.Service;
 
 namespace Intel.EVLEVIA.PCHealthCenter.Tests
 {
@@ -44,7 +45,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Tests
         private static TaskStatus RunToEnd(HealthCenterTaskBase task)
         {
             Assert.True(task.Run());
-            return HealthCenterTests.WaitFor(() => task.State, state => state != TaskStatus.Running);
+            return WaitFor(() => task.State, state => state != TaskStatus.Running);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Management;
 using System.Security;
+using System.Threading;
 using Intel.EVLEVIA.ServiceManager.Common;
 
 namespace Intel.EVLEVIA.ServiceManager.Tests
@@ -43,6 +44,21 @@ namespace Intel.EVLEVIA.ServiceManager.Tests
                     inParameters[(string)namesAndValues[i]] = namesAndValues[i + 1];
                 return managementClass.InvokeMethod(method, inParameters, null);
             }
+        }
+
+        /// <summary>
+        /// Reads until the value is done, for at most 30 seconds; the last value read.
+        /// </summary>
+        public static T WaitFor<T>(Func<T> read, Func<T, bool> done)
+        {
+            var deadline = DateTime.Now.AddSeconds(30);
+            T value = read();
+            while (!done(value) && DateTime.Now < deadline)
+            {
+                Thread.Sleep(250);
+                value = read();
+            }
+            return value;
         }
 
         public static SecureString Secure(string text)

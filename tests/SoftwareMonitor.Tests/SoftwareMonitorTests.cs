@@ -69,10 +69,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Tests
 
         private static EvleviaMessage WaitForMessage(Func<EvleviaMessage, bool> match)
         {
-            var deadline = DateTime.Now.AddSeconds(30);
-            EvleviaMessage message;
-            while ((message = Messages().FirstOrDefault(match)) == null && DateTime.Now < deadline)
-                Thread.Sleep(200);
+            var message = WaitFor(() => Messages().FirstOrDefault(match), found => found != null);
             Assert.NotNull(message);
             return message;
         }
