@@ -648,7 +648,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                     {
                         app.Value.UpdateIsvRegistration(appGuid);
                     }
-                    _messages.AddMessageWithNoUiAlert(CreateIsvUpdateMessage(MessagesId.IsvRegistrationUpdatedMessage, appGuid));
+                    _messages.AddMessageWithNoUiAlert(CreateIsvUpdateMessage(MessagesId.IsvAppUpdateEvent, appGuid));
                 }
 
                 _logger.Verbose(string.Format("Isv SDK application {0} was updated successfully", appGuid));
@@ -729,7 +729,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
         {
             SetIsvApplication(applicationId, serializedApplicationRequest, true);
 
-            _messages.AddMessageWithNoUiAlert(GlobalApplicationInfo.EvleviaUiGuid, GlobalApplicationInfo.ProductName, MessagesId.IsvRegistrationOnBootMessage, SeverityLevel.Undefined);
+            _messages.AddMessageWithNoUiAlert(GlobalApplicationInfo.EvleviaUiGuid, GlobalApplicationInfo.ProductName, MessagesId.IsvAppAddEvent, SeverityLevel.Undefined);
 
             return 0;
         }
@@ -834,7 +834,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                         app.Value.UnregisterIsvApplication(appGuidPass);
                     }
 
-                    _messages.AddMessageWithNoUiAlert(CreateIsvUpdateMessage(MessagesId.UnregisterIsvApplicationSuccess, appGuidPass));
+                    _messages.AddMessageWithNoUiAlert(CreateIsvUpdateMessage(MessagesId.IsvAppRemoveEvent, appGuidPass));
                     _enrollmentData.ServiceCredentials.RemoveIsvCredentials(appGuidPass);
 
                     return 0;
@@ -1086,7 +1086,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                         if (updateAvailable)
                         {
                             _updateData.UpdateAvailable = true;
-                            _messages.AddMessageWithProductNameAsTitle(MessagesId.NewVersionAvailable, MessagesId.Empty, Common.SeverityLevel.Undefined, Common.SeverityLevel.Undefined);
+                            _messages.AddMessageWithProductNameAsTitle(MessagesId.UpdateIsAvailable, MessagesId.Empty, Common.SeverityLevel.Undefined, Common.SeverityLevel.Undefined);
                         }
                         else
                         {

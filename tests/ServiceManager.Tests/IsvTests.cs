@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Management;
 using System.Security.Cryptography;
 using System.Text;
+using Intel.EVLEVIA.Common.Configuration;
 using Intel.EVLEVIA.IsvSdk.Common;
 using Intel.EVLEVIA.ServiceManager.Common;
 using Intel.EVLEVIA.ServiceManager.Common.WMI;
@@ -113,6 +115,24 @@ namespace Intel.EVLEVIA.ServiceManager.Tests
             Assert.Empty(IsvCarouselApplications.GetInstances());
             Assert.Empty(Instances("EVLEVIA_IsvHealthCenterTasks"));
             Assert.Equal(Status.AccessDenied, Set(app, Request("Alpha")));
+        }
+
+        [Fact]
+        public void SettingAndUnregisteringAnApplicationFireTheEventsTheMainUiHandles()
+        {
+            var events = new ConcurrentQueue<EvleviaMessage>();
+            using (var watcher = new MessageEventWatcherImpl(GlobalApplicationInfo.EvleviaUiGuid.ToString()))
+            {
+                watcher.EventArrived += events.Enqueue;
+                watcher.Start();
+                var app = Register();
+                Set(app, Request("Alpha"));
+                Call("UnregisterIsvApplication", "isvPassword", app.Value.ToCharArray(), "applicationId", app.Key);
+                WaitFor(() => events.Count, count => count >= 2);
+                watcher.Stop();
+                Assert.Contains(events, e => e.EventId == (int)MessagesId.IsvAppAddEvent);
+                Assert.Contains(events, e => e.EventId == (int)MessagesId.IsvAppRemoveEvent && e.Message == app.Key);
+            }
         }
 
         [Fact]

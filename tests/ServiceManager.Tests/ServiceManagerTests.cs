@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Linq;
 using System.Configuration;
 using System.IO;
 using System.Management;
@@ -117,7 +119,16 @@ namespace Intel.EVLEVIA.ServiceManager.Tests
 
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "evlevia-2.0.update"), "update");
-            Assert.True(_client.CheckForAvailableUpdate());
+            var eventIds = new ConcurrentQueue<int>();
+            using (var watcher = new MessageEventWatcherImpl())
+            {
+                watcher.EventArrived += message => eventIds.Enqueue(message.EventId);
+                watcher.Start();
+                Assert.True(_client.CheckForAvailableUpdate());
+                // The tray's NotificationIcon offers the update on event id 134.
+                Assert.Contains(134, WaitFor(() => eventIds.ToArray(), ids => ids.Contains(134)));
+                watcher.Stop();
+            }
             Assert.True(_client.IsUpdateAvailable());
             _client.ZeroLastUpdateDate();
             Assert.False(_client.IsUpdateAvailable());
