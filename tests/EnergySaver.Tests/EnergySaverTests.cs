@@ -36,6 +36,8 @@ namespace Intel.EVLEVIA.EnergySaver.Tests
             Assert.Equal((int)ConfigurationStatus.NotConfigured, Instances("EVLEVIA_EnergySaver").Single()["ConfigurationStatus"]);
             Assert.Equal(Status.Success, ScheduleTask(DayOfWeek.Monday, true, 480, 1320));
             Assert.Equal(Status.Success, ScheduleTask(DayOfWeek.Friday, false, 420, 1200));
+            Assert.Contains(ServiceManagerClient.GetMessageList(), m => m.ApplicationId == EnergySaverImpl.ApplicationId && m.EventId == (int)MessagesId.TaskScheduled
+                            && m.ApplicationName == LocalizedMessages.GetMessage(MessagesId.EnergySaverApplicationName));
 
             var log = _service.WaitForLog("Setting sleep timer expiration");
             Assert.Contains("Setting Energy Saver alarm clock: " + At(new DateTime(2025, 1, 13, 8, 0, 0)), log);

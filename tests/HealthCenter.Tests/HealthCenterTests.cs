@@ -166,6 +166,9 @@ namespace Intel.EVLEVIA.PCHealthCenter.Tests
             var failed = WaitFor(() => Message(MessagesId.TaskError, "Flaky"), message => message != null);
             Assert.Equal(SeverityLevel.Critical, failed.EventSeverityLevel);
             Assert.True(failed.NeedRepair);
+            // Titles and repair actions are shown as they stand, so none holds an unfilled placeholder.
+            Assert.All(new[] { Message(MessagesId.ProtectionChanged, "Flaky").EventTitle, failed.EventTitle, failed.RepairAction },
+                       text => Assert.DoesNotContain("{", text));
             Assert.Equal(TaskStatus.Failed, StatusOf("Flaky"));
 
             _client.IgnoreMessage(failed, true);
