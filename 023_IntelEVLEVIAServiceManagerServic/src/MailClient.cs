@@ -137,6 +137,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                             warning = true;
                             break;
                         case SeverityLevel.Error:
+                        case SeverityLevel.Critical:
                             plainBody.Append(LocalizedMessages.GetMessage(MessagesId.ERROR_MESSAGE_TYPE));
                             htmlBody.Append("Error");
                             error = true;
@@ -287,7 +288,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
 
         private static bool IsErrorOrWarning(EvleviaMessage message)
         {
-            return message.EventSeverityLevel.Equals(SeverityLevel.Warning) || message.EventSeverityLevel.Equals(SeverityLevel.Error);
+            return message.EventSeverityLevel >= SeverityLevel.Warning;
         }
 
         /// <summary>

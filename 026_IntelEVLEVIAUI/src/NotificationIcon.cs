@@ -281,6 +281,7 @@ namespace Intel.EVLEVIA.UI
 
             switch (evleviaMessage.EventSeverityLevel)
             {
+                case SeverityLevel.Error:
                 case SeverityLevel.Critical:
                     icon = ToolTipIcon.Error;
                     break;
@@ -323,9 +324,10 @@ namespace Intel.EVLEVIA.UI
                         ? src.Value
                         : SeverityLevel.Information);
 
-            // A level outside these three leaves the current icon as it is.
+            // None (no state) leaves the current icon as it is.
             switch (level)
             {
+                case SeverityLevel.Error:
                 case SeverityLevel.Critical:
                     this._notifyIcon.Icon = this._errorIcon;
                     break;

@@ -9,7 +9,7 @@ namespace Intel.EVLEVIA.UI.Tests
 {
     /// <summary>
     /// What the action center lists from the alerts: the past week's alerts that need a repair,
-    /// newest first, one row per message.
+    /// newest first, one row per message; and what the alert center's status filter lists.
     /// </summary>
     public class AlertCenterTests
     {
@@ -34,7 +34,25 @@ namespace Intel.EVLEVIA.UI.Tests
             Assert.Equal(new[] { newest, other }, details.Alerts.ToArray());
         }
 
-        private static AlertTaskViewModel Alert(int eventId, TimeSpan age, bool needRepair)
+        [Fact]
+        public void TheStatusFilterListsCriticalAlertsAsErrorsAndSuccessesAsSuccessful()
+        {
+            var critical = Alert(1, TimeSpan.FromHours(1), true, SeverityLevel.Critical);
+            var success = Alert(2, TimeSpan.FromHours(2), false, SeverityLevel.Normal);
+            var details = new AlertCenterDetailsViewModel
+            {
+                AllAlerts = new Collection<AlertTaskViewModel> { critical, success },
+                Alerts = new ObservableCollection<AlertTaskViewModel>()
+            };
+            details.ApplyFilter(AlertCenterDetailsViewModel.AllAppsString);
+
+            details.StatusFilter = AlertCenterDetailsViewModel.Erroneous;
+            Assert.Equal(new[] { critical }, details.Alerts.ToArray());
+            details.StatusFilter = AlertCenterDetailsViewModel.Successful;
+            Assert.Equal(new[] { success }, details.Alerts.ToArray());
+        }
+
+        private static AlertTaskViewModel Alert(int eventId, TimeSpan age, bool needRepair, SeverityLevel severity = SeverityLevel.Erroneous)
         {
             return new AlertTaskViewModel(new EvleviaMessage
             {
@@ -43,7 +61,7 @@ namespace Intel.EVLEVIA.UI.Tests
                 EventId = eventId,
                 Message = "message " + eventId,
                 Timestamp = DateTime.Now - age,
-                EventSeverityLevel = SeverityLevel.Erroneous,
+                EventSeverityLevel = severity,
                 NeedRepair = needRepair,
                 RepairAction = "Run again"
             });

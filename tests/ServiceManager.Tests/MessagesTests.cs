@@ -128,6 +128,18 @@ namespace Intel.EVLEVIA.ServiceManager.Tests
         }
 
         [Fact]
+        public void ACriticalAlertIsMailedToTheRecipientsAsAnError()
+        {
+            StartConfigured();
+            MailAlertsTo(SendMailFrequency.Immediately);
+            AddMessage("Weekly scan failed", SeverityLevel.Critical);
+            var mail = _smtp.WaitForMails(1)[0];
+            Assert.Contains("To: admin@example.com", mail);
+            Assert.Contains("Weekly scan failed", mail);
+            Assert.Contains("cid:Error", mail);
+        }
+
+        [Fact]
         public void TheEmailFilterKeepsLowerSeveritiesOfAnApplicationOutOfTheMail()
         {
             StartConfigured();

@@ -76,7 +76,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
         {
             get
             {
-                if (_message.EventSeverityLevel == SeverityLevel.Erroneous)
+                if (_message.EventSeverityLevel == SeverityLevel.Erroneous || _message.EventSeverityLevel == SeverityLevel.Critical)
                 {
                     return AlertCenterDetailsViewModel.Erroneous;
                 }
@@ -84,16 +84,14 @@ namespace Intel.EVLEVIA.UI.ViewModels
                 {
                     return AlertCenterDetailsViewModel.Warning;
                 }
-                if (_message.EventSeverityLevel == SeverityLevel.Critical)
+                if (_message.EventSeverityLevel == SeverityLevel.Normal)
                 {
-                    // Critical is shown as the successful status and icon here.
                     return AlertCenterDetailsViewModel.Successful;
                 }
                 if (_message.EventSeverityLevel == SeverityLevel.None)
                 {
                     return AlertCenterDetailsViewModel.None;
                 }
-                // Any other severity gives an empty status, which matches no status filter.
                 return string.Empty;
             }
         }
@@ -106,13 +104,11 @@ namespace Intel.EVLEVIA.UI.ViewModels
                 switch (_message.EventSeverityLevel)
                 {
                     case SeverityLevel.Erroneous:
+                    case SeverityLevel.Critical:
                         uri = new Uri("/RalreVan;component/Views/Images/critical_small.png", UriKind.Relative);
                         break;
                     case SeverityLevel.NonCritical:
                         uri = new Uri("/RalreVan;component/Views/Images/non_critical_small.png", UriKind.Relative);
-                        break;
-                    case SeverityLevel.Critical:
-                        uri = new Uri("/RalreVan;component/Views/Images/successful_small.png", UriKind.Relative);
                         break;
                     default:
                         uri = new Uri("/RalreVan;component/Views/Images/successful_small.png", UriKind.Relative);
