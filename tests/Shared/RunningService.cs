@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Intel.EVLEVIA.Common.Configuration;
 using Intel.EVLEVIA.Utils;
@@ -69,7 +70,9 @@ namespace Intel.EVLEVIA.Tests
             start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Path.GetTempPath(), "evlevia-eventlog");
             if (_fakeTime != null)
             {
-                start.EnvironmentVariables["LD_PRELOAD"] = "/usr/lib/x86_64-linux-gnu/faketime/libfaketime.so.1";
+                // Debian's faketime package puts the library under the machine's multiarch folder.
+                start.EnvironmentVariables["LD_PRELOAD"] = Directory.GetDirectories("/usr/lib")
+                    .Select(folder => Path.Combine(folder, "faketime", "libfaketime.so.1")).First(File.Exists);
                 start.EnvironmentVariables["FAKETIME"] = "@" + _fakeTime;
                 start.EnvironmentVariables["FAKETIME_DONT_FAKE_MONOTONIC"] = "1";
             }
