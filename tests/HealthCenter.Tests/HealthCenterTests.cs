@@ -5,7 +5,6 @@ using System.Linq;
 using System.Management;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using Intel.EVLEVIA.IsvSdk.Common;
 using Intel.EVLEVIA.PCHealthCenter.Common;
 using Intel.EVLEVIA.ServiceManager.Common;

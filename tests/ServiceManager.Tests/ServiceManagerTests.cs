@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Concurrent;
-using System.Linq;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Management;
 using System.Security;
 using Intel.EVLEVIA.ServiceManager.Common;
