@@ -38,7 +38,15 @@ namespace Intel.EVLEVIA.Tests
         {
             _fakeTime = fakeTime;
             if (clearData && Directory.Exists(GlobalApplicationInfo.ApplicationDataPath))
-                Directory.Delete(GlobalApplicationInfo.ApplicationDataPath, true);
+            {
+                // Test projects that start no service log into the data folder's Logs at any time, without
+                // the lock: that folder stays, the rest goes.
+                var data = new DirectoryInfo(GlobalApplicationInfo.ApplicationDataPath);
+                foreach (var file in data.GetFiles())
+                    file.Delete();
+                foreach (var folder in data.GetDirectories().Where(folder => folder.FullName != EvleviaLogger.LogFilePath))
+                    folder.Delete(true);
+            }
             // Xvfb picks a free display and names it once it takes clients; it stays up when its last client leaves (no reset),
             // so the service manager's hidden window never meets a display in the middle of a reset.
             _xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -noreset") { UseShellExecute = false, RedirectStandardOutput = true });
