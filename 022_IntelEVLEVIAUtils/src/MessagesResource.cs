@@ -495,7 +495,7 @@ namespace Intel.EVLEVIA.Utils
         ServiceProxyLoadError,
         BadParameter,
         NoAdminRight,
-        SafeModeNotInstalled = 204491,
+        SafeModeNotInstalled = 20491,
         /// <summary>
         /// DownloadError is pinned to 20492, so InstallError is 20493. Adding a member here shifts
         /// InstallError.

@@ -368,7 +368,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                     return Resources.BadParameter;
                 case 20490:
                     return Resources.NoAdminRight;
-                case 204491:
+                case 20491:
                     return Resources.SafeModeNotInstalled;
                 case 20492:
                     return Resources.DownloadError;
