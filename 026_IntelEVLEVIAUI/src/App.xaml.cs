@@ -261,7 +261,7 @@ namespace Intel.EVLEVIA.UI
                 {
                     EvleviaLogger.Instance.Error(LocalizedMessages.GetUnlocalizedMessage(MessagesId.CustomApplicationWithNoTitleError));
                 }
-                else if (app.LaunchCommand != null && Authenticode.VerifyFileTrust(app.LaunchCommand))
+                else if (app.LaunchCommand != null && Authenticode.VerifyFileTrust(file.FullName))
                 {
                     var applicationModel = new ThirdPartyApp.UI.ApplicationModel
                     {
@@ -382,9 +382,9 @@ namespace Intel.EVLEVIA.UI
             EvleviaServiceController.Start(WaitForServiceStartOnUiStartUpInMinutes);
 
             SwitchServiceCulture(culture);
-            // This calls Current.Shutdown and then returns, so startup keeps running. The expiry
-            // check just below, by contrast, stops startup.
-            ShutdownIfMinimumPlatformNotMet();
+            // Like the expiry check just below, an unsupported platform stops startup.
+            if (ShutdownIfMinimumPlatformNotMet())
+                return;
 
             if(ShutdownIfExpired())
                 return;
@@ -509,15 +509,14 @@ namespace Intel.EVLEVIA.UI
         {
             string cultureStr = CultureInfo.CurrentUICulture.Name;
 
-            // The last -lang argument wins. If -lang is the final argument, reading the next index
-            // throws, and the catch here logs it.
+            // The last -lang argument wins. A -lang given as the final argument is ignored.
             for (int i = 0; i < e.Args.Count(); i++)
             {
                 if (e.Args[i].Equals("-lang"))
                 {
                     try
                     {
-                        if (e.Args.Count() > i)
+                        if (e.Args.Count() > i + 1)
                         {
                             ++i;
                             cultureStr = e.Args[i];
@@ -630,17 +629,18 @@ namespace Intel.EVLEVIA.UI
             }
         }
 
-        private static void ShutdownIfMinimumPlatformNotMet()
+        private static bool ShutdownIfMinimumPlatformNotMet()
         {
             try
             {
                 bool isPlatformSupported = DependencyChecker.IsPlatformSupported;
                 if (isPlatformSupported)
-                    return;
+                    return false;
 
                 MessageBoxView.Error(Intel.EVLEVIA.Common.UI.Properties.Resources.App_Shutdown_UnsupportedPlatform);
                 EvleviaLogger.Instance.SupportInfo(SupportInfo.PlatformNotSupported);
                 Current.Shutdown(UnsupportedOperatingSystemErrorCode);
+                return true;
             }
             catch (SecurityException securityException)
             {

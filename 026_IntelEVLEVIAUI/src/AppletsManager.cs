@@ -65,9 +65,9 @@ namespace Intel.EVLEVIA.UI
                 if (!ValidateApp(app))
                     return;
                 
-                // A new applet needs a trusted signature on its launch file; an unsigned file is
-                // logged and left out.
-                if (app.LaunchCommand != null && Authenticode.VerifyFileTrust(app.LaunchCommand))
+                // A new applet needs a trusted signature on its launch file (the file ValidateApp
+                // found, after environment expansion); an unsigned file is logged and left out.
+                if (app.LaunchCommand != null && Authenticode.VerifyFileTrust(Environment.ExpandEnvironmentVariables(app.LaunchCommand)))
                 {
                     applets.Add(CreateNewAppletViewModel(app));
                 }
