@@ -179,16 +179,18 @@ namespace Intel.EVLEVIA.UI.ViewModels
         }
         private void HandleIsvClient()
         {
-            // The rule below grants this group read/write and the right to create pipe instances.
+            // The rule below grants this group read/write only; the right to create pipe instances
+            // stays with this process's user, so no other user can serve this pipe.
             // Administrator rights are checked for each request after connecting, not by this ACL.
             const string AuthenticatedUsers = "S-1-5-32-545";
 
             var pSecurity = new PipeSecurity();
             PipeAccessRule aceRule = new PipeAccessRule(
                 new SecurityIdentifier(AuthenticatedUsers),
-                PipeAccessRights.ReadWrite | PipeAccessRights.CreateNewInstance,
+                PipeAccessRights.ReadWrite,
                 AccessControlType.Allow);
             pSecurity.AddAccessRule(aceRule);
+            pSecurity.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.FullControl, AccessControlType.Allow));
 
             // Allows up to 10 instances in message mode with 1024-byte buffers. Each loop pass
             // serves one client, then builds a new server instance for the next.
@@ -444,8 +446,8 @@ namespace Intel.EVLEVIA.UI.ViewModels
             get { return _useIntelProductName; }
             set
             {
-                _useIntelProductName = !value;
-                _useCustomProductName = value;
+                _useIntelProductName = value;
+                _useCustomProductName = !value;
                 NotifyPropertyChanged("UseIntelProductName");
                 NotifyPropertyChanged("UseCustomProductName");
             }
@@ -605,9 +607,8 @@ namespace Intel.EVLEVIA.UI.ViewModels
         public RelayCommand MoveToNextPageCommand { get; set; }
         private void MoveToNextPageAction(object parameter)
         {
-            // Forward paging stops at page index 2, so this command reaches at most items 18 to
-            // 26.
-            if (CurrentPage < 2)
+            // Forward paging stops at the page that holds the last applet.
+            if ((CurrentPage + 1) * pageSize < Applets.Count)
             {
                 CurrentPage++;
             }
@@ -1171,6 +1172,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                         if (indexInApplets == -1)
                         {
                             _applets.Add(newFileAppletVm);
+                            newFileAppletVm.ItemSelected = OnItemSelected;
                             SetApplets(_applets);
                         }
                         else
@@ -1197,8 +1199,9 @@ namespace Intel.EVLEVIA.UI.ViewModels
                     }
                  }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                EvleviaLogger.Instance.Error(e, SupportInfo.LoadingAppsFails);
             }
 
         }
