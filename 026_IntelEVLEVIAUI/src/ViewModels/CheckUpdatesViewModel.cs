@@ -260,12 +260,13 @@ namespace Intel.EVLEVIA.UI.ViewModels
         {
             try
             {
-                lock (SynchCheckUpdateWindowLaunch)
-                {
-                    // Invoke is synchronous and ShowDialog blocks until the window closes, so the
-                    // lock is held for the whole time the window is open.
-                    Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(
-                               () =>
+                // Invoke is synchronous and ShowDialog blocks until the window closes. The lock is
+                // taken on the UI thread, so a launch there while the window is open re-enters it
+                // and only focuses the window.
+                Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(
+                           () =>
+                           {
+                               lock (SynchCheckUpdateWindowLaunch)
                                {
                                    if (_checkUpdateView == null)
                                    {
@@ -279,15 +280,15 @@ namespace Intel.EVLEVIA.UI.ViewModels
                                        _checkUpdateView.Closed += CloseCheckUpdateWindow;
                                        // Positions the window at the bottom-right corner of the
                                        // primary screen's working area, above the taskbar.
-                                       _checkUpdateView.Top = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Bottom - _checkUpdateView.Height;
-                                       _checkUpdateView.Left = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Right - _checkUpdateView.Width;
+                                       _checkUpdateView.Top = SystemParameters.WorkArea.Bottom - _checkUpdateView.Height;
+                                       _checkUpdateView.Left = SystemParameters.WorkArea.Right - _checkUpdateView.Width;
                                        _checkUpdateView.ShowDialog();
 
                                    }
                                    FocusCheckForUpdateWindow();
                                }
-                    ));
-                }
+                           }
+                ));
             }
             catch (Exception ex)
             {
@@ -303,10 +304,10 @@ namespace Intel.EVLEVIA.UI.ViewModels
         {
             try
             {
-                lock (SynchCheckUpdateWindowLaunch)
-                {
-                    Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(
-                               () =>
+                Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(
+                           () =>
+                           {
+                               lock (SynchCheckUpdateWindowLaunch)
                                {
                                    if (_checkUpdateView == null)
                                    {
@@ -323,8 +324,8 @@ namespace Intel.EVLEVIA.UI.ViewModels
                                    }
                                    FocusCheckForUpdateWindow();
                                }
-                    ));
-                }
+                           }
+                ));
             }
             catch (Exception ex)
             {

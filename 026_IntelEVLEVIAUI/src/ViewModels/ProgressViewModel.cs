@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;
-using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
@@ -504,16 +503,16 @@ namespace Intel.EVLEVIA.UI.ViewModels
 
         /// <summary>
         /// Runs on the UI thread. It either shows a new modal window or brings the open one
-        /// forward. Invoke waits for ShowDialog to return, so the lock is held until the window
-        /// closes.
+        /// forward. Invoke waits for ShowDialog to return; the lock is taken on the UI thread, so
+        /// a launch there while the window is open re-enters it and only brings the window forward.
         /// </summary>
         public static void LaunchProgressWindow(bool launchedFromTray)
         {
             try
             {
-                lock (SynchProgressWindowLaunch)
+                Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
-                    Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+                    lock (SynchProgressWindowLaunch)
                     {
                         if (_progressView == null)
                         {
@@ -533,8 +532,8 @@ namespace Intel.EVLEVIA.UI.ViewModels
                                 // A tray launch places the window at the bottom-right of the
                                 // primary working area. For example, with a bottom of 1040 and a
                                 // height of 300, Top is 740.
-                                _progressView.Top = Screen.PrimaryScreen.WorkingArea.Bottom - _progressView.Height;
-                                _progressView.Left = Screen.PrimaryScreen.WorkingArea.Right - _progressView.Width;
+                                _progressView.Top = SystemParameters.WorkArea.Bottom - _progressView.Height;
+                                _progressView.Left = SystemParameters.WorkArea.Right - _progressView.Width;
                             }
                             else
                             {
@@ -549,8 +548,8 @@ namespace Intel.EVLEVIA.UI.ViewModels
                         // Only has an effect when a window was already open. After a new dialog
                         // closes, the Closed handler has already cleared the field.
                         FocusProgressWindow();
-                    }));
-                }
+                    }
+                }));
             }
             catch (Exception exception)
             {

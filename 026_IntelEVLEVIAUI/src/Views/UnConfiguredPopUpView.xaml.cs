@@ -17,7 +17,7 @@ namespace Intel.EVLEVIA.UI.Views
             InitializeComponent();
             // Pins the window to the bottom-right corner of the primary screen's work area, which
             // excludes the taskbar. This relies on Width and Height being set in the XAML.
-            var workArea = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
+            var workArea = SystemParameters.WorkArea;
             this.Left = workArea.Right - this.Width;
             this.Top = workArea.Bottom - this.Height;
         }
