@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Intel.EVLEVIA.ServiceManager.Common;
+using Intel.EVLEVIA.Tests;
 using Intel.EVLEVIA.UI.ViewModels;
 using Xunit;
 
@@ -9,7 +10,8 @@ namespace Intel.EVLEVIA.UI.Tests
 {
     /// <summary>
     /// What the action center lists from the alerts: the past week's alerts that need a repair,
-    /// newest first, one row per message; and what the alert center's status filter lists.
+    /// newest first, one row per message; what the alert center's status filter lists; and an
+    /// ignore, which reaches the other rows of the same message.
     /// </summary>
     public class AlertCenterTests
     {
@@ -50,6 +52,28 @@ namespace Intel.EVLEVIA.UI.Tests
             Assert.Equal(new[] { critical }, details.Alerts.ToArray());
             details.StatusFilter = AlertCenterDetailsViewModel.Successful;
             Assert.Equal(new[] { success }, details.Alerts.ToArray());
+        }
+
+        [Fact]
+        public void AnIgnoreAfterFilterChangesReachesTheOtherRowsOnce()
+        {
+            using (new RunningService())
+            {
+                var details = new AlertCenterDetailsViewModel(null);
+                var alert = Alert(1, TimeSpan.FromHours(1), true);
+                var copy = Alert(1, TimeSpan.FromHours(2), true);
+                details.AllAlerts.Add(alert);
+                details.AllAlerts.Add(copy);
+                details.StatusFilter = AlertCenterDetailsViewModel.Erroneous;
+                details.StatusFilter = AlertCenterDetailsViewModel.AllStatusString;
+                int changes = 0;
+                copy.PropertyChanged += (sender, e) => changes++;
+
+                alert.Ignore = true;
+
+                Assert.True(copy.Ignore);
+                Assert.Equal(1, changes);
+            }
         }
 
         private static AlertTaskViewModel Alert(int eventId, TimeSpan age, bool needRepair, SeverityLevel severity = SeverityLevel.Erroneous)

@@ -305,7 +305,8 @@ namespace Intel.EVLEVIA.UI.ViewModels
 
         private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Only additions are handled; items removed or reset keep their handler.
+            // Only additions are handled; items removed or reset keep their handler, and an item
+            // added again keeps just the one.
             if (e.Action != NotifyCollectionChangedAction.Add)
             {
                 return;
@@ -313,6 +314,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
             foreach (AlertTaskViewModel newItem in e.NewItems)
             {
                 //Listen to any property changes in the item that has been added to the observable collection
+                newItem.PropertyChanged -= OnItemPropertyChanged;
                 newItem.PropertyChanged += OnItemPropertyChanged;
             }
         }
