@@ -89,7 +89,7 @@ namespace Intel.EVLEVIA.UI
         private readonly NotificationMessagesFilter _iconFilter = new NotificationMessagesFilter();
 
         private MessageEventWatcherImpl _watcher;
-        private Dictionary<Guid, SeverityLevel> _knownSources;
+        private Dictionary<Guid, SeverityLevel> _knownSources = new Dictionary<Guid, SeverityLevel>();
         private readonly Services.HybridPopFilterationService _hybridPopFilterationService;
         private readonly Icon _okIcon;
         private readonly Icon _warningIcon;

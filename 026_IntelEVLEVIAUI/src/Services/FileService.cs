@@ -24,9 +24,9 @@ namespace Intel.EVLEVIA.UI.Services
                 Multiselect = multiselect
             };
 
-            // The dialog result is ignored; on cancel this returns one empty file name when
-            // multiselect is false, or an empty array when it is true.
-            dialog.ShowDialog();
+            // A cancelled dialog chooses nothing.
+            if (dialog.ShowDialog() != true)
+                return new string[0];
 
             return multiselect ? dialog.FileNames : new[] { dialog.FileName };
         }

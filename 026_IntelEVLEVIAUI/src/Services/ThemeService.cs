@@ -98,9 +98,8 @@ namespace Intel.EVLEVIA.UI.Services
             if(string.IsNullOrEmpty(themeName))
                 throw new ArgumentNullException("themeName");
             
-            // This is a substring check, so part of an approved name such as "Dark" also passes;
-            // the XAML load further down then uses that exact text.
-            bool exist = ApprovedTheme.Where(n => n.Contains(themeName)).Count() > 0;
+            // Only a whole approved name passes; the XAML load further down uses that exact text.
+            bool exist = ApprovedTheme.Where(n => n == themeName).Count() > 0;
             if (!exist)
                 throw new InvalidOperationException(string.Format("{0} is an invalid theme name.", themeName));
 

@@ -291,6 +291,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                             // the lock message instead of the generic save error.
                             if ( status == Status.AuthenticationFailureDueToBadPwd || status == Status.AuthenticationFailureDueToFlagOn)
                             {
+                                DetailsViewModel.PasswordLock = status;
                                 var loginService = new LoginService();
                                 loginService.LogOut();
                                 ShowPasswordLockMessage();

@@ -170,7 +170,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                     // an absolute link.
                     if (!emailUri.IsAbsoluteUri)
                     {
-                        emailUri = new Uri("mailto://" + ContactDetails.SupportEmail);
+                        emailUri = new Uri("mailto:" + ContactDetails.SupportEmail);
                     }
                     return emailUri;
                 }

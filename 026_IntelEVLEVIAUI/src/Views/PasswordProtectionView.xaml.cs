@@ -15,8 +15,10 @@ namespace Intel.EVLEVIA.UI.Views
     [System.ComponentModel.DesignTimeVisible(false)]
     internal partial class PasswordProtectionView : UserControl
     {
-        // To set the first textbox text empty in remediation answers
+        // To set each textbox text empty on its first input in remediation answers
         private bool IsFirstTime = true;
+        private bool IsFirstTimeTwo = true;
+        private bool IsFirstTimeThree = true;
 
         /// <summary>
         /// Constructor of PasswordProtection class
@@ -214,9 +216,8 @@ namespace Intel.EVLEVIA.UI.Views
         
         private void RemediationAnswerOne_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // IsFirstTime is one flag shared by all three answer boxes, so only the first
-            // placeholder cleared by typing is handled here; after that the other boxes keep their
-            // "********" text and new input is added to it.
+            // Each answer box has its own flag, so each placeholder is cleared on the first input
+            // typed into that box.
             if (IsFirstTime && RemediationAnswerOne.Text == "********")
             {
                 // Clearing happens in the preview stage, before the typed character is inserted,
@@ -233,12 +234,10 @@ namespace Intel.EVLEVIA.UI.Views
         /// </summary>
         private void RemediationAnswerTwo_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Shares IsFirstTime with answers one and three, so this clears only if no other
-            // answer box has cleared its placeholder yet.
-            if (this.IsFirstTime && RemediationAnswerTwo.Text == "********")
+            if (this.IsFirstTimeTwo && RemediationAnswerTwo.Text == "********")
             {
                 RemediationAnswerTwo.Text = string.Empty;
-                this.IsFirstTime = false;
+                this.IsFirstTimeTwo = false;
             }
         }
       
@@ -247,12 +246,10 @@ namespace Intel.EVLEVIA.UI.Views
         /// </summary>
         private void RemediationAnswerThree_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Shares IsFirstTime with answers one and two, so this clears only if no other answer
-            // box has cleared its placeholder yet.
-            if (this.IsFirstTime && RemediationAnswerThree.Text == "********")
+            if (this.IsFirstTimeThree && RemediationAnswerThree.Text == "********")
             {
                 RemediationAnswerThree.Text = string.Empty;
-                this.IsFirstTime = false;
+                this.IsFirstTimeThree = false;
             }
         }
 
