@@ -73,6 +73,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                     output = NativeMethods.SetupDiChangeState(usbDev, ref devInfoData);
                     Marshal.GetLastWin32Error();
                 }
+                Marshal.FreeHGlobal(propChangeParamsPtr);
 
                 return output;
             }
@@ -104,6 +105,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                 // The return value reflects only attaching the parameters. The results of
                 // SetupDiChangeState and reenumeration are not checked.
                 var output = NativeMethods.SetupDiSetClassInstallParams(usbDev, ref devInfoData, propChangeParamsPtr, Marshal.SizeOf(typeof(NativeMethods.SP_PROPCHANGE_PARAMS)));
+                Marshal.FreeHGlobal(propChangeParamsPtr);
                 NativeMethods.SetupDiChangeState(usbDev, ref devInfoData);
                 // Flag 3 combines CM_REENUMERATE_SYNCHRONOUS and
                 // CM_REENUMERATE_RETRY_INSTALLATION. The call waits for reenumeration and retries
@@ -188,11 +190,13 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                 p.Start();
                 // Blocks until the installer exits, however long that takes.
                 p.WaitForExit();
+                var exitCode = p.ExitCode;
+                p.Dispose();
 
                 // Reenumeration runs whatever the installer's exit code, so the device is
                 // rescanned even after a failed install.
                 NativeMethods.CM_Reenumerate_DevNode((int)devInfoData.DevInst, 3); //forces reenumeration of device
-                if (p.ExitCode != 0)
+                if (exitCode != 0)
                 {
                     return false;
                 }
@@ -452,7 +456,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
             var usbDev = NativeMethods.SetupDiGetClassDevs(IntPtr.Zero, dev, IntPtr.Zero, NativeMethods.DIGCF_ALLCLASSES);
 
             // -1 is INVALID_HANDLE_VALUE, returned when SetupDiGetClassDevs fails.
-            if ((usbDev.ToInt32()) == -1)
+            if ((usbDev.ToInt64()) == -1)
             {
                 throw new Exception("UsbPinvokeLayer.InitializeDeviceList error");
             }
@@ -477,7 +481,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
 
                 var usbDev = NativeMethods.SetupDiGetClassDevs(IntPtr.Zero, dev, IntPtr.Zero, NativeMethods.DIGCF_ALLCLASSES);
 
-                if ((usbDev.ToInt32()) == -1)
+                if ((usbDev.ToInt64()) == -1)
                 {
                     throw new Exception("UsbPinvokeLayer.GetUsbDeviceList error");
                 }
@@ -688,7 +692,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
 
             var usbDev = NativeMethods.SetupDiGetClassDevs(IntPtr.Zero, dev, IntPtr.Zero, NativeMethods.DIGCF_ALLCLASSES);
 
-            if ((usbDev.ToInt32()) == -1)
+            if ((usbDev.ToInt64()) == -1)
             {
                 throw new Exception("UsbPinvokeLayer.GetUsbDeviceList error");
             }

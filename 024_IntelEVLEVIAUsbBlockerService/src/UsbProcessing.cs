@@ -286,6 +286,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
 
                     if (searchOrderConfig != 0)
                     {
+                        registryInterface.Close();
                         return true;
                     }
 
@@ -944,6 +945,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
 
                 // The enum's numeric value is written as an integer Start value.
                 key.SetValue("Start", (int)state);
+                key.Close();
             }
             catch (Exception ex)
             {
@@ -1091,7 +1093,10 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                     // even if BlockDevice fails.
                     if(devInstance.usbInfoObject.BlockThisDevice(Policy, WhiteList))
                     {
-                        BlockedDevices.Add(devInstance.usbInfoObject.Device.DeviceInstanceId);
+                        lock (_sync)
+                        {
+                            BlockedDevices.Add(devInstance.usbInfoObject.Device.DeviceInstanceId);
+                        }
 
                         if (!_usbPinvokeLayer.BlockDevice(devInstance.Devs, devInstance.DevInfoData))
                         {
@@ -1345,6 +1350,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                     var deviceInstance = _usbPinvokeLayer.FindDevice(deviceInstanceId, false, ptr);
                     if (null == deviceInstance)
                     {
+                        _usbPinvokeLayer.DestroyList(ptr);
                         ptr = _usbPinvokeLayer.InitializeDeviceList(true);
                         deviceInstance = _usbPinvokeLayer.FindDevice(deviceInstanceId, true, ptr);
                     }
@@ -1353,12 +1359,14 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                     // connected devices instead.
                     if (null == deviceInstance)
                     {
+                        _usbPinvokeLayer.DestroyList(ptr);
                         DisableUsbDevices();
                         return;
                     }
 
                     if (DeviceShouldBeIgnored(deviceInstance.usbInfoObject))
                     {
+                        _usbPinvokeLayer.DestroyList(ptr);
                         return;
                     }
 
@@ -1739,6 +1747,8 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                 }
                 
             }
+            usbDevices.Dispose();
+            usbNodes.Dispose();
 
             return retList;
         }

@@ -264,6 +264,7 @@ namespace Intel.EVLEVIA.UsbBlocker.UI.ViewModel
             AddConnectedDevicesToWhiteList();
 
             NotifyPropertyChanged("IsWhiteListEmpty");
+            ConnectedDevicesCollectionView.Refresh();
         }
 
         /// <summary>
@@ -361,8 +362,8 @@ namespace Intel.EVLEVIA.UsbBlocker.UI.ViewModel
                 ConnectedDevices.Clear();
             }
 
-            // This handler is attached on every call, including refreshes, so each reload adds one
-            // more subscription to the same collection and item handlers can fire more than once.
+            // Detached before attaching, so refreshes keep a single subscription to the collection.
+            ConnectedDevices.CollectionChanged -= OnCollectionChanged;
             ConnectedDevices.CollectionChanged += OnCollectionChanged;
 
             IEnumerable<UsbDevice> devices = Service.GetConnectedDevices();
