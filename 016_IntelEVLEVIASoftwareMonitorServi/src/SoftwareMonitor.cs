@@ -589,6 +589,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
             // CheckSoftwaresStatus, which then skips the rest of that pass.
             var sc = new ServiceController("fhsvc");
             var currentState = sc.Status;
+            sc.Dispose();
             var currentEvleviaState = SoftwareMonitorUtils.ConvertServiceStatusToSoftwareToMonitorState(currentState);
 
             if (currentEvleviaState == SoftwareState.Running)
@@ -760,10 +761,9 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
                 this._logger.Error(ex);
             }
 
-            // The state is taken from processes[0], not from the process matched by Pid above, so
-            // with several instances of the same name the reported state may come from a different
-            // instance than the one whose signature was checked.
-            return SoftwareMonitorUtils.AnalyzeProcessStateAccordingToItsThreads(processes[0]);
+            // The state is taken from the process matched by Pid above, the instance whose
+            // signature was checked.
+            return SoftwareMonitorUtils.AnalyzeProcessStateAccordingToItsThreads(process);
         }
 
         private static string EscapeWqlValue(string value)
@@ -777,12 +777,16 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
         {
             var query = string.Format("SELECT ProcessId FROM Win32_Service WHERE Name='{0}'", EscapeWqlValue(serviceName));
             var searcher = new ManagementObjectSearcher(query);
+            var processes = searcher.Get();
             uint value = 0;
             // If several rows match, the last one wins; with no rows, 0 is returned.
-            foreach (ManagementObject process in searcher.Get())
+            foreach (ManagementObject process in processes)
             {
                 value = (uint)process["ProcessId"];
+                process.Dispose();
             }
+            processes.Dispose();
+            searcher.Dispose();
             return value;
         }
 
@@ -790,11 +794,15 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
         {
             var query = string.Format("SELECT PathName FROM Win32_Service WHERE Name='{0}'", EscapeWqlValue(serviceName));
             var searcher = new ManagementObjectSearcher(query);
+            var processes = searcher.Get();
             string value = null;
-            foreach (ManagementObject process in searcher.Get())
+            foreach (ManagementObject process in processes)
             {
                 value = (string)process["PathName"];
+                process.Dispose();
             }
+            processes.Dispose();
+            searcher.Dispose();
             return value;
         }
 
@@ -804,11 +812,15 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
             // hence the appended ".exe".
             var query = string.Format("SELECT ExecutablePath FROM Win32_Process WHERE Name='{0}'", EscapeWqlValue(processName + ".exe"));
             var searcher = new ManagementObjectSearcher(query);
+            var processes = searcher.Get();
             string value = null;
-            foreach (ManagementObject process in searcher.Get())
+            foreach (ManagementObject process in processes)
             {
                 value = (string)process["ExecutablePath"];
+                process.Dispose();
             }
+            processes.Dispose();
+            searcher.Dispose();
             return value;
         }
 
@@ -864,10 +876,12 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
                     }
                 }
 
-                var sc = new ServiceController(softwareData.ExecutableName);
-                var currentState = sc.Status;
+                using (var sc = new ServiceController(softwareData.ExecutableName))
+                {
+                    var currentState = sc.Status;
 
-                result = SoftwareMonitorUtils.ConvertServiceStatusToSoftwareToMonitorState(currentState);
+                    result = SoftwareMonitorUtils.ConvertServiceStatusToSoftwareToMonitorState(currentState);
+                }
             }
             catch
             {
@@ -888,9 +902,12 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
         {
             try
             {
-                if (this.LoadMonitoredSoftwares(applicationLoading: true))
+                lock (SynchRoot)
                 {
-                    this.UpdateMonitoringState();
+                    if (this.LoadMonitoredSoftwares(applicationLoading: true))
+                    {
+                        this.UpdateMonitoringState();
+                    }
                 }
             }
             catch (Exception ex)
@@ -983,7 +1000,10 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
                 case MessagesId.SoftwareMonitor_DisabledState:
                     try
                     {
-                        this.SetApplicationIgnoreAndState((MessagesId)eventId, eventSubId, ignore);
+                        lock (SynchRoot)
+                        {
+                            this.SetApplicationIgnoreAndState((MessagesId)eventId, eventSubId, ignore);
+                        }
                     }
                     catch (Exception ex)
                     {
