@@ -40,9 +40,9 @@ namespace Intel.EVLEVIA.BackupRecover.UI
         private BackupPartitionInfo _backupPartitionInfo;
 
         /// <summary>
-        /// The behavior is picked by Windows version. Only Vista gets the backup schedule; every
-        /// other version gets File History. Status stays Getting_Status until ApplicationViewModel
-        /// sets it.
+        /// The behavior is picked by Windows version. Vista and Windows 7 get the backup schedule;
+        /// Windows 8 and later get File History. Status stays Getting_Status until
+        /// ApplicationViewModel sets it.
         /// </summary>
         public BackupRecover()
         {
@@ -52,7 +52,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI
             };
 
             // Settings to show Backup or File History
-            if (WindowsVersion.Version == Intel.EVLEVIA.Utils.Version.Vista)
+            if (WindowsVersion.Version < Intel.EVLEVIA.Utils.Version.Windows8)
             {
                 _application.ShortDescription = Resources
                     .ApplicationModel_ApplicationModel_Backup_ShortDescription;

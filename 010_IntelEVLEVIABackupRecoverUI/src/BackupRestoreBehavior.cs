@@ -15,7 +15,7 @@ using WmiBackupRecover = Intel.EVLEVIA.BackupRecover.Common.WMI.BackupRecover;
 namespace Intel.EVLEVIA.BackupRecover.UI
 {
     /// <summary>
-    /// Behavior for the Vista path. It reads the backup schedule from the WMI BackupRecover
+    /// Behavior for Vista and Windows 7. It reads the backup schedule from the WMI BackupRecover
     /// provider and opens the system backup setup.
     /// </summary>
     class BackupRestoreBehavior : IBackupBehavior
@@ -61,6 +61,10 @@ namespace Intel.EVLEVIA.BackupRecover.UI
                     }
                 };
             }
+
+            // With no instance at all, the previous Settings stay; on the first load they start
+            // empty (not configured).
+            if (null == Settings) Settings = new BackupSettings();
 
             // Restore is never offered on this path, because files are restored through the
             // Windows wizard.
@@ -128,6 +132,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI
             }
             finally
             {
+                backupConfigProcess.Dispose();
                 WindowsRedirectionHelper.Wow64RevertWow64FsRedirection(wow64Value);
             }
         }

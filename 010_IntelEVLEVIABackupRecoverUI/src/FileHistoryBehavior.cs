@@ -18,7 +18,7 @@ using WmiBackupRecover = Intel.EVLEVIA.BackupRecover.Common.WMI.BackupRecover;
 namespace Intel.EVLEVIA.BackupRecover.UI
 {
     /// <summary>
-    /// Behavior for every version except Vista. It reads the per-user File History configuration
+    /// Behavior from Windows 8 on. It reads the per-user File History configuration
     /// XML and the last run time, and opens File History.
     /// </summary>
     class FileHistoryBehavior : IBackupBehavior
@@ -182,6 +182,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI
             }
             finally
             {
+                backupStatusProcess.Dispose();
                 WindowsRedirectionHelper.Wow64RevertWow64FsRedirection(wow64Value);
             }
         }

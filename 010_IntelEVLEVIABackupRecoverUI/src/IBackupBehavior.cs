@@ -5,8 +5,8 @@ using Intel.EVLEVIA.BackupRecover.UI.ViewModel;
 namespace Intel.EVLEVIA.BackupRecover.UI
 {
     /// <summary>
-    /// How the backup is read and opened on this Windows version: Windows Backup (Vista) or File
-    /// History (later versions).
+    /// How the backup is read and opened on this Windows version: Windows Backup (Vista and
+    /// Windows 7) or File History (later versions).
     /// </summary>
     internal interface IBackupBehavior
     {

@@ -44,6 +44,22 @@ namespace Intel.EVLEVIA.Applets.Tests
         }
 
         [Theory]
+        [InlineData(BackupRecoverConfigurationState.AlwaysInOfficeScenario, BackupRecoverConfigurationState.OutsideOfficeScenario, "AlwaysInOfficeScenarioConfigIsVisible")]
+        [InlineData(BackupRecoverConfigurationState.OutsideOfficeScenario, BackupRecoverConfigurationState.AlwaysInOfficeScenario, "OutsideOfficeScenarioConfigIsVisible")]
+        public void TheScenarioPageHidesTheConfigOfTheScenarioTheServiceLeaves(BackupRecoverConfigurationState before, BackupRecoverConfigurationState after, string config)
+        {
+            var service = new Service { BackupSettings = new BackupSettings { State = before } };
+            var page = new ScenarioSelectionViewModel(service);
+            bool? shown = null;
+            page.PropertyChanged += (sender, e) => { if (e.PropertyName == config) shown = (bool)page.GetType().GetProperty(config).GetValue(page); };
+
+            service.BackupSettings = new BackupSettings { State = after };
+            service.Changed();
+
+            Assert.Equal(false, shown);
+        }
+
+        [Theory]
         [InlineData(null, OutsideOfficeScenarioViewModel.PartitionDriveStep, OutsideOfficeScenarioViewModel.CreatingVolumeStep)]
         [InlineData('E', OutsideOfficeScenarioViewModel.StorageVolumeCompleteStep, OutsideOfficeScenarioViewModel.WindowsBackupCompleteStep)]
         public void TheOutsideOfficeWizardCreatesAPartitionOnlyWhenThereIsNone(char? partition, string first, string then)

@@ -239,8 +239,9 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
                 MessageBoxView.Error(Resources.BackupRecover_OutsideOfficeScenarioViewModel_CreatePartitionFailed);
                 if (e.Error != null) EvleviaLogger.Instance.Error(e.Error.ToString());
 
-                // The creating step goes back on the stack so that, after the user picks a drive
-                // again, the next step is another creation attempt.
+                // The creating step and the step popped after it go back on the stack so that,
+                // after the user picks a drive again, the next step is another creation attempt.
+                _workflowSteps.Push(NextWorkflowStep);
                 _workflowSteps.Push(CreatingVolumeStep);
                 OnNext(new EventArgs<string>(PartitionDriveStep));
                 return;
@@ -354,6 +355,10 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
                     break;
             }
 
+            // A step that already sent the wizard elsewhere (creation that cannot start goes back
+            // to drive selection) has popped the following step and raised Next itself.
+            if (_currentWorkflowStep != e.Value) return;
+
             // The following step is popped now, not when Next is pressed. This is why the failure
             // paths push the creating step back before returning to drive selection.
             NextWorkflowStep = AdvanceWorkflow();
@@ -378,10 +383,10 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
         {
             var loginService = new LoginService();
             string password;
-            // If no stored password is available, the user is sent to set one. Only if both checks
-            // fail does the wizard return to drive selection.
+            // If no stored password is available, the user is sent to set one, and it is read
+            // again. Only if both checks fail does the wizard return to drive selection.
             if(loginService.GetPassword(out password) || 
-                Service.ApplicationSettings.CheckConfiguredAndDirectToSetPasswordDialog())            
+                (Service.ApplicationSettings.CheckConfiguredAndDirectToSetPasswordDialog() && loginService.GetPassword(out password)))            
             {
                 _createPartitionbackgroundWorker.RunWorkerAsync(password);
             }

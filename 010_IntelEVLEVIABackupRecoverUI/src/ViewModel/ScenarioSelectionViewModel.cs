@@ -78,8 +78,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
 
         /// <summary>
         /// The Config and Instructions flags are paired opposites. Each setter writes the partner's
-        /// backing field directly and notifies only its own name, so bindings to the partner do not
-        /// refresh.
+        /// backing field directly and notifies both names, so bindings to the partner refresh too.
         /// </summary>
         public bool AlwaysInOfficeScenarioConfigIsVisible
         {
@@ -89,6 +88,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
                 _alwaysInOfficeScenarioInstructionsIsVisible = !value;
                 _alwaysInOfficeScenarioConfigIsVisible = value;
                 NotifyPropertyChanged("AlwaysInOfficeScenarioConfigIsVisible");
+                NotifyPropertyChanged("AlwaysInOfficeScenarioInstructionsIsVisible");
             }
         }
 
@@ -100,6 +100,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
                 _outsideOfficeScenarioInstructionsIsVisible = !value;
                 _outsideOfficeScenarioConfigIsVisible = value;
                 NotifyPropertyChanged("OutsideOfficeScenarioConfigIsVisible");
+                NotifyPropertyChanged("OutsideOfficeScenarioInstructionsIsVisible");
             }
         }
 
@@ -193,6 +194,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
                 _alwaysInOfficeScenarioConfigIsVisible = !value;
                 _alwaysInOfficeScenarioInstructionsIsVisible = value;
                 NotifyPropertyChanged("AlwaysInOfficeScenarioInstructionsIsVisible");
+                NotifyPropertyChanged("AlwaysInOfficeScenarioConfigIsVisible");
             }
         }
 
@@ -204,6 +206,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
                 _outsideOfficeScenarioConfigIsVisible = !value;
                 _outsideOfficeScenarioInstructionsIsVisible = value;
                 NotifyPropertyChanged("OutsideOfficeScenarioInstructionsIsVisible");
+                NotifyPropertyChanged("OutsideOfficeScenarioConfigIsVisible");
             }
         }
 
