@@ -290,7 +290,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
                         _context.SeverityStateBookkeeper.Ignore(key, ignore);
                     }
 
-                    _context.Messages.AddMessage(HealthCenterImpl.ApplicationId, MessagesId.Name, 0, 0, SeverityLevel.None, _context.SeverityStateBookkeeper.State);
+                    _context.Messages.AddMessage(HealthCenterImpl.ApplicationId, MessagesId.Refresh, 0, 0, SeverityLevel.None, _context.SeverityStateBookkeeper.State);
                 }
             }
         }

@@ -67,6 +67,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
             diskPartProcess.WaitForExit();
 
             int processExitCode = diskPartProcess.ExitCode;
+            diskPartProcess.Dispose();
 
             // When diskpart fails, this throws before the script file is deleted, so the file is
             // left in place.
@@ -125,6 +126,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
             diskPartProcess.WaitForExit();
 
             int processExitCode = diskPartProcess.ExitCode;
+            diskPartProcess.Dispose();
 
             if (0 != processExitCode)
             {
@@ -196,6 +198,8 @@ namespace Intel.EVLEVIA.BackupRecover.Service
                     }
                 }
 
+                // The keys are upper case, the letter CreatePartition returns is lower case.
+                driverLetter = char.ToUpper(driverLetter);
                 ulong currentDriveStartPartitionAddress = 0;
                 if (true == dict.ContainsKey(driverLetter))
                 {

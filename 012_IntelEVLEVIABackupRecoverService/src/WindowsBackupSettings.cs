@@ -14,8 +14,8 @@ namespace Intel.EVLEVIA.BackupRecover.Service
         /// <value>The name of the presentable.</value>
         public static string PresentableName
         {
-            // Each read opens the key anew and returns the value read; a nonzero result from the
-            // open or the read throws, and the handle is then left unclosed.
+            // Each read opens the key anew, closes it after the read and returns the value read; a
+            // nonzero result from the open or the read throws.
             get
             {
                 RegistryInterface regIf = new RegistryInterface();
@@ -25,9 +25,9 @@ namespace Intel.EVLEVIA.BackupRecover.Service
                 // Starts empty so an existing value with no text comes back as an empty name.
                 string name = string.Empty;
                 result = regIf.Read("PresentableName", ref name);
+                regIf.Close();
                 if (result != 0)
                     throw new Exception("Open reg failed: " + result);
-                regIf.Close();
                 return name;
             }
         }

@@ -102,8 +102,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service.WMI
         [ManagementEnumerator]
         public static IEnumerable<EVLEVIA_BackupRecover> Enumerate()
         {
-            // Stays null if any service read throws, and that null is still yielded, so clients
-            // get one entry either way.
+            // Stays null if any service read throws; clients then get no entry.
             EVLEVIA_BackupRecover entry = null;
             try
             {
@@ -128,7 +127,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service.WMI
                 Logger.Error(ex);
             }
             
-            yield return entry;
+            if (null != entry) yield return entry;
         }
 
         /// <summary>
