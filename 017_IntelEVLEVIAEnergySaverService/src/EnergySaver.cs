@@ -62,8 +62,8 @@ namespace Intel.EVLEVIA.EnergySaver.Service
         private readonly Dictionary<string, DateTime> _successfulSubmissionsDict = new Dictionary<string, DateTime>();
         private readonly ConfigurationData.IServiceData _serviceData;
         /// <summary>
-        /// Guards TasksData during edits and reads; the timer callbacks read it without taking this
-        /// lock.
+        /// Guards TasksData during edits and reads, and the timers armed from it; the timer
+        /// callbacks take it too.
         /// </summary>
         private readonly object _syncObject = new object();
 
@@ -94,10 +94,15 @@ namespace Intel.EVLEVIA.EnergySaver.Service
 
         public void Unconfigure()
         {
-            // Local state is cleared before the firmware calls, so it is reset even if disabling
-            // the alarm fails.
-            _data.ConfigurationStatus = ConfigurationStatus.NotConfigured;
-            _data.TasksData.Clear();
+            // Local state is cleared and the timers disarmed before the firmware calls, so they
+            // are reset even if disabling the alarm fails.
+            lock (_syncObject)
+            {
+                _data.ConfigurationStatus = ConfigurationStatus.NotConfigured;
+                _data.TasksData.Clear();
+                _wakeTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+                _sleepTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+            }
 
             var fwUserPassword = _serviceCredentials.Credentials.FwUserPassword;
 
@@ -198,9 +203,8 @@ namespace Intel.EVLEVIA.EnergySaver.Service
         {
             lock(_syncObject)
             {
-                // Returns the live list and not a copy, so the caller can see later edits after
-                // the lock is released.
-                return _data.TasksData;
+                // Returns a copy, so the caller can enumerate it while days are edited.
+                return _data.TasksData.ToList();
             }
         }
 
@@ -419,23 +423,26 @@ namespace Intel.EVLEVIA.EnergySaver.Service
             // We want the system to remain awake for a while after the wake timer is due to allow the user time to log on.
             System.Threading.Thread.Sleep(60000); // 60 seconds
 
-            DateTime? nextWake = GetDateTimeForNearestEnergySaverSetting(EnergySaverSettingType.Wake);
-            if (nextWake == null)
+            lock (_syncObject)
             {
-                return;
-            }
+                DateTime? nextWake = GetDateTimeForNearestEnergySaverSetting(EnergySaverSettingType.Wake);
+                if (nextWake == null)
+                {
+                    return;
+                }
 
-            try
-            {
-                DateTime nextWakeDateTime = nextWake.Value;
-                EnsureAlarmClockIsSet(nextWakeDateTime);
+                try
+                {
+                    DateTime nextWakeDateTime = nextWake.Value;
+                    EnsureAlarmClockIsSet(nextWakeDateTime);
 
-                _logger.Log(LoggingLevel.Verbose, "Updating wake timer with expiration: {0} {1}.", nextWakeDateTime.ToShortDateString(), nextWakeDateTime.ToShortTimeString());
-                _wakeTimer.Change(ConvertDateTimeToNonNegativeMilliseconds(nextWake.Value), -1);
-            }
-            catch (Exception ex)
-            {
-                _logger.Log(LoggingLevel.Verbose, ex);
+                    _logger.Log(LoggingLevel.Verbose, "Updating wake timer with expiration: {0} {1}.", nextWakeDateTime.ToShortDateString(), nextWakeDateTime.ToShortTimeString());
+                    _wakeTimer.Change(ConvertDateTimeToNonNegativeMilliseconds(nextWake.Value), -1);
+                }
+                catch (Exception ex)
+                {
+                    _logger.Log(LoggingLevel.Verbose, ex);
+                }
             }
         }
 
@@ -446,6 +453,13 @@ namespace Intel.EVLEVIA.EnergySaver.Service
                 _logger.Log(LoggingLevel.Verbose, "Sleep timer is due.");
                 _messages.AddMessage(EnergySaverImpl.ApplicationId, MessagesId.GeneralError, MessagesId.SleepTimeReached, SeverityLevel.Warning, SeverityLevel.Warning);
                 _powerManagement.Suspend(SecondsToSleepAfterOnPluggedIn, true);
+            }
+
+            // The timer fires 15 minutes before the sleep time, so it is armed again for the first
+            // sleep after that one.
+            lock (_syncObject)
+            {
+                KeepSleepTimerCurrent(GetDateTimeForNearestEnergySaverSetting(EnergySaverSettingType.Sleep, DateTime.Now.AddSeconds(SecondsToSleepAfterOnPluggedIn)));
             }
         }
 
@@ -548,12 +562,12 @@ namespace Intel.EVLEVIA.EnergySaver.Service
             }
         }
 
-        private DateTime? GetDateTimeForNearestEnergySaverSetting(EnergySaverSettingType settingType)
+        private DateTime? GetDateTimeForNearestEnergySaverSetting(EnergySaverSettingType settingType, DateTime? after = null)
         {
             DateTime? dateTime = null;
 
-            var currentDateTime = DateTime.Now;
-            var thisMorning = DateTime.Today;
+            var currentDateTime = after ?? DateTime.Now;
+            var thisMorning = currentDateTime.Date;
 
             // Days 0 through 7 inclusive, so today's weekday is also checked again one week later
             // once its time has passed today.
@@ -598,8 +612,8 @@ namespace Intel.EVLEVIA.EnergySaver.Service
                         throw new ArgumentOutOfRangeException("No such setting type: " + settingType);
                 }
                 
-                // Strictly later than now; a time equal to the current moment moves on to the next
-                // match. Example: a wake at 480 minutes on Monday, checked at Monday 09:00, gives
+                // Strictly later than now (or than the time given); an equal time moves on to the
+                // next match. Example: a wake at 480 minutes on Monday, checked at Monday 09:00, gives
                 // next Monday at 08:00.
                 if (currentDateTime < dateTimeToCompare.AddMinutes(minutesToAdd))
                 {

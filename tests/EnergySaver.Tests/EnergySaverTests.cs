@@ -53,6 +53,12 @@ namespace Intel.EVLEVIA.EnergySaver.Tests
             Assert.Equal(1320d, days[DayOfWeek.Monday]["SleepTimeOfDayInMinutes"]);
             Assert.False((bool)days[DayOfWeek.Friday]["IsSelected"]);
             Assert.Equal((int)ConfigurationStatus.Active, Instances("EVLEVIA_EnergySaver").Single()["ConfigurationStatus"]);
+
+            // An instance read by its key path shows the same.
+            var monday = new ManagementObject(@"root\SynoLor:EVLEVIA_EnergySaverTasks.DayOfWeek=1");
+            Assert.True((bool)monday["IsSelected"]);
+            Assert.Equal(1320d, monday["SleepTimeOfDayInMinutes"]);
+            Assert.Equal((int)ConfigurationStatus.Active, new ManagementObject(@"root\SynoLor:EVLEVIA_EnergySaver.Version=""1.0.0""")["ConfigurationStatus"]);
         }
 
         [Fact]
@@ -86,22 +92,31 @@ namespace Intel.EVLEVIA.EnergySaver.Tests
             // Monday 21:44:30; the sleep at 22:00 warns at 21:45 and asks for a suspend 900 seconds later.
             Start("2025-01-06 21:44:30");
             Assert.Equal(Status.Success, ScheduleTask(DayOfWeek.Monday, true, 480, 1320));
+            Assert.Equal(Status.Success, ScheduleTask(DayOfWeek.Tuesday, true, 480, 1350));
             _service.WaitForLog("Sleep timer is due.");
             // The warning is posted right after that log line.
             Assert.True(WaitFor(() => ServiceManagerClient.GetMessageList().Any(m => m.ApplicationId == EnergySaverImpl.ApplicationId && m.EventId == (int)MessagesId.SleepTimeReached),
                                 warned => warned));
+            // Then the timer is armed for the next day's sleep.
+            _service.WaitForLog("(minus warning time of 900 seconds): " + At(new DateTime(2025, 1, 7, 22, 15, 0)) + ".");
         }
 
         [Fact]
         public void UnconfigureClearsTheDays()
         {
-            Start(null);
-            Assert.Equal(Status.Success, ScheduleTask(DayOfWeek.Monday, true, 480, 1320));
+            // Both timers are due at 21:46, a minute after the start.
+            Start("2025-01-06 21:45:00");
+            var started = DateTime.Now;
+            Assert.Equal(Status.Success, ScheduleTask(DayOfWeek.Monday, true, 1306, 1321));
             Assert.NotEmpty(Instances("EVLEVIA_EnergySaverTasks"));
 
             new ServiceManagerClient().UnconfigureService(Secure(Password));
             Assert.Empty(Instances("EVLEVIA_EnergySaverTasks"));
             Assert.Equal((int)ConfigurationStatus.NotConfigured, Instances("EVLEVIA_EnergySaver").Single()["ConfigurationStatus"]);
+            System.Threading.Thread.Sleep(started.AddSeconds(70) - DateTime.Now);
+            var log = _service.WaitForLog("Setting sleep timer expiration");
+            Assert.DoesNotContain("Wake timer is due.", log);
+            Assert.DoesNotContain("Sleep timer is due.", log);
         }
 
         /// <summary>

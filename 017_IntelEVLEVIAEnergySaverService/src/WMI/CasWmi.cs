@@ -37,30 +37,29 @@ namespace Intel.EVLEVIA.EnergySaver.Service.WMI
         }
 
         /// <summary>
-        /// The bound version is ignored; ConfigurationStatus keeps its default of 0 on instances
-        /// built here.
+        /// The bound version is ignored; the instance reports the current configuration status.
         /// </summary>
         [ManagementBind]
         public EVLEVIA_EnergySaver([ManagementName("Version")]string version)
         {
+            ConfigurationStatus = (int)Imports.EnergySaver.ConfigurationStatus;
         }
 
         [ManagementEnumerator]
         public static IEnumerable<EVLEVIA_EnergySaver> Enumerate()
         {
 
-            // Stays null when the status read fails; the yield below runs either way.
             EVLEVIA_EnergySaver mif = null;
 
             try
             {
-                // If reading the status throws, the error is logged and a null instance is still
-                // yielded, so consumers get one null element instead of an exception.
+                // If reading the status throws, the error is logged and passed on to the consumer.
                 mif = new EVLEVIA_EnergySaver(ComponentVersion){ ConfigurationStatus = (int)Imports.EnergySaver.ConfigurationStatus};
             }
             catch (Exception ex)
             {
                 Logger.Error(ex);
+                throw;
             }
 
             yield return mif;
@@ -129,13 +128,20 @@ namespace Intel.EVLEVIA.EnergySaver.Service.WMI
         public string SubmissionID { get; set; }
 
         /// <summary>
-        /// Binding by DayOfWeek builds an instance with only the key set; the other values stay at
-        /// their defaults.
+        /// Binding by DayOfWeek reads that day's stored schedule; a day not stored keeps the
+        /// defaults.
         /// </summary>
         [ManagementBind]
         public EVLEVIA_EnergySaverTasks([ManagementName("DayOfWeek")] int dayOfWeek)
         {
             DayOfWeek = dayOfWeek;
+            var task = Imports.EnergySaver.EnumerateTasks().FirstOrDefault(item => (int)item.DayOfWeek == dayOfWeek);
+            if (task != null)
+            {
+                IsSelected = task.IsSelected;
+                SleepTimeOfDayInMinutes = task.SleepTimeOfDayInMinutes;
+                WakeTimeOfDayInMinutes = task.WakeTimeOfDayInMinutes;
+            }
         }
         /// <summary>
         /// The enumerate methods are call on the initial request from a WMI consumer.
@@ -157,8 +163,7 @@ namespace Intel.EVLEVIA.EnergySaver.Service.WMI
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                // On failure the enumerator returns null rather than an empty list.
-                return null;
+                throw;
             }
 
         }
