@@ -113,13 +113,12 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
         private List<AlarmClockSettings> _alarmClockSettings;
         /// <summary>
         /// Tasks that must finish before the machine is put back to sleep after an alarm wake. The
-        /// field is reassigned and also used as a lock object. Because the object changes on
-        /// reassignment, two threads can end up locking different instances.
+        /// field is reassigned, so it is read and written under _syncObject.
         /// </summary>
         IEnumerable<Task> _runningTasks = new List<Task>();
         /// <summary>
         /// Guards _tasks and _data.TasksData, along with the scheduling and alarm clock programming
-        /// that depend on them.
+        /// that depend on them, and _runningTasks and _needToGoToSleep.
         /// </summary>
         private object _syncObject = new object();
         private readonly TimeSpan _fwRetryTimeout = TimeSpan.FromSeconds(20);
@@ -431,8 +430,8 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
 
         /// <summary>
         /// Returns true when the firmware alarms match the alarms computed from the tasks, and true
-        /// when there are no tasks. On a mismatch it raises a stale-alarm warning and logs both
-        /// lists.
+        /// when there are no tasks; firmware alarms that cannot be read count as none. On a mismatch
+        /// it raises a stale-alarm warning and logs both lists.
         /// </summary>
         [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = "Needed for logic")]
         private bool VerifyAlarmClockSettings()
@@ -442,7 +441,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
                 return true;
            var alarmClockSettingsForTasks = GetTasksWakeSettings();
             bool settingsAreSequentialEqual = 
-                alarmClockSettingsForTasks.ToList().SequenceEqual(SafeGetAlarmClockSettings, new AlarmClockSettingsComparer());
+                alarmClockSettingsForTasks.ToList().SequenceEqual(SafeGetAlarmClockSettings ?? new List<AlarmClockSettings>(), new AlarmClockSettingsComparer());
             if (!settingsAreSequentialEqual)
             {
                 _severityStateBookkeeper.Set(string.Format(LocalizedMessages.GetMessage(MessagesId.AlarmClockStaleWarning),
@@ -467,7 +466,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
                 }
                 _logger.Verbose(@"]");
                 _logger.Verbose(@"Alarm Clock Settings = [");
-                foreach (var alarmClockSettings in (SafeGetAlarmClockSettings))
+                foreach (var alarmClockSettings in (SafeGetAlarmClockSettings ?? new List<AlarmClockSettings>()))
                 {
                     if (alarmClockSettings == null)
                     {
@@ -601,9 +600,8 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
                 new RevertToSelfContext();
                 bool isChanged = false;
 
-                // This lock covers _runningTasks and _needToGoToSleep, and it is taken before
-                // _syncObject. OnPowerEvent takes them in the opposite order, inside _syncObject.
-                lock (_runningTasks)
+                // This lock covers _tasks, _runningTasks and _needToGoToSleep, as in OnPowerEvent.
+                lock (_syncObject)
                 {
 
                     var task = _tasks.Find(obj => obj.Name.Equals(name));
@@ -672,8 +670,6 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
 
                 lock (_syncObject)
                 {
-                    // Runs outside the _runningTasks lock to avoid nesting the two locks in this
-                    // order.
                     CheckTask(name);
                 }
 
@@ -774,7 +770,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
                             // prevent system from toggling aways mode while we are trying to check the time and then resuspend
                             _powerManagement.SetSystemRequiredMode(ApplicationId, true);
 
-                            lock (_runningTasks)
+                            lock (_syncObject)
                             {
                                 // Calculated from the firmware alarm times. Firmware access here
                                 // may throw, and the outer catch handles that.
@@ -1093,6 +1089,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
                 {
                     task.TaskData.TaskFrequency = TaskFrequency.Disable;
                     task.ScheduleTask();
+                    task.Dispose();
                 }
                 _tasks.Clear();
                 DisableAlarmClockSettings(alarmClocksToDisable);
