@@ -45,7 +45,7 @@ namespace Intel.EVLEVIA.WindowsService
                 }
                 catch (Exception ex)
                 {
-                    _logger.Error(ex, string.Format(SupportInfo.WMIRegisterError, Provider.Value.Name));
+                    _logger.Error(ex, string.Format(SupportInfo.WMIRegisterError, Provider.IsValueCreated ? Provider.Value.Name : null));
                 }
             }
         }

@@ -1,5 +1,8 @@
+using System;
 using System.IO;
+using System.Reflection;
 using Intel.EVLEVIA.Common;
+using Intel.EVLEVIA.Common.Contracts;
 using Intel.EVLEVIA.ConfigurationData;
 using Intel.EVLEVIA.Tests;
 using Intel.EVLEVIA.Utils;
@@ -29,6 +32,26 @@ namespace Intel.EVLEVIA.WindowsService.Tests
         {
             using (RunningService.Exclusive())
                 SignedConfigurationRoundTrip();
+        }
+
+        [Fact]
+        public void AProviderThatCannotBeCreatedLeavesTheOthersToRegister()
+        {
+            var host = Activator.CreateInstance(Type.GetType("Intel.EVLEVIA.WindowsService.WmiProviderHost, Intel.SmallBusinessAdvantage.WindowsService"), true);
+            host.GetType().GetField("_logger", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, EvleviaLogger.Instance);
+            var registered = new Provider();
+            host.GetType().GetProperty("Providers").SetValue(host, new[] { new Lazy<IWmiProvider>(() => { throw new InvalidOperationException("no part"); }),
+                                                                           new Lazy<IWmiProvider>(() => registered) });
+            host.GetType().GetMethod("Register").Invoke(host, null);
+            Assert.True(registered.Registered);
+        }
+
+        private sealed class Provider : IWmiProvider
+        {
+            public bool Registered;
+            public string Name { get { return "Test"; } }
+            public void Register() { Registered = true; }
+            public void Unregister() { }
         }
 
         private static void SignedConfigurationRoundTrip()
