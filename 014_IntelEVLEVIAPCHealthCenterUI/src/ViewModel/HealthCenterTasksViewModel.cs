@@ -118,8 +118,8 @@ namespace Intel.EVLEVIA.PCHealthCenter.UI.ViewModel
             Configuration = _service.Load();
 
             _service.Application.Status = GetApplicationSeverity(Intel.EVLEVIA.ServiceManager.PCHealthCenter.PCHealthId);
-            // A null load leaves Tasks null; members that enumerate Tasks, such as NeedRepair and
-            // Save, then throw.
+            // A null load leaves Tasks null; members that enumerate Tasks, such as Save, then throw.
+            // NeedRepair reads false.
             if (Configuration == null)
             {
                 string text = string.Format(LocalizedMessages.GetMessage(MessagesId.UI_ConfigurationInformationUnavailable), 
@@ -209,8 +209,8 @@ namespace Intel.EVLEVIA.PCHealthCenter.UI.ViewModel
         /// </summary>
         public bool NeedRepair
         {
-            // Throws if Tasks is null, which happens when no configuration was ever loaded.
-            get { return Tasks.Any(task => task.ConfigurationItem.Status == TaskStatus.Misconfigured
+            // False while Tasks is null, which happens when no configuration was ever loaded.
+            get { return Tasks != null && Tasks.Any(task => task.ConfigurationItem.Status == TaskStatus.Misconfigured
                                            || task.ConfigurationItem.Status == TaskStatus.Failed
                                            || task.ConfigurationItem.Status == TaskStatus.NotConfigured
                                            || task.ConfigurationItem.Status == TaskStatus.Incomplete); }
