@@ -178,6 +178,7 @@ namespace Intel.EVLEVIA.Security.Authenticode
             
             IntPtr pgActionID = IntPtr.Zero;
             IntPtr pWinTrustData = IntPtr.Zero;
+            IntPtr pFile = IntPtr.Zero;
 
             try
             {
@@ -213,6 +214,7 @@ namespace Intel.EVLEVIA.Security.Authenticode
                 // The file info must be copied into PFile before data is marshaled, because data
                 // carries only the pointer.
                 Marshal.StructureToPtr(fileInfo, data.PFile, false);
+                pFile = data.PFile;
                 Marshal.StructureToPtr(WINTRUST_ACTION_GENERIC_VERIFY_V2, pgActionID, true);
                 Marshal.StructureToPtr(data, pWinTrustData, true);
 
@@ -228,7 +230,12 @@ namespace Intel.EVLEVIA.Security.Authenticode
             }
             finally
             {
-                // PFile is not freed here, so that unmanaged block stays allocated on each call.
+                // PFile holds the marshaled file path, which DestroyStructure frees.
+                if (IntPtr.Zero != pFile)
+                {
+                    Marshal.DestroyStructure(pFile, typeof(WINTRUST_FILE_INFO));
+                    Marshal.FreeHGlobal(pFile);
+                }
                 if (IntPtr.Zero != pgActionID)
                     Marshal.FreeHGlobal(pgActionID);
                 if (IntPtr.Zero != pWinTrustData)
@@ -347,6 +354,11 @@ namespace Intel.EVLEVIA.Security.Authenticode
         {
             if (string.IsNullOrEmpty(fileName))
                 throw new ArgumentException();
+
+            // The certificate counts only when the file's signature verifies; a changed file
+            // keeps the certificate it was signed with.
+            if (!VerifyFileTrust(fileName))
+                return false;
 
             // This compares the leaf certificate's hash, not the root's, and the comparison
             // ignores case.
