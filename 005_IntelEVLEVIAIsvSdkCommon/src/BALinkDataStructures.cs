@@ -158,8 +158,9 @@ namespace Intel.EVLEVIA.IsvSdk.Common
             {
                 Uri result;
                 // The file must exist on disk before the Uri is built, so a web address never
-                // passes here even though IsValidUri would accept it.
-                if (IsValidFileName(imagePath) && IsValidUri(imagePath, out result))
+                // passes here even though IsValidUri would accept it. Both read the path with its
+                // environment variables expanded.
+                if (IsValidFileName(imagePath) && IsValidUri(Environment.ExpandEnvironmentVariables(imagePath), out result))
                 {
                     // Constructing the BitmapImage is the check; an unreadable or non-image file
                     // throws and is caught below as invalid.

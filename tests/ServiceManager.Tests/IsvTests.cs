@@ -157,6 +157,10 @@ namespace Intel.EVLEVIA.ServiceManager.Tests
             notAnImage.UIApp.LargeImage = "/etc/hostname";
             Assert.Throws<ArgumentException>(() => ValidateIsvInputData.ValidateAllFieldsFilled(notAnImage, true));
             ValidateIsvInputData.ValidateAllFieldsFilled(notAnImage, false);
+            var imageInAVariable = Request("Alpha");
+            Environment.SetEnvironmentVariable("EVLEVIA_IMAGES", Path.GetDirectoryName(_icon));
+            imageInAVariable.UIApp.LargeImage = Path.Combine("%EVLEVIA_IMAGES%", Path.GetFileName(_icon));
+            ValidateIsvInputData.ValidateAllFieldsFilled(imageInAVariable, true);
             var badLink = Request("Alpha");
             badLink.UIApp.DescriptionLinkUri = "not a link";
             Assert.Throws<ArgumentException>(() => ValidateIsvInputData.ValidateAllFieldsFilled(badLink, true));
