@@ -404,7 +404,7 @@ namespace SynoLor
             // check the input. 
             if (evleviaFwUserPassword == null || evleviaFwUserPassword.Length == 0 ||
                 alarmClockSettings == null || alarmClockSettings.Id < 0 || alarmClockSettings.Id >= MaxAlarmClockSettings ||
-                alarmClockSettings.AlarmInterval.Days > MaxIdleTimeout || alarmClockSettings.AlarmInterval.Days < 0 || alarmClockSettings.AlarmInterval.Hours > 23 || alarmClockSettings.AlarmInterval.Hours < 0 || alarmClockSettings.AlarmInterval.Minutes > 59 || alarmClockSettings.AlarmInterval.Minutes < 0
+                (alarmClockSettings.AlarmInterval != null && (alarmClockSettings.AlarmInterval.Days > MaxIdleTimeout || alarmClockSettings.AlarmInterval.Days < 0 || alarmClockSettings.AlarmInterval.Hours > 23 || alarmClockSettings.AlarmInterval.Hours < 0 || alarmClockSettings.AlarmInterval.Minutes > 59 || alarmClockSettings.AlarmInterval.Minutes < 0))
                 || alarmClockSettings.NextAlarmTime.Year > 2037)
             {
                 return Status.WsManInvalidInput;
@@ -453,7 +453,7 @@ namespace SynoLor
         public static Status DisableAlarmClockSettings(SecureString evleviaFwUserPassword, int alarmClockSettingsId)
         {
             // check the input. 
-            if (evleviaFwUserPassword == null || evleviaFwUserPassword.Length == 0 || alarmClockSettingsId < 0 || alarmClockSettingsId > MaxAlarmClockSettings)
+            if (evleviaFwUserPassword == null || evleviaFwUserPassword.Length == 0 || alarmClockSettingsId < 0 || alarmClockSettingsId >= MaxAlarmClockSettings)
             {
                 return Status.WsManInvalidInput;
             }
@@ -1599,10 +1599,12 @@ namespace SynoLor
                 var retry = 0;
                 for (; retry < CheckForLmsRetries; retry++)
                 {
-                    ServiceController sc = new ServiceController(LmServiceName);
-                    if (sc.Status == ServiceControllerStatus.Running)
+                    using (ServiceController sc = new ServiceController(LmServiceName))
                     {
-                        break;
+                        if (sc.Status == ServiceControllerStatus.Running)
+                        {
+                            break;
+                        }
                     }
                     if (((retry + 1) < CheckForLmsRetries))
                     {

@@ -24,15 +24,14 @@ namespace SynoLor
                             {
                                 case Intel.EVLEVIA.Common.Platform.Default:
                                 {
-                                    // Assigned before IsSbt because IsSbt calls through _instance;
-                                    // since the field is volatile and written under the lock,
-                                    // another thread may briefly see this unverified instance.
-                                    _instance = new SbtFwManager();
+                                    // Published only once IsSbt has verified it, so another
+                                    // thread never sees an unverified manager.
+                                    var sbtFwManager = new SbtFwManager();
                                     // A check that throws or returns non-Success counts as not
-                                    // SBT, and the instance is discarded.
-                                    if (!IsSbt())
+                                    // SBT, and the manager is discarded.
+                                    if (IsSbt(sbtFwManager))
                                     {
-                                        _instance = null;
+                                        _instance = sbtFwManager;
                                     }
                                 }
                                     break;
@@ -82,16 +81,15 @@ namespace SynoLor
         }
 
         /// <summary>
-        /// Must be called only after _instance is set; exceptions are swallowed and treated as
-        /// false.
+        /// Exceptions are swallowed and treated as false.
         /// </summary>
-        private static bool IsSbt()
+        private static bool IsSbt(IEvleviaFwManager manager)
         {
             var isSbt = false;
             try
             {
                 var isEvleviaMachine = false;
-                var status = _instance.IsEvleviaMachine(out isEvleviaMachine);
+                var status = manager.IsEvleviaMachine(out isEvleviaMachine);
                 if (status == Status.Success)
                 {
                     isSbt = isEvleviaMachine;

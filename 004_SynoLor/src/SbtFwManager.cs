@@ -1600,10 +1600,12 @@ namespace SynoLor
                     int retries;
                     for (retries = 0; retries < CheckForLmsRetries; retries++)
                     {
-                        var status = new ServiceController(LmServiceName).Status;
-                        if (status == ServiceControllerStatus.Running)
+                        using (var serviceController = new ServiceController(LmServiceName))
                         {
-                            break;
+                            if (serviceController.Status == ServiceControllerStatus.Running)
+                            {
+                                break;
+                            }
                         }
                         if (retries + 1 < CheckForLmsRetries)
                         {
