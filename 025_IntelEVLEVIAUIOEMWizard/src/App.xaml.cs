@@ -84,6 +84,12 @@ namespace Intel.EVLEVIA.UI.OEMWizard
             ShutdownMode = ShutdownMode.OnMainWindowClose;
 
             BootstraApplicationStart();
+            // A failed bootstrapper (its error already shown) leaves no main window: the wizard ends.
+            if (_applicationBootstrap.Runable == null)
+            {
+                Current.Shutdown();
+                return;
+            }
 
             // The loading is queued on the dispatcher, not run inline. It then runs inside the
             // progress dialog's modal message loop, after the dialog has been created.
@@ -135,7 +141,7 @@ namespace Intel.EVLEVIA.UI.OEMWizard
             }
             catch (Exception ex)
             {
-                // The error is reported and logged, but startup carries on.
+                // The error is reported and logged; startup then ends the wizard.
                 MessageBoxView.Error(string.Format(CultureInfo.InvariantCulture, LocalizedMessages.GetMessage(MessagesId.MainWindowLoadError), GlobalApplicationInfo.ProductName));
                 EvleviaLogger.Instance.Error(ex);
             }
