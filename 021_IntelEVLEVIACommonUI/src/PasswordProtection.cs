@@ -65,10 +65,10 @@ namespace Intel.EVLEVIA.Common.UI
         /// </summary>
         private static PasswordStrengths Rate(char[] password)
         {
-            // Passwords of 1 to 4 characters return here and never reach the character checks.
+            // Passwords of 1 to 4 characters are weak and never reach the character checks.
             if (password.Length <= 4)
             {
-                return PasswordStrengths.WeakMedium;
+                return PasswordStrengths.Weak;
             }
             int matched = 0;
             // A password of 12 or more characters earns both length steps.
@@ -98,8 +98,7 @@ namespace Intel.EVLEVIA.Common.UI
                 matched++;
             }
             // matched ranges from 0 to 6, which lines up with the enum values. A 5 to 7 character
-            // password that matches no check maps to Weak, below the WeakMedium returned for 1 to
-            // 4 characters.
+            // password that matches no check maps to Weak, as a password of 1 to 4 characters does.
             return (PasswordStrengths)matched;
         }
 

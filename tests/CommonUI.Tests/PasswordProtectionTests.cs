@@ -10,7 +10,7 @@ namespace Intel.EVLEVIA.Common.UI.Tests
     {
         [Theory]
         [InlineData("", PasswordStrengths.Weak)]
-        [InlineData("aB1!", PasswordStrengths.WeakMedium)]
+        [InlineData("aB1!", PasswordStrengths.Weak)]
         [InlineData("abcdefgh", PasswordStrengths.MediumWeak)]
         [InlineData("abcdefgH", PasswordStrengths.Medium)]
         [InlineData("abcdefH1", PasswordStrengths.MediumStrong)]
