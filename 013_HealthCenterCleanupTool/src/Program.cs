@@ -24,9 +24,7 @@ namespace HealthCenter.CleanupTool
             {
                 return;
             }
-            // Recursion guard: once step passes 100 nothing more is deleted. The same counter is
-            // also incremented for siblings, so many subfolders can use up this limit without any
-            // deep nesting.
+            // Recursion guard: below a depth of 100 folders nothing more is deleted.
             if (step > 100)
             {
                 return;
@@ -56,9 +54,8 @@ namespace HealthCenter.CleanupTool
                 {
                     try
                     {
-                        // The shared counter is incremented for each subfolder in this loop. At
-                        // depth 0 the tenth sibling is visited with step 10, not 1.
-                        DeleteFolderContent(directoryInfo, ++step);
+                        // Each subfolder is one level deeper, whatever the number of its siblings.
+                        DeleteFolderContent(directoryInfo, step + 1);
                     }
                     catch (Exception)
                     {}               
@@ -103,9 +100,8 @@ namespace HealthCenter.CleanupTool
                     }
                     else
                     {
-                        // As in DeleteFolderContent, the counter also grows across siblings, not
-                        // only with depth.
-                        FindFolderAndDelete(directoryInfo, folderName, ++step);
+                        // As in DeleteFolderContent, the counter grows with depth only.
+                        FindFolderAndDelete(directoryInfo, folderName, step + 1);
                     }
                 }
             }
@@ -232,16 +228,23 @@ namespace HealthCenter.CleanupTool
             if (!string.IsNullOrEmpty(loggedInUsersAppDataFolder))
             {
                 // find the userid of the logged in user
+                bool userFound = false;
                 foreach (ManagementObject profile in moc)
                 {
                     string userId = ((String)profile["LocalPath"]).ToLower();
-                    // This is a substring test, so a shorter LocalPath that is a prefix of a
-                    // longer one can match first.
-                    if (loggedInUsersAppDataFolder.Contains(userId))
+                    // The profile folder must lead the path as a whole folder, so a LocalPath that
+                    // is only a prefix of another user's folder name does not match.
+                    if (loggedInUsersAppDataFolder.StartsWith(userId + System.IO.Path.DirectorySeparatorChar))
                     {
                         loggedInUsersAppDataFolder = loggedInUsersAppDataFolder.Substring(userId.Length);
+                        userFound = true;
                         break;
                     }
+                }
+                // Without the current user's profile there is no AppData part to join to the others.
+                if (!userFound)
+                {
+                    yield break;
                 }
 
                 // The query result is enumerated a second time here. Nothing is returned if the

@@ -189,9 +189,9 @@ namespace EVLEVIA_Proxy
 
                 //Get the destination path of the link
                 var shortcut = DeleteShortcutsHelper.GetLinkName(_tempFolder);
-                // If no shortcut was backed up, File.Copy throws and leaves the temp folder in
-                // place.
-                File.Copy(shortcut, Path.Combine(WindowsUtils.GetPublicDesktopDirectory(), Path.GetFileName(shortcut)), true);
+                // If no shortcut was backed up, there is none to put back on the desktop.
+                if (File.Exists(shortcut))
+                    File.Copy(shortcut, Path.Combine(WindowsUtils.GetPublicDesktopDirectory(), Path.GetFileName(shortcut)), true);
 
                 //Remove the folder
                 Directory.Delete(_tempFolder, true);
@@ -216,6 +216,7 @@ namespace EVLEVIA_Proxy
                 ret = regs.Read("Version", ref currVersion);
                 if (ret != 0)
                 {
+                    regs.Close();
                     return ExitCode.Fail;
                 }
 
@@ -232,15 +233,15 @@ namespace EVLEVIA_Proxy
                     return ExitCode.UpgradeSameVersion;
                 }
                 
-                // Contains matches substrings, so an installed "1.0.150" also matches "1.0.15".
-                // Only versions listed here can take a hotfix; all others return Fail.
-                if (hotfixesNames.Any(ver => currVersion.Contains(ver)))
+                // A listed version matches itself and its builds ("1.0.15" matches "1.0.15.3", not
+                // "1.0.150"). Only versions listed here can take a hotfix; all others return Fail.
+                if (hotfixesNames.Any(ver => (currVersion + ".").StartsWith(ver + ".")))
                 {
                     // Each step below has its own try/catch, so a failed backup, ACL clear or copy
                     // does not block the upgrade.
                     try
                     {
-                        if (_hotfixShortcutsDeletionWorkaroundVersions.Any(ver => currVersion.Contains(ver)))
+                        if (_hotfixShortcutsDeletionWorkaroundVersions.Any(ver => (currVersion + ".").StartsWith(ver + ".")))
                         {
                             // backup the start menu folder
                             CopyFolderContent(DeleteShortcutsHelper.StartMenuFolder, _tempFolder, true, null);
@@ -361,9 +362,9 @@ namespace EVLEVIA_Proxy
                 var computerIds = wmicProcess.StandardOutput.ReadToEnd();
                 Console.WriteLine(computerIds);
 
-                // The code never calls WaitForExit. ReadToEnd returns at end of output, which
-                // usually means the process has exited, but ExitCode throws if it has not, and the
-                // catch below then logs that exception.
+                // ReadToEnd returns at end of output, which may come before the process has
+                // exited, so the exit is waited for before ExitCode is read.
+                wmicProcess.WaitForExit();
                 var exitCode = wmicProcess.ExitCode;
                 if (exitCode != 0) {
                     EvleviaLogger.Instance.Warning("Delete SynoLor_Info WMI namespace failed: " + exitCode);

@@ -135,5 +135,23 @@ namespace Intel.EVLEVIA.Installer.Tests
                 Assert.False(File.Exists("evlevia.lnk"));
             }
         }
+
+        [Fact]
+        public void HotfixRestoresAStartMenuWithoutTheShortcut()
+        {
+            using (RunningService.Exclusive())
+            {
+                var startMenu = Path.Combine("Intel", "evlevia");
+                Directory.CreateDirectory(startMenu);
+                File.WriteAllText(Path.Combine(startMenu, "Help.url"), "help");
+                InstalledVersion("1.0.17.2");
+                Assert.Equal(0, Run("-caninstallhotfix"));
+
+                Directory.Delete("Intel", true);
+                Assert.Equal(0, Run("-postInstall"));
+                Assert.True(File.Exists(Path.Combine(startMenu, "Help.url")));
+                Assert.False(Directory.Exists(Backup));
+            }
+        }
     }
 }
