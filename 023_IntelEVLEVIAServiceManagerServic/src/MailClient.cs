@@ -156,13 +156,13 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                     plainBody.Append(evleviaMessage.EventTitle);
                     htmlBody.Append("</td>");
                     htmlBody.Append("<td>");
-                    htmlBody.Append(evleviaMessage.EventTitle);
+                    htmlBody.Append(WebUtility.HtmlEncode(evleviaMessage.EventTitle));
                     if (!String.IsNullOrEmpty(evleviaMessage.Message))
                     {
                         plainBody.Append(" - ");
                         plainBody.Append(evleviaMessage.Message);
                         htmlBody.Append(" - ");
-                        htmlBody.Append(evleviaMessage.Message);
+                        htmlBody.Append(WebUtility.HtmlEncode(evleviaMessage.Message));
                     }
                     plainBody.AppendLine();
                     htmlBody.Append("</td></tr>");
@@ -315,6 +315,11 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                                                            SeverityLevel.Error, SeverityLevel.Success);
                 return;
             }
+            finally
+            {
+                mailMessage.Dispose();
+                sm.Dispose();
+            }
             _messages.AddMessageWithProductNameAsTitle(MessagesId.TEST_MAIL_SUCCESS, MessagesId.EMPTY, SeverityLevel.Success,
                                                        SeverityLevel.Success);
         }
@@ -384,6 +389,8 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                     {
                         _pendingMails.Dequeue();
                     }
+                    mailContext.Mail.Dispose();
+                    mailContext.SmtpClient.Dispose();
 
                     _messages.AddMessageWithProductNameAsTitle(MessagesId.SMPT_SERVER_NOT_AVAILABLE, MessagesId.MAIL_SERVER_NOT_AVAILABLE,
                                                            SeverityLevel.Error, SeverityLevel.Success);
@@ -395,6 +402,8 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                 {
                     _pendingMails.Dequeue();
                 }
+                mailContext.Mail.Dispose();
+                mailContext.SmtpClient.Dispose();
                 // Only the state in memory changes here; _messages.Save is not called on this
                 // path.
                 MarkAllMessagesAsSent(mailContext.Messages);
@@ -447,8 +456,12 @@ namespace Intel.EVLEVIA.ServiceManager.Service
         private void PeriodicallyMailSender(object state)
         {
             _logger.Verbose("Periodically sending mail");
-            foreach (var app in _mailConfigData.AppMailSettings.Where(
-                s => s.SendMailFrequency == SendMailFrequency.OnceAday))
+            List<AppMailSettings> dailyApps;
+            // A settings call changes the list on another thread, so the timer works on a copy.
+            lock (_mailConfigData.AppMailSettings)
+                dailyApps = _mailConfigData.AppMailSettings.Where(
+                    s => s.SendMailFrequency == SendMailFrequency.OnceAday).ToList();
+            foreach (var app in dailyApps)
             {
                 PeriodicallyMailSender(app);
             }
@@ -460,10 +473,10 @@ namespace Intel.EVLEVIA.ServiceManager.Service
         /// </summary>
         private void PeriodicallyMailSender(AppMailSettings app)
         {
-            // This query is lazy and is enumerated again by SendMail and by the completion
-            // handler. Messages whose state changes in the meantime drop out of later passes.
+            // The pending messages are taken once, so the completion handler marks as sent only
+            // the messages that went into the digest, not ones that arrived while it was sent.
             var pendingMessages = _messages.EnumerateMessages().Where(msg => msg.ApplicationId.CompareTo(app.ApplicationId) == 0
-                                           && msg.SendMailState == SendMailFrequency.OnceAday);
+                                           && msg.SendMailState == SendMailFrequency.OnceAday).ToList();
             if (pendingMessages.Any(IsErrorOrWarning))
             {
                 SendMail(pendingMessages);
@@ -639,11 +652,13 @@ namespace Intel.EVLEVIA.ServiceManager.Service
             var found = _mailConfigData.AppMailSettings.Find(s => s.ApplicationId.CompareTo(appMailSettings.ApplicationId) == 0);
             // Added before the old entry is removed, so when both exist Find would still return
             // the old one.
-            _mailConfigData.AppMailSettings.Add(appMailSettings);
+            lock (_mailConfigData.AppMailSettings)
+                _mailConfigData.AppMailSettings.Add(appMailSettings);
 
             if (found != null)
             {
-                _mailConfigData.AppMailSettings.Remove(found);
+                lock (_mailConfigData.AppMailSettings)
+                    _mailConfigData.AppMailSettings.Remove(found);
                 /*Si granulaba los mensajes y quito todos la suscripcion*/
                 if (found.SendMailFrequency.Equals(SendMailFrequency.OnceAday))
                 {

@@ -386,7 +386,8 @@ namespace Intel.EVLEVIA.ServiceManager.Service
     {
       try
       {
-        _evleviaMessagesData.Save();
+        lock (MsgLock)
+          _evleviaMessagesData.Save();
       }
       catch (Exception e)
       {
@@ -489,10 +490,13 @@ namespace Intel.EVLEVIA.ServiceManager.Service
     {
         // ToList runs the query in full before any flag changes. Every entry matching application,
         // event id and sub-id has its repair flag cleared, and the entries stay in the history.
-        _evleviaMessagesData.EvleviaMessages.Where(message => message.ApplicationId == appId &&
-                (int)eventid == message.EventId && message.EventSubId == eventSubId)
-                .ToList().ForEach(message => message.NeedRepair = false);
-        _evleviaMessagesData.Save();
+        lock (MsgLock)
+        {
+            _evleviaMessagesData.EvleviaMessages.Where(message => message.ApplicationId == appId &&
+                    (int)eventid == message.EventId && message.EventSubId == eventSubId)
+                    .ToList().ForEach(message => message.NeedRepair = false);
+            _evleviaMessagesData.Save();
+        }
     }
     public void SetMessageFilter(MessagesFilterSettings filter)
     {
