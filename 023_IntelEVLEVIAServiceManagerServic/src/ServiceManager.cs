@@ -775,9 +775,9 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                     EncryptedPassword = EncryptIsvPassword(generatedPassword, serializedPublicKey)
                 };
 
-                _serviceData.Save();
-
                 _enrollmentData.ServiceCredentials.AddIsvCredentials(appGuid.ToString(), generatedPassword);
+
+                _serviceData.Save();
 
                 return Serializer.SerializeObject(regInfo);
             }
@@ -1052,6 +1052,8 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                             }
 
                             UpdateUtils updateUtils = new UpdateUtils();
+                            // The session of the previous check is released before a new one is opened.
+                            updateUtils.Cleanup(_sessionId);
                             result = updateUtils.InitUpdate(out _sessionId);
                             if (result == 0)
                             {
@@ -1399,6 +1401,9 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                     VerifyEvleviaMachineAndFwConfigurationState(false, true);
                     _logger.Verbose("FW is now unconfigured");
                     ConfigureFw(ref fwPass);
+                    // A password generated for the firmware is kept, so the firmware stays reachable.
+                    _enrollmentData.ServiceCredentials.FwUserPassword = fwPass;
+                    _serviceData.Save();
 
                     _logger.SupportInfo(SupportInfo.ConfigureFwAndSerivceConfigured);
                     _messages.AddMessageWithProductNameAsTitle(MessagesId.ServicePasswordChanged, MessagesId.Empty, Common.SeverityLevel.Warning, Common.SeverityLevel.Warning);
