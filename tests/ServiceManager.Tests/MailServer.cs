@@ -50,6 +50,14 @@ namespace Intel.EVLEVIA.ServiceManager.Tests
             return Mails;
         }
 
+        /// <summary>
+        /// Stops or resumes the server's process: while it is stopped, a client connects but waits for the greeting.
+        /// </summary>
+        public void Pause(bool paused)
+        {
+            Process.Start("kill", (paused ? "-STOP " : "-CONT ") + _server.Id).WaitForExit();
+        }
+
         public void Dispose()
         {
             _server.Kill();

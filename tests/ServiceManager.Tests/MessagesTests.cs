@@ -183,6 +183,23 @@ namespace Intel.EVLEVIA.ServiceManager.Tests
         }
 
         [Fact]
+        public void AMessageThatArrivesWhileTheDigestIsSentIsMailedLater()
+        {
+            StartConfigured(DateTime.Today.ToString("yyyy-MM-dd") + " 11:59:40");
+            var noonPassed = DateTime.Now.AddSeconds(23);
+            MailAlertsTo(SendMailFrequency.OnceAday);
+            AddMessage("Disk almost full", SeverityLevel.Warning);
+            _smtp.Pause(true);
+            Thread.Sleep(noonPassed - DateTime.Now);
+            AddMessage("Backup failed", SeverityLevel.Error);
+            _smtp.Pause(false);
+            _smtp.WaitForMails(1);
+            Thread.Sleep(1000);
+            MailAlertsTo(SendMailFrequency.Immediately);
+            Assert.Contains(_smtp.WaitForMails(2), mail => mail.Contains("Backup failed") && !mail.Contains("Disk almost full"));
+        }
+
+        [Fact]
         public void WrongPasswordEmptyTitleAndBadMailServerGetTheDocumentedCodes()
         {
             StartConfigured();
