@@ -775,9 +775,9 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                     EncryptedPassword = EncryptIsvPassword(generatedPassword, serializedPublicKey)
                 };
 
-                _enrollmentData.ServiceCredentials.AddIsvCredentials(appGuid.ToString(), generatedPassword);
-
                 _serviceData.Save();
+
+                _enrollmentData.ServiceCredentials.AddIsvCredentials(appGuid.ToString(), generatedPassword);
 
                 return Serializer.SerializeObject(regInfo);
             }
@@ -1401,9 +1401,6 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                     VerifyEvleviaMachineAndFwConfigurationState(false, true);
                     _logger.Verbose("FW is now unconfigured");
                     ConfigureFw(ref fwPass);
-                    // A password generated for the firmware is kept, so the firmware stays reachable.
-                    _enrollmentData.ServiceCredentials.FwUserPassword = fwPass;
-                    _serviceData.Save();
 
                     _logger.SupportInfo(SupportInfo.ConfigureFwAndSerivceConfigured);
                     _messages.AddMessageWithProductNameAsTitle(MessagesId.ServicePasswordChanged, MessagesId.Empty, Common.SeverityLevel.Warning, Common.SeverityLevel.Warning);
