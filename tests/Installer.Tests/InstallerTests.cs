@@ -115,19 +115,8 @@ namespace Intel.EVLEVIA.Installer.Tests
         {
             using (RunningService.Exclusive())
             {
-                var startMenu = Path.Combine("Intel", "evlevia");
-                Directory.CreateDirectory(startMenu);
-                File.WriteAllText(Path.Combine(startMenu, "evlevia.lnk"), "shortcut");
-                File.WriteAllText(Path.Combine(startMenu, "Help.url"), "help");
-                InstalledVersion("1.0.17.2");
-                Assert.Equal(0, Run("-caninstallhotfix"));
-
-                // the upgrade removes the shortcuts
-                Directory.Delete("Intel", true);
-                Assert.Equal(0, Run("-postInstall"));
-                Assert.True(File.Exists(Path.Combine(startMenu, "Help.url")));
+                var startMenu = HotfixAndPostInstall(true);
                 Assert.Equal("shortcut", File.ReadAllText("evlevia.lnk"));
-                Assert.False(Directory.Exists(Backup));
 
                 Assert.Equal(0, Run("-PreUnInstall"));
                 Assert.Equal(0, Run("-postUnInstall"));
@@ -141,17 +130,30 @@ namespace Intel.EVLEVIA.Installer.Tests
         {
             using (RunningService.Exclusive())
             {
-                var startMenu = Path.Combine("Intel", "evlevia");
-                Directory.CreateDirectory(startMenu);
-                File.WriteAllText(Path.Combine(startMenu, "Help.url"), "help");
-                InstalledVersion("1.0.17.2");
-                Assert.Equal(0, Run("-caninstallhotfix"));
-
-                Directory.Delete("Intel", true);
-                Assert.Equal(0, Run("-postInstall"));
-                Assert.True(File.Exists(Path.Combine(startMenu, "Help.url")));
-                Assert.False(Directory.Exists(Backup));
+                HotfixAndPostInstall(false);
             }
+        }
+
+        /// <summary>
+        /// A hotfix over 1.0.17.2 backs up the start menu, the upgrade removes it and -postInstall
+        /// restores it and drops the backup; returns the start menu folder.
+        /// </summary>
+        private static string HotfixAndPostInstall(bool withShortcut)
+        {
+            var startMenu = Path.Combine("Intel", "evlevia");
+            Directory.CreateDirectory(startMenu);
+            if (withShortcut)
+                File.WriteAllText(Path.Combine(startMenu, "evlevia.lnk"), "shortcut");
+            File.WriteAllText(Path.Combine(startMenu, "Help.url"), "help");
+            InstalledVersion("1.0.17.2");
+            Assert.Equal(0, Run("-caninstallhotfix"));
+
+            // the upgrade removes the shortcuts
+            Directory.Delete("Intel", true);
+            Assert.Equal(0, Run("-postInstall"));
+            Assert.True(File.Exists(Path.Combine(startMenu, "Help.url")));
+            Assert.False(Directory.Exists(Backup));
+            return startMenu;
         }
     }
 }
