@@ -54,7 +54,7 @@ namespace Intel.EVLEVIA.EnergySaver.Service.WMI
             try
             {
                 // If reading the status throws, the error is logged and passed on to the consumer.
-                mif = new EVLEVIA_EnergySaver(ComponentVersion){ ConfigurationStatus = (int)Imports.EnergySaver.ConfigurationStatus};
+                mif = new EVLEVIA_EnergySaver(ComponentVersion);
             }
             catch (Exception ex)
             {
@@ -156,7 +156,7 @@ namespace Intel.EVLEVIA.EnergySaver.Service.WMI
                 List<EnergySaverDataItem> items = Imports.EnergySaver.EnumerateTasks();
                 // SubmissionID is never filled here, so enumerated tasks report it as null.
                 return items
-                        .Select(task => new EVLEVIA_EnergySaverTasks((int)task.DayOfWeek) { DayOfWeek = (int)task.DayOfWeek, IsSelected = task.IsSelected ,SleepTimeOfDayInMinutes = task.SleepTimeOfDayInMinutes, WakeTimeOfDayInMinutes = task.WakeTimeOfDayInMinutes})
+                        .Select(task => new EVLEVIA_EnergySaverTasks((int)task.DayOfWeek))
                         .ToList();
 
             }
