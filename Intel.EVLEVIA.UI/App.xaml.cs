@@ -529,10 +529,10 @@ namespace Intel.EVLEVIA.UI
                 }
             }
 
-            bool postParse = LocalizationHelper.SupportedLanguages.Any(lang => lang.Equals(cultureStr, StringComparison.InvariantCultureIgnoreCase));
+            bool isSupportedCulture = LocalizationHelper.SupportedLanguages.Any(lang => lang.Equals(cultureStr, StringComparison.InvariantCultureIgnoreCase));
             // The culture must be in the supported list, compared case-insensitively. Otherwise it
             // falls back to en-US.
-            if (postParse == false)
+            if (isSupportedCulture == false)
             {
                 EvleviaLogger.Instance.Error(SupportInfo.SetCultureFails);
                 cultureStr = "en-US";

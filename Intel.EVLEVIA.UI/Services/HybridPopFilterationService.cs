@@ -110,12 +110,12 @@ namespace Intel.EVLEVIA.UI.Services
 
                 switch (result)
                 {
-                    case (int)HRESLUT.S_OK:
+                    case (int)HRESULT.S_OK:
                         return true;
-                    case (int)HRESLUT.S_FALSE:
+                    case (int)HRESULT.S_FALSE:
                         return false;
                     default:
-                        ReportError((HRESLUT)result);
+                        ReportError((HRESULT)result);
                         return false;
                 }
             }
@@ -218,7 +218,7 @@ namespace Intel.EVLEVIA.UI.Services
         }
         #endregion
 
-        private void ReportError(HRESLUT result)
+        private void ReportError(HRESULT result)
         {
             string message = string.Format(SupportInfo.CheckSimpleTabError, result);
             EvleviaLogger.Instance.Error(message);

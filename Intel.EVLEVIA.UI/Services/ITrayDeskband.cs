@@ -31,7 +31,7 @@ namespace Intel.EVLEVIA.UI.Services
     /// <summary>
     /// The success HRESULTs the deskband answers with.
     /// </summary>
-    internal enum HRESLUT
+    internal enum HRESULT
     {
         S_OK = 0,
         S_FALSE = 1

@@ -33,9 +33,9 @@ namespace Intel.EVLEVIA.UI.Services
                 else
                 {
                     bool missing;
-                    var preferens = UiSettingsData.Load(out missing);
+                    var preferences = UiSettingsData.Load(out missing);
                     if (!missing)
-                        theme = preferens.BackgroundColor == BackgroundColorTheme.Dark ? ApprovedTheme[1] : ApprovedTheme[0];
+                        theme = preferences.BackgroundColor == BackgroundColorTheme.Dark ? ApprovedTheme[1] : ApprovedTheme[0];
                 }
             }
 
@@ -71,9 +71,9 @@ namespace Intel.EVLEVIA.UI.Services
                 else
                 {
                     bool missing;
-                    var preferens = UiSettingsData.Load(out missing);
+                    var preferences = UiSettingsData.Load(out missing);
                     if (!missing)
-                        theme = preferens.BackgroundColor == BackgroundColorTheme.Dark ? ApprovedTheme[1] : ApprovedTheme[0];
+                        theme = preferences.BackgroundColor == BackgroundColorTheme.Dark ? ApprovedTheme[1] : ApprovedTheme[0];
                 }
             }
 

@@ -23,13 +23,13 @@ namespace Intel.EVLEVIA.UI.ViewModels
         /// <summary>
         /// Initializes a new instance of the AboutViewModel class
         /// </summary>
-        /// <param name="userCustomProductName">Flag to indicate whether the custom branding product name is in use or not</param>
-        public AboutViewModel(bool userCustomProductName)
+        /// <param name="useCustomProductName">Flag to indicate whether the custom branding product name is in use or not</param>
+        public AboutViewModel(bool useCustomProductName)
         {
             // Instatiate the details view model
             this.DetailsViewModel = new AboutDetailsViewModel
             {
-                UseCustomProductName = userCustomProductName
+                UseCustomProductName = useCustomProductName
             };
             // The branding flag is set in the initializer so the details view model sees it before
             // anything reads it.

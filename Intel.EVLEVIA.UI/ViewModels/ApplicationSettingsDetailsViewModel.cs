@@ -215,7 +215,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
             }
         }
 
-        public int CurrrentPasswordStrength
+        public int CurrentPasswordStrength
         {
             get
             {

@@ -219,10 +219,10 @@ namespace Intel.EVLEVIA.UI.ViewModels
                         var tentativeUiSettings = UiSettingsData.Load(out _corrupted);
                         // Static flag keeps the corrupted-settings error to a single message box
                         // per process, even if loading is retried.
-                        if (_corrupted && !_criticalErrorHasBeenShowned)
+                        if (_corrupted && !_criticalErrorHasBeenShown)
                         {
                             MessageBoxView.Error(string.Format(LocalizedMessages.GetMessage(MessagesId.PERSIST_MALFORMED_ERROR), ProductName));
-                            _criticalErrorHasBeenShowned = true;
+                            _criticalErrorHasBeenShown = true;
                         }
 
                         // Missing settings or missing contact details both fall back to the
@@ -253,7 +253,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
         /// Set by the settings load and read right after it to decide whether to show the error.
         /// </summary>
         private static bool _corrupted;
-        private static bool _criticalErrorHasBeenShowned;
+        private static bool _criticalErrorHasBeenShown;
         private string _endingLine;
         private string _startingLine;
         private string _visitEndingLine;

@@ -57,7 +57,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
         private static bool showingUpdate;
         private static TermsAndConditionsView termsDialog;
         private static bool _showingLicenses;
-        private BackgroundWorker _isvListernerWorker;
+        private BackgroundWorker _isvListenerWorker;
         private MessageEventWatcherImpl _watcher;
         private readonly string _pipeName;
 
@@ -113,9 +113,9 @@ namespace Intel.EVLEVIA.UI.ViewModels
             _pipeName = "RalreVanIsvNamedPipe" + WindowsUtils.GetCurrentLoggedInUser().Replace('\\', '_');
             // The worker is created here but started only by StartIsvListenerWorker. Calling that
             // while it is still busy throws InvalidOperationException.
-            _isvListernerWorker = new BackgroundWorker();
-            _isvListernerWorker.DoWork += IsvPipeWorkerOnDoWork;
-            _isvListernerWorker.WorkerSupportsCancellation = true;
+            _isvListenerWorker = new BackgroundWorker();
+            _isvListenerWorker.DoWork += IsvPipeWorkerOnDoWork;
+            _isvListenerWorker.WorkerSupportsCancellation = true;
         } 
 
         #endregion
@@ -151,7 +151,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
         /// </summary>
         internal void StartIsvListenerWorker()
         {
-            _isvListernerWorker.RunWorkerAsync();
+            _isvListenerWorker.RunWorkerAsync();
         }
         private void IsvPipeWorkerOnDoWork(object sender, DoWorkEventArgs doWorkEventArgs)
         {
@@ -1230,7 +1230,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                         var mainWindow = Application.Current.MainWindow as MainWindow;
                         if (mainWindow != null)
                         {
-                            mainWindow.RefeshNotificationIcon();
+                            mainWindow.RefreshNotificationIcon();
                         }
                     }
                 }
@@ -1302,11 +1302,11 @@ namespace Intel.EVLEVIA.UI.ViewModels
 
             if (disposing)
             {
-                if (_isvListernerWorker != null)
+                if (_isvListenerWorker != null)
                 {
-                    _isvListernerWorker.CancelAsync();
-                    _isvListernerWorker.Dispose();
-                    _isvListernerWorker = null;
+                    _isvListenerWorker.CancelAsync();
+                    _isvListenerWorker.Dispose();
+                    _isvListenerWorker = null;
                 }
 
                 if (this._watcher != null)

@@ -479,7 +479,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                 {
                     // The success panel is set before the worker thread is stopped.
                     PrepareToInstall();
-                    AbortStratDownloadThread();
+                    AbortStartDownloadThread();
                 }
 
                     // Something went wrong with the download.
@@ -597,7 +597,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
             NotifyPropertyChanged("ShowProblemDuringDownload");
         }
 
-        private static void AbortStratDownloadThread()
+        private static void AbortStartDownloadThread()
         {
             try
             {

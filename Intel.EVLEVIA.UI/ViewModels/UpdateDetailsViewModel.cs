@@ -13,7 +13,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
 {
     /// <summary>
     /// View model for the update settings panel; the Show* and EnableCheckNowButton properties are
-    /// computed from GlobalApplicationInfo.UpdateAvailable and the per-instance _checkPreformed
+    /// computed from GlobalApplicationInfo.UpdateAvailable and the per-instance _checkPerformed
     /// flag, so they only refresh when UpdateLookAfterCheck raises their change notifications.
     /// </summary>
     internal class UpdateDetailsViewModel : ViewModelBase 
@@ -23,7 +23,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
         /// </summary>
         private const int CheckForUpdateRetries = 3;
         private BitmapImage _icon;
-        private bool _checkPreformed;
+        private bool _checkPerformed;
 
         public UpdateDetailsViewModel()
         {
@@ -73,7 +73,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
             {
                 // "Up to date" is shown only after a check has run in this view model, not merely
                 // because no update is flagged.
-                return !GlobalApplicationInfo.UpdateAvailable && _checkPreformed;
+                return !GlobalApplicationInfo.UpdateAvailable && _checkPerformed;
             }
         }
 
@@ -89,7 +89,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
         {
             get
             {
-                return GlobalApplicationInfo.UpdateAvailable || _checkPreformed;
+                return GlobalApplicationInfo.UpdateAvailable || _checkPerformed;
             }
         }
 
@@ -150,7 +150,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                             catch (Exception ex)
                             {
                                 EvleviaLogger.Instance.Error(ex, SupportInfo.CheckForSWUpdateFails);
-                                UpdateUtils _updateUtils = new UpdateUtils();
+                                UpdateUtils updateUtils = new UpdateUtils();
                                 int operationResult = -1;
                                 // Each pass saves the XML file, then calls InitUpdate and
                                 // GetUpdateStatus; the loop breaks on the first pass where both
@@ -166,9 +166,9 @@ namespace Intel.EVLEVIA.UI.ViewModels
                                             // InitUpdate.
                                             TangoCreekXmlFile.Instance.Save();
                                         }
-                                        catch (Exception exseption)
+                                        catch (Exception exception)
                                         {
-                                            EvleviaLogger.Instance.Error(exseption);
+                                            EvleviaLogger.Instance.Error(exception);
                                             MessageBoxView.Error(Intel.EVLEVIA.Common.UI.Properties.Resources.CheckUpdateError);
                                             if (wnd != null)
                                             {
@@ -181,10 +181,10 @@ namespace Intel.EVLEVIA.UI.ViewModels
 
                                         EvleviaUpdateStatus updateStatus;
                                         IntPtr pointer;
-                                        operationResult = _updateUtils.InitUpdate(out pointer);
+                                        operationResult = updateUtils.InitUpdate(out pointer);
                                         if (operationResult == UpdateUtilsConstants.EvleviaClientUpdateUtilsErrorOk)
                                         {
-                                            operationResult = _updateUtils.GetUpdateStatus(pointer, out updateStatus);
+                                            operationResult = updateUtils.GetUpdateStatus(pointer, out updateStatus);
                                             if (operationResult == UpdateUtilsConstants.EvleviaClientUpdateUtilsErrorOk)
                                             {
                                                 // Any status other than Ok counts as an available
@@ -251,7 +251,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
         {
             try
             {
-                _checkPreformed = true;
+                _checkPerformed = true;
                 Icon = GlobalApplicationInfo.UpdateAvailable ? new BitmapImage(new Uri(@"/RalreVan;component/Views/Images/non_critical_small.png", UriKind.Relative)) : new BitmapImage(new Uri(@"/RalreVan;component/Views/Images/successful_small.png", UriKind.Relative));
                 NotifyPropertyChanged("EnableCheckNowButton");
                 NotifyPropertyChanged("ShowSoftwareUpToDate");

@@ -49,9 +49,9 @@ namespace Intel.EVLEVIA.UI.Views
         private static NotificationIcon _notificationIcon;
         private BackgroundWorker _multipleInstancesWorker;
         private readonly MainViewModel _mainViewModel;
-        private bool _restoreingFromTray;
+        private bool _restoringFromTray;
         private Thread _startServiceThread;
-        private bool _IsMinimzedToSysTray = false;
+        private bool _isMinimizedToSysTray = false;
 
         [ImportingConstructor]
         public MainWindow(MainViewModel mainViewModel)
@@ -189,7 +189,7 @@ namespace Intel.EVLEVIA.UI.Views
         /// <summary>
         /// Refreshes the statuses of the notification icon.
         /// </summary>
-        internal void RefeshNotificationIcon()
+        internal void RefreshNotificationIcon()
         {
             if(NotifyIcon != null)
                 NotifyIcon.RefreshNotifyIconStatuses();
@@ -347,7 +347,7 @@ namespace Intel.EVLEVIA.UI.Views
         {
             // While the window is flagged as in the tray, any change away from Minimized hides it
             // again. Only RestoreFromSysTray clears the flag.
-            if (_IsMinimzedToSysTray && WindowState != WindowState.Minimized)
+            if (_isMinimizedToSysTray && WindowState != WindowState.Minimized)
             {
                 try
                 {
@@ -363,8 +363,8 @@ namespace Intel.EVLEVIA.UI.Views
         {
             // The flag must be cleared before WindowState is set to Normal below, or
             // WindowStateChanged would hide the window again.
-            _IsMinimzedToSysTray = false;
-            _restoreingFromTray = true;
+            _isMinimizedToSysTray = false;
+            _restoringFromTray = true;
 
             // The service is started on a separate thread so the UI is not held up.
             _startServiceThread = new Thread(() => EvleviaServiceController.Start(0));
@@ -391,7 +391,7 @@ namespace Intel.EVLEVIA.UI.Views
             finally
             {
                 // This is cleared even if restoring throws.
-                _restoreingFromTray = false;
+                _restoringFromTray = false;
             }
         }
 
@@ -402,7 +402,7 @@ namespace Intel.EVLEVIA.UI.Views
             ShowInTaskbar = false;
             // The flag is set last, so the state change made just above does not re-enter
             // MinimizeToSysTray.
-            _IsMinimzedToSysTray = true;
+            _isMinimizedToSysTray = true;
         }
 
         private void WindowClosing(object sender, CancelEventArgs e)
