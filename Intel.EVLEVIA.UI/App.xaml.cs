@@ -633,8 +633,7 @@ namespace Intel.EVLEVIA.UI
         {
             try
             {
-                bool isPlatformSupported = DependencyChecker.IsPlatformSupported;
-                if (isPlatformSupported)
+                if (DependencyChecker.IsPlatformSupported)
                     return false;
 
                 MessageBoxView.Error(Intel.EVLEVIA.Common.UI.Properties.Resources.App_Shutdown_UnsupportedPlatform);
@@ -654,8 +653,7 @@ namespace Intel.EVLEVIA.UI
         {
             try
             {
-                bool multipleInstanceRunning = MultipleInstanceChecker.IsMultipleInstanceRunning();
-                if (multipleInstanceRunning)
+                if (MultipleInstanceChecker.IsMultipleInstanceRunning())
                 {
                     MultipleInstanceChecker.SendSingleInstanceMessage(e.Args);
                     Environment.Exit(MultipleInstanceRunningError);
@@ -778,15 +776,13 @@ namespace Intel.EVLEVIA.UI
 
                 string toolTip = settings.HybridImageTooltip.IsTrimmedStringNullOrEmpty() ? "" : settings.HybridImageTooltip;
                 string launchCommandArguments = settings.HybridLaunchCommandArguments.IsTrimmedStringNullOrEmpty() ? "" : settings.HybridLaunchCommandArguments;
-                var hybridBottomApp = new BottomAppViewModel
+                return new BottomAppViewModel
                 {
                     Icon = new BitmapImage(new Uri(settings.HybridImageOriginalString, UriKind.Absolute)),
                     Tooltip = toolTip,
                     LaunchCommand = settings.HybridLaunchCommand,
                     LaunchCommandArguments = launchCommandArguments,
                 };
-
-                return hybridBottomApp;
             }
             catch (Exception e)
             {

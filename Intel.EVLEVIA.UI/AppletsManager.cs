@@ -101,7 +101,7 @@ namespace Intel.EVLEVIA.UI
                                 LargeImage = app.LargeImage
                             };
 
-            Intel.EVLEVIA.ThirdPartyApp.UI.ViewModel.ApplicationViewModel viewModel = new Intel.EVLEVIA.ThirdPartyApp.UI.ViewModel.ApplicationViewModel(model)
+            return new Intel.EVLEVIA.ThirdPartyApp.UI.ViewModel.ApplicationViewModel(model)
                                                                    {
                                                                        SummaryViewModel =
                                                                            new Intel.EVLEVIA.ThirdPartyApp.UI.ViewModel.SummaryViewModel(app.LaunchCommand, app.LaunchCommandArguments, app.DescriptionImage,
@@ -109,8 +109,6 @@ namespace Intel.EVLEVIA.UI
                                                                                                     app.DescriptionLinkUri, app.DescriptionLinkText, model)
                                                                        //Take ISV image
                                                                    };
-            
-            return viewModel;
         }
 
         /// <summary>

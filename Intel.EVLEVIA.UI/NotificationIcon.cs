@@ -302,7 +302,7 @@ namespace Intel.EVLEVIA.UI
             // With an empty body only the title is shown; otherwise title and body go through the
             // localized Notification format.
             var tip = evleviaMessage.Message.Length == 0
-                ? (string)evleviaMessage.EventTitle
+                ? evleviaMessage.EventTitle
                 : string.Format(Utils.LocalizedMessages.GetMessage(Utils.MessagesId.Notification), evleviaMessage.EventTitle, evleviaMessage.Message);
 
             // A message with no title and no body produces no balloon.

@@ -220,8 +220,7 @@ namespace Intel.EVLEVIA.UI.Services
 
         private void ReportError(HRESULT result)
         {
-            string message = string.Format(SupportInfo.CheckSimpleTabError, result);
-            EvleviaLogger.Instance.Error(message);
+            EvleviaLogger.Instance.Error(string.Format(SupportInfo.CheckSimpleTabError, result));
         }
 
         public void Dispose()

@@ -123,9 +123,7 @@ namespace Intel.EVLEVIA.UI.Services
             // Loads the shared UI assembly from this assembly's folder so the pack URI to its
             // component can be resolved.
             Assembly.LoadFrom(cmnFullName);
-            var readQ = Application.LoadComponent(uri) as ResourceDictionary;
-
-            return readQ;
+            return Application.LoadComponent(uri) as ResourceDictionary;
         }
 
         private static readonly string[] ApprovedTheme = { "TreasureLakesLight", "TreasureLakesDark", "TreasureLakesBlackAndRed" };

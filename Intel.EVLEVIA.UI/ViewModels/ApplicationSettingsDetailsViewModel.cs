@@ -1381,8 +1381,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                 // password keys are checked first.
                 if (!IsPasswordSettingsValid && PasswordSettingsValidationRules.ContainsKey(columnName))
                 {
-                    var rule = PasswordSettingsValidationRules[columnName];
-                    return rule.Error();
+                    return PasswordSettingsValidationRules[columnName].Error();
                 }
 
                 if (!IsEmailSettingValid && EmailSettingsValidationRules.ContainsKey(columnName))

@@ -834,8 +834,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                     }
                     else
                     {
-                        var isPass = _loginService.LogIn();
-                        if (!isPass)
+                        if (!_loginService.LogIn())
                         {
                             var service = new Services.ApplicationSettings();
                             service.CheckConfiguredAndDirectToSetPasswordDialog();

@@ -133,7 +133,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
             {
                 return new RelayCommand<Window>(param =>
                     {
-                        Window owner = param as Window;
+                        Window owner = param;
                         // Set only when a check result was stored, so the panel is refreshed only
                         // after a check that actually finished.
                         bool updateLook = false;
