@@ -128,7 +128,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                 _updateStatus = _updateUtils.DownloadUpdate(out _updateSessionId, out status, SetEventReference);
 
                 // Something went wrong.
-                if (_updateStatus != 0)
+                if (_updateStatus != UpdateUtilsConstants.EvleviaClientUpdateUtilsErrorOk)
                 {
                     _downloadState = DownloadState.ErrorOccur;
                     EvleviaLogger.Instance.Error(string.Format(SupportInfo.DownloadFailedWithError, _updateStatus, GetErrorString()));
@@ -159,7 +159,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                         {
                             // An unrecognized update kind is reported as status 1, which shows the
                             // internal-error message.
-                            _updateStatus = 1;
+                            _updateStatus = (int)UpdateCommandStatus.InternalError;
                             EvleviaLogger.Instance.Error(string.Format(SupportInfo.DownloadFailedWithError, _updateStatus, GetErrorString()));
                             _downloadState = DownloadState.ErrorOccur;
                             NotifyChanges();
@@ -170,7 +170,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
             catch (Exception e)
             {
                 // Any exception is reported as status 1 and moves the view to the error panel.
-                _updateStatus = 1;
+                _updateStatus = (int)UpdateCommandStatus.InternalError;
                 _downloadState = DownloadState.ErrorOccur;
                 NotifyChanges();
                 EvleviaLogger.Instance.Error(e, string.Format(SupportInfo.DownloadFailedWithError, _updateStatus, GetErrorString()));
@@ -345,33 +345,33 @@ namespace Intel.EVLEVIA.UI.ViewModels
         {
             switch (_updateStatus)
             {
-                case 0:
+                case (int)UpdateCommandStatus.OK:
                     return Resources.OK;
-                case 1:
+                case (int)UpdateCommandStatus.InternalError:
                     return Resources.InternalError;
-                case 20482:
+                case (int)UpdateCommandStatus.UnknownServiceOffering:
                     return Resources.UnknownServiceOffering;
-                case 20483:
+                case (int)UpdateCommandStatus.ServiceRequestError:
                     return Resources.ServiceRequestError;
-                case 20484:
+                case (int)UpdateCommandStatus.RequestTimeout:
                     return Resources.RequestTimeout;
-                case 20485:
+                case (int)UpdateCommandStatus.ServiceInternalError:
                     return Resources.ServiceInternalError;
-                case 20486:
+                case (int)UpdateCommandStatus.UpdateServiceBusy:
                     return Resources.UpdateServiceBusy;
-                case 20487:
+                case (int)UpdateCommandStatus.UpdateServiceNotInstalled:
                     return Resources.UpdateServiceNotInstalled;
-                case 20488:
+                case (int)UpdateCommandStatus.ServiceProxyLoadError:
                     return Resources.ServiceProxyLoadError;
-                case 20489:
+                case (int)UpdateCommandStatus.BadParameter:
                     return Resources.BadParameter;
-                case 20490:
+                case (int)UpdateCommandStatus.NoAdminRight:
                     return Resources.NoAdminRight;
-                case 20491:
+                case (int)UpdateCommandStatus.SafeModeNotInstalled:
                     return Resources.SafeModeNotInstalled;
-                case 20492:
+                case (int)UpdateCommandStatus.DownloadError:
                     return Resources.DownloadError;
-                case 20493:
+                case (int)UpdateCommandStatus.InstallError:
                     return Resources.InstallError;
                 
                 default:
@@ -421,7 +421,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                         // only when this returns zero.
                         _updateStatus = _updateUtils.InstallUpdate(_updateSessionId);
 
-                        if (_updateStatus != 0)
+                        if (_updateStatus != UpdateUtilsConstants.EvleviaClientUpdateUtilsErrorOk)
                         {
                             _downloadState = DownloadState.ErrorOccur;
                             EvleviaLogger.Instance.Error(string.Format(SupportInfo.DownloadFailedWithError, _updateStatus, GetErrorString()));
@@ -442,7 +442,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                     {
                         // An exception is reported as status 1 and keeps the window open on the
                         // error panel.
-                        _updateStatus = 1;
+                        _updateStatus = (int)UpdateCommandStatus.InternalError;
                         _downloadState = DownloadState.ErrorOccur;
                         EvleviaLogger.Instance.Error(e, string.Format(SupportInfo.DownloadFailedWithError, _updateStatus, GetErrorString()));
                         NotifyChanges();
@@ -486,7 +486,7 @@ namespace Intel.EVLEVIA.UI.ViewModels
                 else
                 {
                     _downloadState = DownloadState.ErrorOccur;
-                    _updateStatus = 20492;
+                    _updateStatus = (int)UpdateCommandStatus.DownloadError;
                     NotifyChanges();
                 }
             }
