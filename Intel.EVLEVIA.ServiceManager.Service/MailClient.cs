@@ -98,11 +98,11 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                 var message = evleviaMessages.First();
                 // Exactly one message takes the single-message subject and body format; two or
                 // more take the multiple format.
-                var isDigest = evleviaMessages.Count() == 1;
+                var isSingleMessage = evleviaMessages.Count() == 1;
                 var subject = new StringBuilder(GlobalApplicationInfo.ProductName);
                 subject.Append(": ");
-                var formatMessageKey = isDigest ? MessagesId.MAIL_SUBJECT : MessagesId.MAIL_SUBJECT_MULTIPLE;
-                var formatMessageKeyObject = isDigest ? MessagesId.MAIL_SINGLE_MESSAGE_FORMAT : MessagesId.MAIL_MULTIPLE_MESSAGES_FORMAT;
+                var formatMessageKey = isSingleMessage ? MessagesId.MAIL_SUBJECT : MessagesId.MAIL_SUBJECT_MULTIPLE;
+                var formatMessageKeyObject = isSingleMessage ? MessagesId.MAIL_SINGLE_MESSAGE_FORMAT : MessagesId.MAIL_MULTIPLE_MESSAGES_FORMAT;
                 subject.Append(string.Format(LocalizedMessages.GetMessage(formatMessageKey), message.ApplicationName, ComputerName));
                 var plainBody = new StringBuilder();
                 var htmlBody = new StringBuilder();
@@ -113,7 +113,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                 htmlBody.Append(string.Format(LocalizedMessages.GetMessage(formatMessageKeyObject), message.ApplicationName, "<i>" + ComputerName + "</i>"));
 				htmlBody.Append("</b><br/><br/>");
                 htmlBody.Append("<table cellspacing=2 cellpadding=10 width=95% ");
-                if (isDigest)
+                if (isSingleMessage)
                 {
                     htmlBody.Append("border=0 ");
                 }

@@ -602,8 +602,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
         private void SetRegistryAccessControl(RegistryKey reg)
         {
             var be = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
-            var currentWindowsIdentitiy = WindowsIdentity.GetCurrent();
-            var user = currentWindowsIdentitiy.User;
+            var user = WindowsIdentity.GetCurrent().User;
 
             var ras = new RegistrySecurity();
             ras.SetAccessRule(new RegistryAccessRule(user, RegistryRights.FullControl, InheritanceFlags.None, PropagationFlags.None, AccessControlType.Allow));

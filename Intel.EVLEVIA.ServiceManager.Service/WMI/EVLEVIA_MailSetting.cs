@@ -138,7 +138,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
                 SafeRunWmiTask(
                     () =>
                         {
-                            var smptpData = new SmtpData
+                            var smtpData = new SmtpData
                             {
                                 Hostname = hostName,
                                 Port = port,
@@ -147,7 +147,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
                                 EnableSsl = enableSsl,
                                 ServerAuthentication = (MailServerAuthentication)serverAuthentication
                             };
-                            Imports.MailClient.SendTestMail(smptpData, subject, body);
+                            Imports.MailClient.SendTestMail(smtpData, subject, body);
                         },
                     (SecureString)null,
                     false,

@@ -28,8 +28,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
         [ManagementEnumerator]
         public static IEnumerable<EVLEVIA_ServiceManager> Enumerate()
         {
-            var serviceManager = new EVLEVIA_ServiceManager(ServiceVersion);
-            yield return serviceManager;
+            yield return new EVLEVIA_ServiceManager(ServiceVersion);
         }        
 
         [ManagementTask]
