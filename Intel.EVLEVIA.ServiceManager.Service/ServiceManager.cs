@@ -839,7 +839,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                     return 0;
                 }
 
-                return -214689300;
+                return (int)IsvStatus.NotExists;
             }
             catch (Exception ex)
             {

@@ -90,7 +90,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             {
                 // The same fixed error code is returned here and in SendTestMail for an undefined
                 // authentication mode.
-                return -2146893822;
+                return (int)Status.InvalidArgument;
             }
 
             return
@@ -131,7 +131,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             // an undefined mode.
             if (!Enum.IsDefined(typeof(MailServerAuthentication), serverAuthentication))
             {
-                return -2146893822;
+                return (int)Status.InvalidArgument;
             }
 
             return
@@ -168,7 +168,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
         {
             if (!Enum.IsDefined(typeof(SendMailFrequency), sendMailFrequency))
             {
-                return -2146893822;
+                return (int)Status.InvalidArgument;
             }
 
             return

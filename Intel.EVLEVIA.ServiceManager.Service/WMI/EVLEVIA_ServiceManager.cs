@@ -55,22 +55,22 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ServiceNotConfiguredException serviceNoYetInstalledException)
             {
                 Imports.Logger.Error(serviceNoYetInstalledException);
-                return -2146893819; // Service not yet Installed
+                return (int)Status.ServiceNotConfigured; // Service not yet Installed
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893817; // General Exception
+                return (int)Status.GeneralException; // General Exception
             }
             return 0;
         }
@@ -88,7 +88,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
 
                 if (applicationName == null)
                 {
-                    return -2146893819; // Service not yet Installed
+                    return (int)Status.ServiceNotConfigured; // Service not yet Installed
                 }
 
                 var smMessage = new Common.EvleviaMessage
@@ -110,22 +110,22 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ServiceNotConfiguredException serviceNoYetInstalledException)
             {
                 Imports.Logger.Error(serviceNoYetInstalledException);
-                return -2146893819; // Service not yet Installed
+                return (int)Status.ServiceNotConfigured; // Service not yet Installed
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893817; // General Exception
+                return (int)Status.GeneralException; // General Exception
             }
             return 0;
         }
@@ -155,22 +155,22 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ServiceNotConfiguredException serviceNoYetInstalledException)
             {
                 Imports.Logger.Error(serviceNoYetInstalledException);
-                return -2146893819; // Service not yet Installed
+                return (int)Status.ServiceNotConfigured; // Service not yet Installed
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893817; // General Exception
+                return (int)Status.GeneralException; // General Exception
             }
             return 0;
         }
@@ -214,22 +214,22 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ServiceNotConfiguredException serviceNoYetInstalledException)
             {
                 Imports.Logger.Error(serviceNoYetInstalledException);
-                return -2146893819; // Service not yet Installed
+                return (int)Status.ServiceNotConfigured; // Service not yet Installed
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893817; // General Exception
+                return (int)Status.GeneralException; // General Exception
             }
             return 0;
         }
@@ -244,22 +244,22 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ServiceNotConfiguredException serviceNoYetInstalledException)
             {
                 Imports.Logger.Error(serviceNoYetInstalledException);
-                return -2146893819; // Service not yet Installed
+                return (int)Status.ServiceNotConfigured; // Service not yet Installed
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893817; // General Exception
+                return (int)Status.GeneralException; // General Exception
             }
             return 0;
         }
@@ -269,12 +269,12 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
         {
             if (!Enum.IsDefined(typeof(MessageDestination), destinationId))
             {
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
 
             if (!Enum.IsDefined(typeof(SeverityLevel), blockedSeverityLevel))
             {
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
 
             try
@@ -291,22 +291,22 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ServiceNotConfiguredException serviceNoYetInstalledException)
             {
                 Imports.Logger.Error(serviceNoYetInstalledException);
-                return -2146893819; // Service not yet Installed
+                return (int)Status.ServiceNotConfigured; // Service not yet Installed
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893817; // General Exception
+                return (int)Status.GeneralException; // General Exception
             }
             return 0;
         }
@@ -343,38 +343,38 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
                 }
                 else
                 {
-                    return -2146893816; // access denied
+                    return (int)Status.AccessDenied; // access denied
                 }
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822;
+                return (int)Status.InvalidArgument;
             }
             catch (InvalidOperationException invalidOperationException)
             {
                 Imports.Logger.Error(invalidOperationException);
-                return -2146893819;
+                return (int)Status.ServiceNotConfigured;
             }
             catch (PlatformNotSupportedException notSupportedException)
             {
                 Imports.Logger.Error(notSupportedException);
-                return -2146893818;
+                return (int)Status.PlatformNotSupported;
             }
             catch (FwException fwException)
             {
                 Imports.Logger.Error(fwException);
-                return -2146893817;
+                return (int)Status.GeneralException;
             }
             catch (ProvisioningModeException pmException)
             {
                 Imports.Logger.Error(pmException);
-                return -2146893808;
+                return (int)Status.ProvisioningModeError;
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823;
+                return (int)Status.GeneralError;
             }
             return 0;
         }
@@ -390,7 +390,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             {
                 isServiceConfigured = false;
                 Imports.Logger.Error(exception);
-                return -2146893823;
+                return (int)Status.GeneralError;
             }
             return 0;
         }
@@ -406,7 +406,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             {
                 updateAvailable = false;
                 Imports.Logger.Error(exception);
-                return -2146893823;
+                return (int)Status.GeneralError;
             }
             return 0;
         }
@@ -418,14 +418,14 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             {
                 if (ServiceManager.CheckForAvailableUpdate(out updateAvailable) == false)
                 {
-                    return -2146893823;
+                    return (int)Status.GeneralError;
                 }
             }
             catch (Exception exception)
             {
                 updateAvailable = false;
                 Imports.Logger.Error(exception);
-                return -2146893823;
+                return (int)Status.GeneralError;
             }
 
             return 0;
@@ -441,7 +441,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823;
+                return (int)Status.GeneralError;
             }
             return 0;
         }
@@ -457,7 +457,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             {
                 isFwConfigured = false;
                 Imports.Logger.Error(exception);
-                return -2146893823;
+                return (int)Status.GeneralError;
             }
             return 0;
         }
@@ -474,7 +474,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (ServiceNotConfiguredException serviceNoYetInstalledException)
             {
                 Imports.Logger.Error(serviceNoYetInstalledException);
-                return -2146893819; // Service not yet Installed
+                return (int)Status.ServiceNotConfigured; // Service not yet Installed
             }
             catch (EVLEVIASessionLockedException evleviaSessionLockedException)
             {
@@ -482,26 +482,26 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
 
                 if (MessagesId.LockSession == evleviaSessionLockedException.EventId)
                 {
-                    return -2146893812; // Exceeded authentication failure limit
+                    return (int)Status.ServiceIsLocked; // Exceeded authentication failure limit
                 }
                 else if (MessagesId.ClearLockedSessionRequest == evleviaSessionLockedException.EventId)
                 {
-                    return -2146893811; // Cleared locked EVLEVIA session request
+                    return (int)Status.ServiceLockedForMoreTime; // Cleared locked EVLEVIA session request
                 }
                 else
                 {
-                    return -2146893823; // General exception
+                    return (int)Status.GeneralError; // General exception
                 }
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
 
             return 0;
@@ -519,7 +519,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (EVLEVIASessionLockedException evleviaSessionLockedException)
             {
@@ -527,31 +527,31 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
 
                 if (MessagesId.LockSession == evleviaSessionLockedException.EventId)
                 {
-                    return -2146893812; // Exceeded authentication failure limit
+                    return (int)Status.ServiceIsLocked; // Exceeded authentication failure limit
                 }
                 else if (MessagesId.ClearLockedSessionRequest == evleviaSessionLockedException.EventId)
                 {
-                    return -2146893811; // Cleared locked EVLEVIA session request
+                    return (int)Status.ServiceLockedForMoreTime; // Cleared locked EVLEVIA session request
                 }
                 else
                 {
-                    return -2146893823; // General exception
+                    return (int)Status.GeneralError; // General exception
                 }
             }
             catch (ServiceNotConfiguredException serviceNoYetInstalledException)
             {
                 Imports.Logger.Error(serviceNoYetInstalledException);
-                return -2146893819; // Service not yet Installed
+                return (int)Status.ServiceNotConfigured; // Service not yet Installed
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
             return 0;
         }
@@ -566,22 +566,22 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ServiceNotConfiguredException serviceNoYetInstalledException)
             {
                 Imports.Logger.Error(serviceNoYetInstalledException);
-                return -2146893819; // Service not yet Installed
+                return (int)Status.ServiceNotConfigured; // Service not yet Installed
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
             return 0;
         }
@@ -596,7 +596,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (EVLEVIASessionLockedException evleviaSessionLockedException)
             {
@@ -604,31 +604,31 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
 
                 if (MessagesId.LockSession == evleviaSessionLockedException.EventId)
                 {
-                    return -2146893812; // Exceeded authentication failure limit
+                    return (int)Status.ServiceIsLocked; // Exceeded authentication failure limit
                 }
                 else if (MessagesId.ClearLockedSessionRequest == evleviaSessionLockedException.EventId)
                 {
-                    return -2146893811; // Cleared locked EVLEVIA session request
+                    return (int)Status.ServiceLockedForMoreTime; // Cleared locked EVLEVIA session request
                 }
                 else
                 {
-                    return -2146893823; // General exception
+                    return (int)Status.GeneralError; // General exception
                 }
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (ServiceNotConfiguredException serviceNoYetInstalledException)
             {
                 Imports.Logger.Error(serviceNoYetInstalledException);
-                return -2146893819; // Service not yet Installed
+                return (int)Status.ServiceNotConfigured; // Service not yet Installed
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
 
             return 0;
@@ -646,12 +646,12 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ServiceNotConfiguredException serviceNotYetInstalledException)
             {
                 Imports.Logger.Error(serviceNotYetInstalledException);
-                return -2146893819; // Service not yet Installed
+                return (int)Status.ServiceNotConfigured; // Service not yet Installed
             }
             catch (EVLEVIASessionLockedException evleviaSessionLockedException)
             {
@@ -659,21 +659,21 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
 
                 if (MessagesId.LockRemediation == evleviaSessionLockedException.EventId)
                 {
-                    return -2146893810; // Access Denied: Exceeded authentication failure limit
+                    return (int)Status.RemediationLocked; // Access Denied: Exceeded authentication failure limit
                 }
                 else if (MessagesId.ClearLockedRemediationRequest == evleviaSessionLockedException.EventId)
                 {
-                    return -2146893809; // Access Denied: Cleared locked EVLEVIA session request
+                    return (int)Status.RemediationLockedForMoreTime; // Access Denied: Cleared locked EVLEVIA session request
                 }
                	else
                 {
-                    return -2146893823; // General exception
+                    return (int)Status.GeneralError; // General exception
                 }
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
 
             return 0;
@@ -691,12 +691,12 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (ServiceNotConfiguredException serviceNoYetInstalledException)
             {
                 Imports.Logger.Error(serviceNoYetInstalledException);
-                return -2146893819; // Service not yet Installed
+                return (int)Status.ServiceNotConfigured; // Service not yet Installed
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
 
             return 0;
@@ -712,7 +712,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (EVLEVIASessionLockedException evleviaSessionLockedException)
             {
@@ -720,31 +720,31 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
 
                 if (MessagesId.LockSession == evleviaSessionLockedException.EventId)
                 {
-                    return -2146893812; // Exceeded authentication failure limit
+                    return (int)Status.ServiceIsLocked; // Exceeded authentication failure limit
                 }
                 else if (MessagesId.ClearLockedSessionRequest == evleviaSessionLockedException.EventId)
                 {
-                    return -2146893811; // Cleared locked EVLEVIA session request
+                    return (int)Status.ServiceLockedForMoreTime; // Cleared locked EVLEVIA session request
                 }
                 else
                 {
-                    return -2146893823; // General exception
+                    return (int)Status.GeneralError; // General exception
                 }
             }
             catch (ServiceNotConfiguredException serviceNoYetInstalledException)
             {
                 Imports.Logger.Error(serviceNoYetInstalledException);
-                return -2146893819; // Service not yet Installed
+                return (int)Status.ServiceNotConfigured; // Service not yet Installed
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
             return 0;
         }
@@ -761,17 +761,17 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (PlatformNotSupportedException notSupportedException)
             {
                 Imports.Logger.Error(notSupportedException);
-                return -2146893818;
+                return (int)Status.PlatformNotSupported;
             }
             catch (FwException fwException)
             {
                 Imports.Logger.Error(fwException);
-                return -2146893817; // General Exception
+                return (int)Status.GeneralException; // General Exception
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
 
             return 0;
@@ -791,17 +791,17 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
 
             return 0;
@@ -815,7 +815,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
                 if (LocalizationHelper.SupportedLanguages.Any(
                         lang => lang.Equals(languageTag, StringComparison.InvariantCultureIgnoreCase)) == false)
                 {
-                    return -2146893822; // Invalid Argument
+                    return (int)Status.InvalidArgument; // Invalid Argument
                 }
 
                 Imports.ServiceManager.SwitchServiceCulture(languageTag);
@@ -823,17 +823,17 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
 
             return 0;
@@ -846,7 +846,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             {
                 if (applicationId == null || string.IsNullOrEmpty(applicationId) || isvPassword == null)
                 {
-                    return -2146893822; // Invalid Argument
+                    return (int)Status.InvalidArgument; // Invalid Argument
                 }
 
                 ServiceManager.ValidateIsvAccess(applicationId, SecurityUtilsUnsafe.ConvertToSecureString(isvPassword));                
@@ -856,17 +856,17 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
         }
 
@@ -879,7 +879,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
                     applicationRequest == null || string.IsNullOrEmpty(applicationRequest) ||
                     isvPassword == null)
                 {
-                    return -2146893822; // Invalid Argument
+                    return (int)Status.InvalidArgument; // Invalid Argument
                 }
 
                 ServiceManager.ValidateIsvAccess(applicationId, SecurityUtilsUnsafe.ConvertToSecureString(isvPassword));
@@ -889,17 +889,17 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
         }
 
@@ -914,7 +914,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
                     applicationRequest == null || string.IsNullOrEmpty(applicationRequest) ||
                     isvPassword == null)
                 {
-                    return -2146893822; // Invalid Argument
+                    return (int)Status.InvalidArgument; // Invalid Argument
                 }
 
                 ServiceManager.ValidateIsvAccess(applicationId, SecurityUtilsUnsafe.ConvertToSecureString(isvPassword));
@@ -924,17 +924,17 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
         }
 
@@ -950,17 +950,17 @@ namespace Intel.EVLEVIA.ServiceManager.Service.WMI
             catch (UnauthorizedAccessException unauthorizedAccessException)
             {
                 Imports.Logger.Error(unauthorizedAccessException);
-                return -2146893816; // Access Denied
+                return (int)Status.AccessDenied; // Access Denied
             }
             catch (ArgumentException argumentException)
             {
                 Imports.Logger.Error(argumentException);
-                return -2146893822; // Invalid Argument
+                return (int)Status.InvalidArgument; // Invalid Argument
             }
             catch (Exception exception)
             {
                 Imports.Logger.Error(exception);
-                return -2146893823; // General Exception
+                return (int)Status.GeneralError; // General Exception
             }
 
             return 0;
