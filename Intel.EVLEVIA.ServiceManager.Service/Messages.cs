@@ -87,7 +87,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                                          ? string.Format(LocalizedMessages.GetMessage(eventId), args)
                                          : LocalizedMessages.GetMessage(eventId);
 
-       string localizedUnlocalizedEventString = messagesId == MessagesId.EvleviaNotDefined
+       string unlocalizedEventString = messagesId == MessagesId.EvleviaNotDefined
                                          ? string.Format(LocalizedMessages.GetUnlocalizedMessage(eventId), args)
                                          : LocalizedMessages.GetUnlocalizedMessage(eventId);
 
@@ -105,7 +105,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                         Timestamp = DateTime.Now,
                         UnlocalizedMessage = messagesId == MessagesId.EvleviaNotDefined ?
                             string.Empty : string.Format(LocalizedMessages.GetUnlocalizedMessage(messagesId), args),
-                        UnlocalizedEventTitle = localizedUnlocalizedEventString,
+                        UnlocalizedEventTitle = unlocalizedEventString,
                         UnlocloalizedApplicationName = applicationName,
                         NeedRepair = repairAction != MessagesId.EvleviaNotDefined,
                         RepairAction = LocalizedMessages.GetMessage(repairAction)
@@ -131,7 +131,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                                          ? string.Format(LocalizedMessages.GetMessage(eventId), args)
                                          : LocalizedMessages.GetMessage(eventId);
 
-      string localizedUnlocalizedEventString = messagesId == MessagesId.EvleviaNotDefined
+      string unlocalizedEventString = messagesId == MessagesId.EvleviaNotDefined
                                          ? string.Format(LocalizedMessages.GetUnlocalizedMessage(eventId), args)
                                          : LocalizedMessages.GetUnlocalizedMessage(eventId);
 
@@ -149,7 +149,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
           EventSubId = subEvent,
           Timestamp = DateTime.Now,
           UnlocalizedMessage = string.Format(LocalizedMessages.GetUnlocalizedMessage(messagesId), args),
-          UnlocalizedEventTitle = localizedUnlocalizedEventString,
+          UnlocalizedEventTitle = unlocalizedEventString,
           UnlocloalizedApplicationName = unlocalizedApplicationName
         });
     }
@@ -163,7 +163,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                                          ? string.Format(LocalizedMessages.GetMessage(eventId), args)
                                          : LocalizedMessages.GetMessage(eventId);
 
-      string localizedUnlocalizedEventString = messagesId == MessagesId.EvleviaNotDefined
+      string unlocalizedEventString = messagesId == MessagesId.EvleviaNotDefined
                                          ? string.Format(LocalizedMessages.GetUnlocalizedMessage(eventId), args)
                                          : LocalizedMessages.GetUnlocalizedMessage(eventId);
 
@@ -179,7 +179,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
         EventSubId = subEvent,
         Timestamp = DateTime.Now,
         UnlocalizedMessage = string.Format(LocalizedMessages.GetUnlocalizedMessage(messagesId), args),
-        UnlocalizedEventTitle = localizedUnlocalizedEventString,
+        UnlocalizedEventTitle = unlocalizedEventString,
         UnlocloalizedApplicationName = unlocalizedApplicationName,
         NeedRepair = repairAction != MessagesId.EvleviaNotDefined,
         RepairAction = LocalizedMessages.GetMessage(repairAction)
