@@ -108,8 +108,7 @@ namespace Intel.EVLEVIA.ServiceManager.MessageEvent
 
 		private static void ReinstallMessageEvent()
 		{
-			var fileNames = new[] { "Intel.SmallBusinessAdvantage.General.MessageEvent.dll" };
-			EVLEVIA_InstallerHelper.InstallUtils(fileNames);
+			EVLEVIA_InstallerHelper.InstallUtils(new[] { "Intel.SmallBusinessAdvantage.General.MessageEvent.dll" });
 		}
 	}
 }
