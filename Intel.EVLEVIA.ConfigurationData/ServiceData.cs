@@ -96,8 +96,7 @@ namespace Intel.EVLEVIA.ConfigurationData
         {
             // The file's signature is checked while loading; LoadOrClear falls back to a
             // default-filled instance when the file cannot be used.
-            var config = LoadOrClear(Filename, XmlFileSecurity.CheckSignature, logger);
-            return config;
+            return LoadOrClear(Filename, XmlFileSecurity.CheckSignature, logger);
         }
  
         public ServiceData()
