@@ -958,7 +958,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByMeiCallToSynoLorStatus(ex);
             }
         }
 
@@ -978,7 +978,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByMeiCallToSynoLorStatus(ex);
             }
         }
 
@@ -1008,7 +1008,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByMeiCallToSynoLorStatus(ex);
             }
             return Status.Success;
         }
@@ -1026,7 +1026,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByMeiCallToSynoLorStatus(ex);
             }
         }
 
@@ -1045,7 +1045,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByMeiCallToSynoLorStatus(ex);
             }
         }
 
@@ -1081,7 +1081,7 @@ namespace SynoLor
             }
         }
 
-        private static Status ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(Exception ex)
+        private static Status ConvertExceptionTriggeredByMeiCallToSynoLorStatus(Exception ex)
         {
             if (ex != null)
             {
@@ -1126,7 +1126,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
             }
 
             return Status.Success;
@@ -1148,7 +1148,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
             }
             return Status.PowerPackageSetToS0;
         }
@@ -1167,7 +1167,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
             }
             return Status.Success;
         }
@@ -1227,7 +1227,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
             }
             return Status.Success;
         }
@@ -1251,7 +1251,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
             }
             return Status.Success;
         }
@@ -1269,7 +1269,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
             }
             return Status.Success;
         }
@@ -1313,7 +1313,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
             }
             return Status.Success;
         }
@@ -1339,7 +1339,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
             }
             return Status.Success;
         }
@@ -1358,7 +1358,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
             }
             return Status.Success;
         }
@@ -1376,7 +1376,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
             }
             return Status.Success;
         }
@@ -1397,7 +1397,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
             }
             return Status.Success;
         }
@@ -1439,7 +1439,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
             }
         }
 
@@ -1501,7 +1501,7 @@ namespace SynoLor
                     if (ex.Failure != NetworkAdminFailures.Ipv6WiredAlreadyEnabled && ex.Failure != NetworkAdminFailures.Ipv6WirelessAlreadyEnabled && ex.Failure != NetworkAdminFailures.Ipv6BothAlreadyEnabled)
                     {
                         Logger.Error(ex);
-                        return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                        return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                     }
                     // on some FW network is already disabled/ipv6 already enabled so no need to continue  
                     // and try those calls.
@@ -1510,7 +1510,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
             }
             return Status.Success;
         }
@@ -1551,7 +1551,7 @@ namespace SynoLor
         /// </summary>
         /// <param name="ex"></param>
         /// <returns></returns>
-        private static Status ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(Exception ex)
+        private static Status ConvertExceptionTriggeredByWsManCallToSynoLorStatus(Exception ex)
         {
             if (ex != null)
             {
@@ -1635,7 +1635,7 @@ namespace SynoLor
             catch (Exception ex)
             {
                 Logger.Error(ex);
-                return ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(ex);
+                return ConvertExceptionTriggeredByMeiCallToSynoLorStatus(ex);
             }
         }
 

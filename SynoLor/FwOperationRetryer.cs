@@ -17,12 +17,12 @@ namespace SynoLor
         /// <returns>
         /// The status returned from the fwOperation that is ethier an error status that could not be retried within the current parameters or Success.
         /// </returns>
-        public static Status RetryIfFail(string operationName, Func<Status> fwOperation, TimeSpan timeToWait, int numOfRetires, ILogger logger)
+        public static Status RetryIfFail(string operationName, Func<Status> fwOperation, TimeSpan timeToWait, int numOfRetries, ILogger logger)
         {
-            // numOfRetires is the total number of attempts, not extra attempts after the first.
+            // numOfRetries is the total number of attempts, not extra attempts after the first.
             // With 3 there are at most 3 calls and 2 sleeps. With 0 or less the call still runs
             // once.
-            int numOfIterations = numOfRetires;
+            int numOfIterations = numOfRetries;
             Status status;
             // The loop always runs at least once, so status is always assigned before the return.
             while (true)
@@ -49,7 +49,7 @@ namespace SynoLor
                 {
                     // The attempt counter starts at 1. With 3 retries the lines read 1/3, 2/3,
                     // 3/3.
-                    logger.Log(LoggingLevel.Debug, "{0} {1}/{2}: {3}", operationName, numOfRetires - numOfIterations + 1, numOfRetires, status);
+                    logger.Log(LoggingLevel.Debug, "{0} {1}/{2}: {3}", operationName, numOfRetries - numOfIterations + 1, numOfRetries, status);
                 }
                 if (!StatusRequiresRetry(status))
                 {

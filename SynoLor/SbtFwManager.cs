@@ -497,7 +497,7 @@ namespace SynoLor
             public Status CreateOrUpdateAlarmClockSettings(SecureString evleviaFwUserPassword, AlarmClockSettings alarmClockSettings)
             {
                 if (evleviaFwUserPassword == null || evleviaFwUserPassword.Length == 0 || alarmClockSettings == null || alarmClockSettings.Id < 0 ||
-                    alarmClockSettings.Id >= 5 ||
+                    alarmClockSettings.Id >= BaseFwManager.MaxAlarmClockSettings ||
                     (alarmClockSettings.AlarmInterval != null &&
                     (alarmClockSettings.AlarmInterval.Days > 65535 || alarmClockSettings.AlarmInterval.Days < 0 ||
                     alarmClockSettings.AlarmInterval.Hours > 23 || alarmClockSettings.AlarmInterval.Hours < 0 ||
@@ -640,7 +640,7 @@ namespace SynoLor
             public Status CreateOrUpdateAgentDefinition(SecureString evleviaFwUserPassword, Agent agentData)
             {
                 if (evleviaFwUserPassword == null || evleviaFwUserPassword.Length == 0 || agentData == null || string.IsNullOrEmpty(agentData.ApplicationName) ||
-                    agentData.ApplicationName.Length > 16)
+                    agentData.ApplicationName.Length > BaseFwManager.MaxAgentApplicationName)
                 {
                     return Status.WsManInvalidInput;
                 }
@@ -879,7 +879,7 @@ namespace SynoLor
 
                     //# Set power package
                     var powerPackageDetails = new PowerPackageDetails(
-                        65535U, SupportedSetPowerPackage.S0);
+                        MaxIdleTimeout, SupportedSetPowerPackage.S0);
 
                     status = WsmanRetryIfFail(
                         "SetPowerPackageUsingWsman", () => this.SetPowerPackageUsingWsman(amt, powerPackageDetails));
@@ -923,7 +923,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -952,7 +952,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -969,7 +969,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1055,7 +1055,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1079,7 +1079,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1094,7 +1094,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1122,7 +1122,7 @@ namespace SynoLor
                             var evleviaAlarmSettings = new AlarmClockSettings(
                                 alarmClockList.DefaultAlarm.Value.StartTime,
                                 alarmInterval,
-                                0 /*Default alarm*/);
+                                DefaultAlarmClockId);
 
                             allAlarmClockSettings.Add(evleviaAlarmSettings);
                         }
@@ -1145,7 +1145,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1167,7 +1167,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1182,7 +1182,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1197,7 +1197,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1220,7 +1220,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1253,7 +1253,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
                 return Status.Success;
             }
@@ -1276,7 +1276,7 @@ namespace SynoLor
                         (ex.Failure != NetworkAdminFailures.IntelAmtAlreadyDisabled))
                     {
                         Logger.Error(ex);
-                        return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                        return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                     }
                 }
 
@@ -1292,7 +1292,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1307,7 +1307,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1322,7 +1322,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1348,7 +1348,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1370,7 +1370,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByWsManCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1395,7 +1395,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByMeiCallToSynoLorStatus(ex);
                 }
             }
 
@@ -1410,7 +1410,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByMeiCallToSynoLorStatus(ex);
                 }
             }
 
@@ -1440,7 +1440,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByMeiCallToSynoLorStatus(ex);
                 }
 
                 return Status.Success;
@@ -1456,7 +1456,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByMeiCallToSynoLorStatus(ex);
                 }
             }
 
@@ -1471,7 +1471,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByMeiCallToSynoLorStatus(ex);
                 }
             }
 
@@ -1486,7 +1486,7 @@ namespace SynoLor
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    return ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(ex);
+                    return ConvertExceptionTriggeredByMeiCallToSynoLorStatus(ex);
                 }
             }
 
@@ -1530,7 +1530,7 @@ namespace SynoLor
             /// Maps P/Invoke loader failures (missing DLL, wrong bitness, missing export) to
             /// distinct statuses; everything else is MeiDllInternalError.
             /// </summary>
-            private static Status ConvertExcpetionTriggeredByMeiCallToSynoLorStatus(Exception ex)
+            private static Status ConvertExceptionTriggeredByMeiCallToSynoLorStatus(Exception ex)
             {
                 if (ex != null)
                 {
@@ -1553,7 +1553,7 @@ namespace SynoLor
                 return Status.MeiDllInternalError;
             }
 
-            private static Status ConvertExcpetionTriggeredByWsManCallToSynoLorStatus(Exception ex)
+            private static Status ConvertExceptionTriggeredByWsManCallToSynoLorStatus(Exception ex)
             {
                 if (ex != null)
                 {
