@@ -201,9 +201,8 @@ namespace SynoLor
             protected static int GetEax(CPUInfo cpuInfo)
             {
                 long parsedCpuId = Int64.Parse(cpuInfo.ID, System.Globalization.NumberStyles.AllowHexSpecifier);
-                var eax = (int)parsedCpuId;
 
-                return eax;
+                return (int)parsedCpuId;
             }
 
             protected static bool IsCpu(CPUInfo cpuInfo, int otherModelNumber, int otherFamilyCode, int otherExtendedModel)

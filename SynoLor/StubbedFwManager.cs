@@ -67,8 +67,7 @@ namespace SynoLor
                 {
                     return Status.WsManInvalidInput;
                 }
-                Status status = Status.Success;
-                return status;
+                return Status.Success;
             }
 
             public virtual Status GetAllAlarmClockSettings(SecureString evleviaFwUserPassword, out List<AlarmClockSettings> allAlarmClockSettings)
