@@ -334,16 +334,16 @@ namespace Intel.EVLEVIA.Security.Authenticode
             else
             {
                 //this means that we couldn't retrive the certificated
-                bool retrivedFailedBecauseNoNetwork = true;
+                bool retrievedFailedBecauseNoNetwork = true;
                 foreach (X509ChainStatus chainStatus in chain.ChainStatus)
                 {
                     if (chainStatus.Status != X509ChainStatusFlags.PartialChain && chainStatus.Status != X509ChainStatusFlags.NoError)
                     {
-                        retrivedFailedBecauseNoNetwork = false;
+                        retrievedFailedBecauseNoNetwork = false;
                     }
 
                 }
-                fileCertInfo.RootThumbprintRetrievedFailedBecauseNoNetworkAndWereOKWithThat = retrivedFailedBecauseNoNetwork;
+                fileCertInfo.RootThumbprintRetrievedFailedBecauseNoNetworkAndWereOKWithThat = retrievedFailedBecauseNoNetwork;
 
             }
             chain.Reset();

@@ -24,47 +24,47 @@ namespace Intel.EVLEVIA.Security.Authenticode
         public SignedCatalog(IEnumerable<string> assemblies)
         {
 
-            EvleviaLogger _evleviaLogger = new EvleviaLogger();
+            EvleviaLogger evleviaLogger = new EvleviaLogger();
             // BaseDirectory may or may not end with a separator; either way this yields the base
             // folder itself. For example, "C:\App\Bin\" becomes "C:\App\Bin", and the logger
             // below is named "BinSignedCatalog".
             string dir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
-            var sCap = Path.GetFileName(dir);
-            _evleviaLogger.Init(sCap + "SignedCatalog");
-            _evleviaLogger.Info("*** SignedCatalog path: " + dir);
+            var folderName = Path.GetFileName(dir);
+            evleviaLogger.Init(folderName + "SignedCatalog");
+            evleviaLogger.Info("*** SignedCatalog path: " + dir);
             var executing = Assembly.GetExecutingAssembly().GetName();
             var safeCode = new SafeCode();
             try
             {
                 foreach (var assembly in assemblies)
                 {
-                    _evleviaLogger.Info("*** SignedCatalog: " + assembly);
+                    evleviaLogger.Info("*** SignedCatalog: " + assembly);
                     // This loads metadata only, so no plug-in code runs before both checks pass.
                     // The assembly is loaded for execution only when its AssemblyCatalog is added.
                     var partAssembly = Assembly.ReflectionOnlyLoadFrom(assembly);
                     if (!SafeCode.StrongNameMatch(partAssembly.GetName(), executing))
                     {
-                        _evleviaLogger.Warning("*** Not StrongName: " + partAssembly.FullName); 
+                        evleviaLogger.Warning("*** Not StrongName: " + partAssembly.FullName); 
                         // TestSafeCode is a constant true, so this always passes false.
                         safeCode.TestSafeCode(!TestSafeCode, OnError);
                         continue;
                     }
 
-                    _evleviaLogger.Info("*** VALIDATING: '" + partAssembly.FullName + "' @ '" + dir + "'");
-                    _evleviaLogger.Info(Environment.NewLine + safeCode.Log);
+                    evleviaLogger.Info("*** VALIDATING: '" + partAssembly.FullName + "' @ '" + dir + "'");
+                    evleviaLogger.Info(Environment.NewLine + safeCode.Log);
                     if (!safeCode.ValidateReferencedAssembliesSignature(partAssembly, dir,0)) 
                     {
                         safeCode.TestSafeCode(!TestSafeCode, OnError);
                         continue;
                     }
-                    _evleviaLogger.Info("*** VALID: " + partAssembly.FullName);
+                    evleviaLogger.Info("*** VALID: " + partAssembly.FullName);
 
                     _aggregateCatalog.Catalogs.Add(new AssemblyCatalog(assembly));
                 }
             }
             catch (Exception e)
             {
-                _evleviaLogger.Warning(e);
+                evleviaLogger.Warning(e);
                 safeCode.TestSafeCode(!TestSafeCode, OnError);
             }
         }
