@@ -18,9 +18,9 @@ namespace HealthCenter.CleanupTool
         /// Deletes every file and subfolder under the given folder but keeps the folder itself.
         /// Each file or folder that fails is skipped, so one locked item never stops the rest.
         /// </summary>
-        private static void DeleteFolderContent(System.IO.DirectoryInfo temporeryFolder, uint step = 0)
+        private static void DeleteFolderContent(System.IO.DirectoryInfo temporaryFolder, uint step = 0)
         {
-            if (temporeryFolder == null)
+            if (temporaryFolder == null)
             {
                 return;
             }
@@ -31,7 +31,7 @@ namespace HealthCenter.CleanupTool
             }
             try
             {
-                System.IO.FileInfo[] files = temporeryFolder.GetFiles();
+                System.IO.FileInfo[] files = temporaryFolder.GetFiles();
                 foreach (System.IO.FileInfo fileInfo in files)
                 {
                     try
@@ -49,7 +49,7 @@ namespace HealthCenter.CleanupTool
             {}
             try
             {
-                System.IO.DirectoryInfo[] subFolders = temporeryFolder.GetDirectories();
+                System.IO.DirectoryInfo[] subFolders = temporaryFolder.GetDirectories();
                 foreach (System.IO.DirectoryInfo directoryInfo in subFolders)
                 {
                     try
@@ -79,9 +79,9 @@ namespace HealthCenter.CleanupTool
         /// Walks the tree and empties each subfolder named folderName, matched case-insensitively.
         /// A matching folder is emptied but not searched further for nested matches.
         /// </summary>
-        private static void FindFolderAndDelete(System.IO.DirectoryInfo temporeryFolder, string folderName, uint step = 0)
+        private static void FindFolderAndDelete(System.IO.DirectoryInfo temporaryFolder, string folderName, uint step = 0)
         {
-            if ((string.IsNullOrEmpty(folderName)) || (temporeryFolder == null))
+            if ((string.IsNullOrEmpty(folderName)) || (temporaryFolder == null))
             {
                 return;
             }
@@ -91,7 +91,7 @@ namespace HealthCenter.CleanupTool
             }
             try
             {
-                System.IO.DirectoryInfo[] subFolders = temporeryFolder.GetDirectories();
+                System.IO.DirectoryInfo[] subFolders = temporaryFolder.GetDirectories();
                 foreach (System.IO.DirectoryInfo directoryInfo in subFolders)
                 {
                     if (directoryInfo.Name.Equals(folderName,StringComparison.InvariantCultureIgnoreCase))
@@ -114,7 +114,7 @@ namespace HealthCenter.CleanupTool
                 try
                 {
                     //Cookies: delete cookies.sqlite file
-                    System.IO.FileInfo[] files = temporeryFolder.GetFiles();
+                    System.IO.FileInfo[] files = temporaryFolder.GetFiles();
                     foreach (System.IO.FileInfo fileInfo in files)
                     {
                         try
@@ -209,7 +209,7 @@ namespace HealthCenter.CleanupTool
             //Delete metro cookies for all user profiles
             // It is not safe to use ieFolder assuming it will have some value from the foreach loop above!
             // So clean the appcontainer specific folder for metro cookies.
-            if (cookies && (int)WindowsVersion.Version >= 2)
+            if (cookies && WindowsVersion.Version >= Intel.EVLEVIA.Utils.Version.Windows8)
             {
               // Runs only for cookies, and only when the shown version enum is 2 or higher.
               DeleteMetroCookies();
@@ -334,8 +334,7 @@ namespace HealthCenter.CleanupTool
                 // running browser keeps its files open.
                 Process[] firefoxProcesses = Process.GetProcessesByName("FireFox");
                 alsoFireFox = firefoxProcesses.Length == 0;
-                string s;
-                switch ((s = args[0]))
+                switch (args[0])
                 {
                     case "T":
                         CleanInternetTemporaryFiles(alsoFireFox, false);
