@@ -72,8 +72,7 @@ namespace EVLEVIA_Proxy
             {
                 EvleviaLogger.Instance.Init("SynoLorInstaller");
                 var evlevia = new EVLEVIA();
-                var result = evlevia.Run(args);
-                return (int)result;
+                return (int)evlevia.Run(args);
             }
             catch (Exception e)
             {              
@@ -359,8 +358,8 @@ namespace EVLEVIA_Proxy
 
                 // Standard output is read fully before ExitCode is queried, which keeps a full
                 // pipe from blocking the child.
-                var computerIds = wmicProcess.StandardOutput.ReadToEnd();
-                Console.WriteLine(computerIds);
+                var wmicOutput = wmicProcess.StandardOutput.ReadToEnd();
+                Console.WriteLine(wmicOutput);
 
                 // ReadToEnd returns at end of output, which may come before the process has
                 // exited, so the exit is waited for before ExitCode is read.
@@ -495,7 +494,7 @@ namespace EVLEVIA_Proxy
             try {
                 // The ismagent processes are stopped before unconfiguring. A failure to stop them
                 // is only logged.
-                KillTcAgnet();
+                KillTcAgent();
                 EvleviaLogger.Instance.Info(" entered  installer function unconfigureWhenMachineUnprovisioned");
                 // A FailedToGetFwStatus result does not equal Fail, so the cleanup steps are
                 // skipped when the firmware state is unknown.
@@ -583,7 +582,7 @@ namespace EVLEVIA_Proxy
         {
             try
             {
-                KillTcAgnet();
+                KillTcAgent();
                 EvleviaLogger.Instance.Info("in Unconfigure");
                 // When the firmware is not configured, the password is not used. The machine is
                 // cleaned up locally and the data files are removed.
@@ -649,7 +648,7 @@ namespace EVLEVIA_Proxy
             }
         }
 
-        private void KillTcAgnet()
+        private void KillTcAgent()
         {
             try
             {
