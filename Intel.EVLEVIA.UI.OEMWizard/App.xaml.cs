@@ -83,7 +83,7 @@ namespace Intel.EVLEVIA.UI.OEMWizard
             // creates without showing it.
             ShutdownMode = ShutdownMode.OnMainWindowClose;
 
-            BootstraApplicationStart();
+            BootstrapApplicationStart();
             // A failed bootstrapper (its error already shown) leaves no main window: the wizard ends.
             if (_applicationBootstrap.Runable == null)
             {
@@ -131,7 +131,7 @@ namespace Intel.EVLEVIA.UI.OEMWizard
             }
         }
 
-        private void BootstraApplicationStart()
+        private void BootstrapApplicationStart()
         {
             _applicationBootstrap = new Bootstrapper<RunableApp> { ShowMainWindowsOnStart = false, CatalogFiles = MefLoadedAssemblies };
 
