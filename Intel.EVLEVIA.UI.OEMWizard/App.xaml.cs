@@ -187,8 +187,7 @@ namespace Intel.EVLEVIA.UI.OEMWizard
                 }
             }
 
-            string localeForCheck = cultureStr;
-            bool isLangSupported = LocalizationHelper.SupportedLanguages.Any(lang => lang.Equals(localeForCheck, StringComparison.InvariantCultureIgnoreCase));
+            bool isLangSupported = LocalizationHelper.SupportedLanguages.Any(lang => lang.Equals(cultureStr, StringComparison.InvariantCultureIgnoreCase));
             // Any culture outside the supported list, compared without regard to case, falls back
             // to en-US.
             if (!isLangSupported)
