@@ -83,7 +83,7 @@ namespace Intel.EVLEVIA.UI.OEMWizard
             // creates without showing it.
             ShutdownMode = ShutdownMode.OnMainWindowClose;
 
-            BootstraApplicationStart();
+            BootstrapApplicationStart();
             // A failed bootstrapper (its error already shown) leaves no main window: the wizard ends.
             if (_applicationBootstrap.Runable == null)
             {
@@ -131,7 +131,7 @@ namespace Intel.EVLEVIA.UI.OEMWizard
             }
         }
 
-        private void BootstraApplicationStart()
+        private void BootstrapApplicationStart()
         {
             _applicationBootstrap = new Bootstrapper<RunableApp> { ShowMainWindowsOnStart = false, CatalogFiles = MefLoadedAssemblies };
 
@@ -187,8 +187,7 @@ namespace Intel.EVLEVIA.UI.OEMWizard
                 }
             }
 
-            string localeForCheck = cultureStr;
-            bool isLangSupported = LocalizationHelper.SupportedLanguages.Any(lang => lang.Equals(localeForCheck, StringComparison.InvariantCultureIgnoreCase));
+            bool isLangSupported = LocalizationHelper.SupportedLanguages.Any(lang => lang.Equals(cultureStr, StringComparison.InvariantCultureIgnoreCase));
             // Any culture outside the supported list, compared without regard to case, falls back
             // to en-US.
             if (!isLangSupported)
