@@ -233,7 +233,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                 var devInfoData = new DeviceInfoData();
                 devInfoData.cbSize = (uint)Marshal.SizeOf(devInfoData);
                 var uMemberIndex = 0u;
-                var ae = new UnicodeEncoding();
+                var unicode = new UnicodeEncoding();
 
                 // Enumeration requires cbSize to be set. devInfoData is reused across iterations,
                 // and SetupDiEnumDeviceInfo overwrites it in place.
@@ -272,7 +272,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                             260,
                             out reqSize);
 
-                        var deviceName = ae.GetString(driver);
+                        var deviceName = unicode.GetString(driver);
                         deviceName = Regex.Split(deviceName, "\0")[0];
 
                         if (deviceName.Length == 0)
@@ -305,7 +305,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                             driver,
                             260,
                             out reqSize);
-                        var driverType = ae.GetString(driver);
+                        var driverType = unicode.GetString(driver);
 
                         driver = new byte[260];
                         // Property 4 is SPDRP_SERVICE. As with the class, trailing nulls are kept.
@@ -315,7 +315,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                           driver,
                           260,
                           out reqSize);
-                        var driverName = ae.GetString(driver);
+                        var driverName = unicode.GetString(driver);
 
                         StringBuilder finalDeviceId;
                         try
@@ -364,14 +364,13 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                             0);
 
                         // Status carries the CM problem number; the node status flags are dropped.
-                        var tmUsbDevice = new USBInstanceInfoData
+                        return new USBInstanceInfoData
                         {
                             DevInfoData = devInfoData,
                             Devs = usbDev,
                             usbInfoObject = usbDevice,
                             Status = ulProblemNumber
                         };
-                        return tmUsbDevice;
                     }
                     catch (Exception)
                     {
@@ -385,7 +384,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                 return null;
             }
         }
-        private static readonly NativeMethods.DEVPROPKEY DevpkeyDeviceAdrress = new NativeMethods.DEVPROPKEY { fmtid = new Guid(0xa45c254e, 0xdf1c, 0x4efd, 0x80, 0x20, 0x67, 0xd1, 0x46, 0xa8, 0x50, 0xe0), pid = 30 };
+        private static readonly NativeMethods.DEVPROPKEY DevpkeyDeviceAddress = new NativeMethods.DEVPROPKEY { fmtid = new Guid(0xa45c254e, 0xdf1c, 0x4efd, 0x80, 0x20, 0x67, 0xd1, 0x46, 0xa8, 0x50, 0xe0), pid = 30 };
 
         /// <summary>
         /// Checks if deviceId is unique
@@ -395,7 +394,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
         {
             // Example: a value of 2 with an instance ID ending in "&0&2" returns true. With -1
             // (nothing read) it is always false.
-            var location = GetStringPropertyForDevice(usbDev, devInfoData, DevpkeyDeviceAdrress);
+            var location = GetStringPropertyForDevice(usbDev, devInfoData, DevpkeyDeviceAddress);
 
             return location != -1 && deviceId.EndsWith("&" + location);
         }
@@ -490,7 +489,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                 devInfoData.cbSize = (uint)Marshal.SizeOf(devInfoData);
                 var uMemberIndex = 0u;
 
-                var unicodeEncoding1 = new UnicodeEncoding();
+                var unicode = new UnicodeEncoding();
                 while (NativeMethods.SetupDiEnumDeviceInfo(usbDev, uMemberIndex, ref devInfoData))
                 {
                     uint ulStatus;
@@ -534,7 +533,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                             260,
                             out reqSize);
 
-                        var deviceName = unicodeEncoding1.GetString(driver);
+                        var deviceName = unicode.GetString(driver);
                         deviceName = Regex.Split(deviceName, "\0")[0];
 
                         driver = new byte[260];
@@ -558,7 +557,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                             driver,
                             260,
                             out reqSize);
-                        var driverType = unicodeEncoding1.GetString(driver);
+                        var driverType = unicode.GetString(driver);
 
                         driver = new byte[260];
                         NativeMethods.SetupDiGetDeviceRegistryProperty(usbDev, ref devInfoData,
@@ -567,7 +566,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                           driver,
                           260,
                           out reqSize);
-                        var driverName = unicodeEncoding1.GetString(driver);
+                        var driverName = unicode.GetString(driver);
 
                         StringBuilder finalDeviceId = null;
                         try
@@ -637,8 +636,8 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
             var ok = NativeMethods.SetupDiGetDeviceRegistryProperty(usbDev, ref devInfoData, 1, out usPropertyRegDataType, driver, 260, out reqSize);
             if (ok)
             {
-                var aSCII = new UnicodeEncoding();
-                var driverName = aSCII.GetString(driver);
+                var unicode = new UnicodeEncoding();
+                var driverName = unicode.GetString(driver);
                 // Hardware IDs are a REG_MULTI_SZ list separated by null characters, and this
                 // picks the second entry. The zero padding of the 260-byte buffer guarantees index
                 // 1 exists; it is empty when the device lists only one ID.
@@ -664,7 +663,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                 {
                     // Reenumerating from the root rescans the whole device tree and retries
                     // installs that previously failed.
-                    ret = NativeMethods.CM_Reenumerate_DevNode((int)rootDevice, NativeMethods.CM_REENUMERATE.CM_REENUMERATE_RETRY_INSTALLATION);
+                    ret = NativeMethods.CM_Reenumerate_DevNode(rootDevice, NativeMethods.CM_REENUMERATE.CM_REENUMERATE_RETRY_INSTALLATION);
                 }
 
                 return ret == 0;
@@ -701,7 +700,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
             devInfoData.cbSize = (uint)Marshal.SizeOf(devInfoData);
             var uMemberIndex = 0u;
 
-            var unicodeEncoding1 = new UnicodeEncoding();
+            var unicode = new UnicodeEncoding();
             while (NativeMethods.SetupDiEnumDeviceInfo(usbDev, uMemberIndex, ref devInfoData))
             {
                 int UnusedRequiredSize;
@@ -732,7 +731,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                     260,
                     out reqSize);
 
-                var deviceName = unicodeEncoding1.GetString(driver);
+                var deviceName = unicode.GetString(driver);
                 deviceName = Regex.Split(deviceName, "\0")[0];
 
                 driver = new byte[260];
@@ -756,7 +755,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                     driver,
                     260,
                     out reqSize);
-                var driverType = unicodeEncoding1.GetString(driver);
+                var driverType = unicode.GetString(driver);
 
                 driver = new byte[260];
                 NativeMethods.SetupDiGetDeviceRegistryProperty(usbDev, ref devInfoData,
@@ -765,7 +764,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                   driver,
                   260,
                   out reqSize);
-                var driverName = unicodeEncoding1.GetString(driver);
+                var driverName = unicode.GetString(driver);
 
                 UsbInfoObject usbDevice = null;
                 try
@@ -787,7 +786,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                     if (deviceName.ToLowerInvariant().Contains("game"))
                     {
                         usbDevice = new UsbInfoObject(deviceInstanceIdBuffer.ToString(), deviceName,
-                            (UsbEnums.USB_DCLASS_ID)UsbEnums.USB_DCLASS_ID.ApplicationSpecific, driverType, driverName, true);
+                            UsbEnums.USB_DCLASS_ID.ApplicationSpecific, driverType, driverName, true);
                     }
 
                 }
@@ -840,8 +839,8 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
             try
             {
                 var classIdNumber = 0u;
-                var aSCII = new UnicodeEncoding();
-                var driverName = aSCII.GetString(classId);
+                var unicode = new UnicodeEncoding();
+                var driverName = unicode.GetString(classId);
                 var pos = driverName.IndexOf("CLASS_", StringComparison.OrdinalIgnoreCase);
                 // pos > 0 rather than >= 0. A string starting with "CLASS_" is treated as having
                 // no class.

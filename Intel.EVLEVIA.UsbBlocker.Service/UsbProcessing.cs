@@ -1484,8 +1484,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
             var bInList = false;
             // Reading WhiteList can trigger the initial snapshot. Matching is on DeviceInstanceId,
             // using current-culture case-insensitive comparison.
-            var tempList = WhiteList;
-            foreach (var dev in tempList.Where(dev => dev.DeviceInstanceId.Equals(deviceId, StringComparison.CurrentCultureIgnoreCase)))
+            foreach (var dev in WhiteList.Where(dev => dev.DeviceInstanceId.Equals(deviceId, StringComparison.CurrentCultureIgnoreCase)))
             {
                 bInList = true;
             }
@@ -1511,8 +1510,7 @@ namespace Intel.EVLEVIA.UsbBlocker.Service
                 // setup-file changes.
                 if (service != UsbServices.UnknownService)
                 {
-                    bool changeService = ChangeService(service);
-                    if (changeService)
+                    if (ChangeService(service))
                     {
                         // The policy blocks this device's class, but the device itself passed
                         // BlockThisDevice. So the class service is started and its setup files
