@@ -417,7 +417,7 @@ namespace Intel.EVLEVIA.EnergySaver.Service
             _logger.Log(LoggingLevel.Verbose, "Wake timer is due.");
 
             // Keeps the machine from dropping straight back to sleep after the firmware wake.
-            _powerManagement.DeferUnattendendIdleTimer();
+            _powerManagement.DeferUnattendedIdleTimer();
             _messages.AddMessage(EnergySaverImpl.ApplicationId, MessagesId.GeneralError, default(MessagesId), default(SeverityLevel), SeverityLevel.Good);
 
             // We want the system to remain awake for a while after the wake timer is due to allow the user time to log on.

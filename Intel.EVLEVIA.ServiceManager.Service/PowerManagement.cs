@@ -43,7 +43,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
             }
         }
 
-        public void DeferUnattendendIdleTimer()
+        public void DeferUnattendedIdleTimer()
         {
             PowerCall(() => NativeMethods.SetThreadExecutionState(EsSystemRequired));
         }

@@ -41,7 +41,7 @@ namespace Intel.EVLEVIA.ServiceManager.Common.Contracts
 
         /// </summary>        
 
-        void DeferUnattendendIdleTimer();
+        void DeferUnattendedIdleTimer();
 
         /// <param name="app">Specifies the application requesting the mode</param>
 
