@@ -282,7 +282,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI
             backupBehavior.LaunchBackup(password);
         }
 
-        public void BrowseRetoredFiles()
+        public void BrowseRestoredFiles()
         {
             backupBehavior.BrowseRestoredFiles();
         }

@@ -48,6 +48,6 @@ namespace Intel.EVLEVIA.BackupRecover.UI
 
         void LaunchBackup(SecureString password);
 
-        void BrowseRetoredFiles();
+        void BrowseRestoredFiles();
     }
 }

@@ -18,7 +18,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI.ViewModel
             {
                 return new RelayCommand<System.Windows.Window>(p =>
                 {
-                    Service.BrowseRetoredFiles();
+                    Service.BrowseRestoredFiles();
                 });
             }
         }

@@ -147,7 +147,7 @@ namespace Intel.EVLEVIA.Applets.Tests
             public IApplicationSettings ApplicationSettings { get { return null; } }
             public bool CreatePartition(string password) { return false; }
             public void LaunchBackup(SecureString password) { }
-            public void BrowseRetoredFiles() { }
+            public void BrowseRestoredFiles() { }
         }
     }
 }
