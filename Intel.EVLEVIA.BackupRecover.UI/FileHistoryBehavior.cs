@@ -33,8 +33,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI
             get
             {
                 // Alerts for this behavior are matched on the backup application GUID.
-                var guid = GlobalApplicationInfo.BackupRecoverGuid;
-                return guid.ToString();
+                return GlobalApplicationInfo.BackupRecoverGuid.ToString();
             }
         }
 
@@ -120,7 +119,7 @@ namespace Intel.EVLEVIA.BackupRecover.UI
         {
             get
             {
-                var tasks = new List<ViewModel.BackupAndRestoreTaskViewModel>
+                return new List<ViewModel.BackupAndRestoreTaskViewModel>
                 {
                     new ViewModel.BackupAndRestoreTaskViewModel
                     {
@@ -140,7 +139,6 @@ namespace Intel.EVLEVIA.BackupRecover.UI
                         TaskStatus = Settings.BackupStatus
                     }
                 };
-                return tasks;
             }
         }
 
