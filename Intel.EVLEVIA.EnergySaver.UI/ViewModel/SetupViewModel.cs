@@ -68,7 +68,7 @@ namespace Intel.EVLEVIA.EnergySaver.UI.ViewModel
                         {
                             // Rows are copied into new items, so the saved configuration holds
                             // only day, selection and the two times.
-                            var service = new EnergySaverConfiguration();
+                            var configuration = new EnergySaverConfiguration();
                             var items = new List<EnergySaverConfigurationItem>();
 
                             foreach (var item in DetailsViewModel.Tasks)
@@ -89,10 +89,10 @@ namespace Intel.EVLEVIA.EnergySaver.UI.ViewModel
                                 items.Add(taskItem);
                             }
                             
-                            service.Items = items;
+                            configuration.Items = items;
                             // Any exception from the save or from building the items goes to the
                             // handlers below, and the window stays open.
-                            _service.Save(service);
+                            _service.Save(configuration);
                             
                             if (param != null)
                             {
