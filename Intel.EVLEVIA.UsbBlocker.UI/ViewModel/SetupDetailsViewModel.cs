@@ -273,7 +273,7 @@ namespace Intel.EVLEVIA.UsbBlocker.UI.ViewModel
         private void LoadAllowedCategories()
         {
             // Get the categories from the service
-            UsbBlockerConfiguration fw = new UsbBlockerConfiguration(Service);
+            UsbBlockerConfiguration configuration = new UsbBlockerConfiguration(Service);
 
             if (DevicesAllowedCategories == null)
             {
@@ -291,7 +291,7 @@ namespace Intel.EVLEVIA.UsbBlocker.UI.ViewModel
                 DevicesAllowedCategories.Clear();
             }
 
-            foreach (UsbDeviceCategory item in fw.UsbDeviceCategories)
+            foreach (UsbDeviceCategory item in configuration.UsbDeviceCategories)
             {
                 UsbDeviceAllowedCategoriesViewModel vm = new UsbDeviceAllowedCategoriesViewModel(item);
                 // Help requests from each category are passed on through this view model's

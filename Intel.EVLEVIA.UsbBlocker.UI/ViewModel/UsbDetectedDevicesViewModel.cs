@@ -108,9 +108,7 @@ namespace Intel.EVLEVIA.UsbBlocker.UI.ViewModel
                 return;
             }
 
-            UsbDevice device = param.Device;
-
-            RemoveFromWhiteListAction(device);
+            RemoveFromWhiteListAction(param.Device);
         }
 
         /// <summary>
