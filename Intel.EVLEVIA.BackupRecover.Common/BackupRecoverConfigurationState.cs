@@ -16,7 +16,7 @@ namespace Intel.EVLEVIA.BackupRecover.Common
         /// Values follow declaration order; reordering changes their integer values.
         /// </summary>
         ConfiguredFileHistory,
-        // Other names of the states above, as the backup applet (010) reads them from the int
+        // Other names of the states above, as the backup applet reads them from the int
         // that crosses WMI.
         FileHistory = ConfiguredFileHistory,
         Not_Configured = NotConfigured,
