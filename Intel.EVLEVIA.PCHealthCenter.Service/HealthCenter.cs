@@ -242,11 +242,11 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
         }
 
         /// <summary>
-        /// Creates, replaces or removes a task. When keppOldTaskSettingDate is true, a replaced
+        /// Creates, replaces or removes a task. When keepOldTaskSettingDate is true, a replaced
         /// task keeps its original setting date. A disabled frequency removes the task and clears
         /// its alerts.
         /// </summary>
-        private void ScheduelTask(TaskData taskData, bool keppOldTaskSettingDate)
+        private void ScheduelTask(TaskData taskData, bool keepOldTaskSettingDate)
         {
             _logger.Info("Scheduling: " + taskData.Name + ", " + taskData.TaskType + ", "
                 + taskData.TaskFrequency + ", " + taskData.TimeOfDay + ", " + taskData.DayOfWeek);
@@ -293,7 +293,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
 
                     if (alreadyScheduledTask != null)
                     {
-                        if (keppOldTaskSettingDate)
+                        if (keepOldTaskSettingDate)
                         {
                             newTaskSettingDate = alreadyScheduledTask.TaskSchedulingSettingDate;
                         }
