@@ -436,8 +436,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
         [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = "Needed for logic")]
         private bool VerifyAlarmClockSettings()
         {
-            bool takesCountNone = _tasks.Count == 0;
-            if (takesCountNone)
+            if (_tasks.Count == 0)
                 return true;
            var alarmClockSettingsForTasks = GetTasksWakeSettings();
             bool settingsAreSequentialEqual = 
@@ -517,11 +516,9 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
                     _logger.Log(LoggingLevel.Debug, "CreateOrUpdateAlarmClockSettings {0}: {1} {2}",
                         alarmClockSettings.Id, alarmClockSettings.NextAlarmTime, alarmClockSettings.AlarmInterval);
 
-                    var alarmClock = alarmClockSettings;
-
                     // The first failed write stops the loop and throws, so later clocks in the
                     // list are not written.
-                    var status = EvleviaFwManager.CreateOrUpdateAlarmClockSettings(fwUserPassword, alarmClock);
+                    var status = EvleviaFwManager.CreateOrUpdateAlarmClockSettings(fwUserPassword, alarmClockSettings);
                     if (status != Status.Success)
                     {
                         throw new EVLEVIAException(MessagesId.AlarmClockGetFailure, status);
@@ -902,8 +899,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
                         .Select(s => utcNow.Subtract(s).TotalSeconds)
                         .Where(s => s > 0 && s < MinutesToWakeMachineBeforeFirstTask.TotalSeconds);
 
-                var count = datesToRun.Count();
-                return count > 0;
+                return datesToRun.Count() > 0;
             }
         }
 
@@ -1417,7 +1413,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
                     }
                     // Lazy query. It runs in the foreach, and a failure for one task stops the
                     // ones after it. The catch only logs.
-                    tasksData = _isvHealthCenterData.TasksData.Cast<IsvTaskData>()
+                    tasksData = _isvHealthCenterData.TasksData
                                 .Where(task => task.Guid == guid.ToString())
                                 .Select(task => new TaskData
                                 {
