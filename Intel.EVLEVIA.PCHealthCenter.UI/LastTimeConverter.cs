@@ -23,8 +23,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.UI
                 // A non-null value that is not a DateTime throws InvalidCastException here.
                 if (!((DateTime)value).Equals(DateTime.MinValue))
                 {
-                    var time = (DateTime)value;
-                    return time.ToString("g"); // general date/short time                    
+                    return ((DateTime)value).ToString("g"); // general date/short time                    
                 }
             }
             return "--";

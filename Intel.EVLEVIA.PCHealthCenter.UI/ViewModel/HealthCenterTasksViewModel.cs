@@ -307,10 +307,9 @@ namespace Intel.EVLEVIA.PCHealthCenter.UI.ViewModel
         {
             get
             {
-                DateTime helpDateTime = new DateTime();
                 // Only whole hours count, so 9:45 shows as the 9:00 short time in the current
                 // culture.
-                return helpDateTime.AddHours(TimeOfDay.Hours).ToShortTimeString();
+                return new DateTime().AddHours(TimeOfDay.Hours).ToShortTimeString();
             }
             set
             {
