@@ -42,7 +42,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Common
 
         Corrupted = 23,
 
-        // States the software monitor (016) reports; new values after the last, since the
+        // States the software monitor reports; new values after the last, since the
         // numbers are stored.
         Blocked = 24,
         Removed = 25,
