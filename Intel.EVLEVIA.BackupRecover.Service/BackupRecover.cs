@@ -89,7 +89,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
                 // Reports MinValue unless the task ran after its schedule was last set. For
                 // example, a run on Monday after a schedule set on Tuesday reports MinValue. A run
                 // on Wednesday reports Wednesday.
-                return _context.WindowsBackupRestoreTask == null || ((HealthCenterTaskBase)_context.WindowsBackupRestoreTask).LastTimeTaskRun.CompareTo(((HealthCenterTaskBase)_context.WindowsBackupRestoreTask).TaskSchedulingSettingDate) <= 0 ? DateTime.MinValue : ((HealthCenterTaskBase)_context.WindowsBackupRestoreTask).LastTimeTaskRun;
+                return _context.WindowsBackupRestoreTask == null || _context.WindowsBackupRestoreTask.LastTimeTaskRun.CompareTo(_context.WindowsBackupRestoreTask.TaskSchedulingSettingDate) <= 0 ? DateTime.MinValue : _context.WindowsBackupRestoreTask.LastTimeTaskRun;
             }
         }
 
@@ -98,7 +98,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
             get
             {
                 // Without a task the status reads as disabled, not as an error.
-                return _context.WindowsBackupRestoreTask == null ? TaskStatus.TaskDisabled : ((HealthCenterTaskBase)_context.WindowsBackupRestoreTask).State;
+                return _context.WindowsBackupRestoreTask == null ? TaskStatus.TaskDisabled : _context.WindowsBackupRestoreTask.State;
             }
         }
 
@@ -106,7 +106,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
         {
             get
             {
-                return _context.WindowsBackupRestoreTask == null ? DateTime.MinValue : ((HealthCenterTaskBase)_context.WindowsBackupRestoreTask).NextTimeScheduled;
+                return _context.WindowsBackupRestoreTask == null ? DateTime.MinValue : _context.WindowsBackupRestoreTask.NextTimeScheduled;
             }
         }
 
@@ -115,7 +115,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
             get
             {
                 // Without a task, callers get a default ScheduledData instead of null.
-                return _context.WindowsBackupRestoreTask == null ? new WindowsTaskSchedulerTask.ScheduledData() : ((WindowsTaskSchedulerTask)_context.WindowsBackupRestoreTask).ScheduledTaskData;
+                return _context.WindowsBackupRestoreTask == null ? new WindowsTaskSchedulerTask.ScheduledData() : _context.WindowsBackupRestoreTask.ScheduledTaskData;
             }
         }
 

@@ -191,8 +191,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
                     }
                     else
                     {
-                        var td = whbrTask.TaskData;
-                        Context.HealthCenter.ScheduelTask(td);
+                        Context.HealthCenter.ScheduelTask(whbrTask.TaskData);
                     }
                 }
 
