@@ -206,7 +206,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
             BackupRecoverStart();
 
             // refresh health center
-            _context.Messages.AddMessage(HealthCenterImpl.ApplicationId, MessagesId.Refresh, 0, 0, SeverityLevel.None, _context.SeverityStateBookkeeper.State);
+            _context.Messages.AddMessage(HealthCenterImpl.ApplicationId, MessagesId.Refresh, MessagesId.None, MessagesId.None, SeverityLevel.None, _context.SeverityStateBookkeeper.State);
         }
 
         public void Unconfigure()
@@ -290,7 +290,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
                         _context.SeverityStateBookkeeper.Ignore(key, ignore);
                     }
 
-                    _context.Messages.AddMessage(HealthCenterImpl.ApplicationId, MessagesId.Refresh, 0, 0, SeverityLevel.None, _context.SeverityStateBookkeeper.State);
+                    _context.Messages.AddMessage(HealthCenterImpl.ApplicationId, MessagesId.Refresh, MessagesId.None, MessagesId.None, SeverityLevel.None, _context.SeverityStateBookkeeper.State);
                 }
             }
         }

@@ -58,7 +58,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
                 StartWatchingForFileHistoryUpdates();
             }
 
-            Context.Messages.AddMessage(BackupRecoverImpl.ApplicationId, MessagesId.Start, 0, SeverityLevel.Info, Context.SeverityStateBookkeeper.State);
+            Context.Messages.AddMessage(BackupRecoverImpl.ApplicationId, MessagesId.Start, MessagesId.None, SeverityLevel.Info, Context.SeverityStateBookkeeper.State);
         }
 
         public virtual void Stop()
@@ -201,7 +201,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
                 Context.ServiceData.Save();
 
                 Context.SeverityStateBookkeeper.Set(MessagesId.EvleviaError.ToString(), SeverityLevel.Info);
-                Context.Messages.AddMessage(BackupRecoverImpl.ApplicationId, MessagesId.Start, 0, SeverityLevel.Info, Context.SeverityStateBookkeeper.State);
+                Context.Messages.AddMessage(BackupRecoverImpl.ApplicationId, MessagesId.Start, MessagesId.None, SeverityLevel.Info, Context.SeverityStateBookkeeper.State);
             }
         }
 
@@ -239,7 +239,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
                     _windowsEventLogWatcher = new WindowsEventLogWatcher();
                     _windowsEventLogWatcher.StartWatchingForUpdates(FileHistoryLogSource, null, (sender, args) =>
                         {
-                            Context.Messages.AddMessage(BackupRecoverImpl.ApplicationId, MessagesId.Start, 0, SeverityLevel.Info, Context.SeverityStateBookkeeper.State);
+                            Context.Messages.AddMessage(BackupRecoverImpl.ApplicationId, MessagesId.Start, MessagesId.None, SeverityLevel.Info, Context.SeverityStateBookkeeper.State);
                         });
                 }
             }
