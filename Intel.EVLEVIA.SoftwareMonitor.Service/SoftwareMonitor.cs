@@ -327,10 +327,10 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
             }
             // Stops at the first agent that fails to register; the later ones are not created.
             return !this._softwaresToMonitor.Any(evleviaMonitoredSoftware =>
-            !this.CreateAndRegisterAndHeratbeatAgentPresence(evleviaMonitoredSoftware.ExecutableName));
+            !this.CreateAndRegisterAndHeartbeatAgentPresence(evleviaMonitoredSoftware.ExecutableName));
         }
 
-        private bool CreateAndRegisterAndHeratbeatAgentPresence(string name)
+        private bool CreateAndRegisterAndHeartbeatAgentPresence(string name)
         {
             // Agent names are a hash of the executable name cut to 16 characters; the same hash is
             // used to start and stop presence, so both must keep using the same name and length.
@@ -607,7 +607,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
                     });
 
                 // The registration result is ignored, and configuration is still marked done.
-                this.CreateAndRegisterAndHeratbeatAgentPresence("fhsvc");
+                this.CreateAndRegisterAndHeartbeatAgentPresence("fhsvc");
                 this._softwareMonitorData.FileHistoryConfigured = true;
                 this._serviceData.Save();
             }
@@ -1099,7 +1099,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
 
         public void RegisterIsvApplication(Guid guid)
         {
-            this.AddIsvSoftwaresTotheMonotoredSoftwares(guid);
+            this.AddIsvSoftwaresTotheMonitoredSoftwares(guid);
             this._messages.AddMessage(SoftwareMonitorImpl.ApplicationId, MessagesId.SoftwareMonitor_ModuleName, MessagesId.Unknown, SeverityLevel.Unknown, this._swMonitoringStatus);
         }
         public void UpdateIsvRegistration(string appGuid)
@@ -1109,7 +1109,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Service
             this.UnregisterIsvApplication(appGuid);
             this.RegisterIsvApplication(new Guid(appGuid));
         }
-        private void AddIsvSoftwaresTotheMonotoredSoftwares(Guid guid)
+        private void AddIsvSoftwaresTotheMonitoredSoftwares(Guid guid)
         {
             lock (SynchRoot)
             {
