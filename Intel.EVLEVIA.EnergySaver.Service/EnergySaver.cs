@@ -175,8 +175,8 @@ namespace Intel.EVLEVIA.EnergySaver.Service
                         case MessagesId.SleepTimeReached:
                             // Ignoring the sleep warning lowers the status to Good; otherwise it
                             // is restored to Warning.
-                            SeverityLevel seveiryLevel = ignore ? SeverityLevel.Good : SeverityLevel.Warning;
-                            _messages.AddMessage(EnergySaverImpl.ApplicationId, MessagesId.GeneralError, default(MessagesId), default(SeverityLevel), seveiryLevel);
+                            SeverityLevel severityLevel = ignore ? SeverityLevel.Good : SeverityLevel.Warning;
+                            _messages.AddMessage(EnergySaverImpl.ApplicationId, MessagesId.GeneralError, default(MessagesId), default(SeverityLevel), severityLevel);
                             break;
 
                         default:
