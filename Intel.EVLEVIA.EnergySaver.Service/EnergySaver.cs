@@ -437,7 +437,7 @@ namespace Intel.EVLEVIA.EnergySaver.Service
                     EnsureAlarmClockIsSet(nextWakeDateTime);
 
                     _logger.Log(LoggingLevel.Verbose, "Updating wake timer with expiration: {0} {1}.", nextWakeDateTime.ToShortDateString(), nextWakeDateTime.ToShortTimeString());
-                    _wakeTimer.Change(ConvertDateTimeToNonNegativeMilliseconds(nextWake.Value), -1);
+                    _wakeTimer.Change(ConvertDateTimeToNonNegativeMilliseconds(nextWake.Value), System.Threading.Timeout.Infinite);
                 }
                 catch (Exception ex)
                 {
