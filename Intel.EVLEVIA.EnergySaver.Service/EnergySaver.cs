@@ -638,8 +638,7 @@ namespace Intel.EVLEVIA.EnergySaver.Service
                     MessagesId.FailedToScheduleAlarmClock, SeverityLevel.Error, SeverityLevel.Good);
                 throw new EVLEVIAException(MessagesId.FirmwareError, status);
             }
-            var energySaverAlarmClock = allAlarmClocks.Where(a => a.Id == EnergySaverAlarmClockID).FirstOrDefault();
-            return energySaverAlarmClock;
+            return allAlarmClocks.Where(a => a.Id == EnergySaverAlarmClockID).FirstOrDefault();
         }
 
         /// <summary>   Executes the time change action. </summary>

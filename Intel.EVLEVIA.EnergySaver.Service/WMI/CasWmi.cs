@@ -153,9 +153,8 @@ namespace Intel.EVLEVIA.EnergySaver.Service.WMI
         {
             try
             {
-                List<EnergySaverDataItem> items = Imports.EnergySaver.EnumerateTasks();
                 // SubmissionID is never filled here, so enumerated tasks report it as null.
-                return items
+                return Imports.EnergySaver.EnumerateTasks()
                         .Select(task => new EVLEVIA_EnergySaverTasks((int)task.DayOfWeek))
                         .ToList();
 
