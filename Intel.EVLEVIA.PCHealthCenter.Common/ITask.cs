@@ -13,7 +13,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Common
         DiskDefrag,
         WindowsBackupAndRestore,
         ServiceTools,
-        // Names the health center (020) and backup/recover (012) pieces use; numbered after the
+        // Names the health center and backup/recover pieces use; numbered after the
         // members above.
         Default,
         ISV,
@@ -41,7 +41,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Common
         Configured,                  //  Task is configured.  No additional information as to the result of the last run is available.
         Missed,                      //  TaskScheduler reports that this task missed its fixed run time.
         Corrupted,                   //  This task has been manually touched and has a corrupted configuration file.
-        // Names the service pieces (012, 020) and the UIs (014) use; numbered after the members
+        // Names the service pieces and the UIs use; numbered after the members
         // above.
         Success,
         Failure,
@@ -69,7 +69,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Common
         Weekly,
         Monthly,
         LastDayOfTheMonth,
-        // Names the service pieces (012, 020) and the backup UI (010) use; numbered after the
+        // Names the service pieces and the backup UI use; numbered after the
         // members above.
         Disable,
         Off,
