@@ -175,8 +175,8 @@ namespace Intel.EVLEVIA.EnergySaver.Service
                         case MessagesId.SleepTimeReached:
                             // Ignoring the sleep warning lowers the status to Good; otherwise it
                             // is restored to Warning.
-                            SeverityLevel seveiryLevel = ignore ? SeverityLevel.Good : SeverityLevel.Warning;
-                            _messages.AddMessage(EnergySaverImpl.ApplicationId, MessagesId.GeneralError, default(MessagesId), default(SeverityLevel), seveiryLevel);
+                            SeverityLevel severityLevel = ignore ? SeverityLevel.Good : SeverityLevel.Warning;
+                            _messages.AddMessage(EnergySaverImpl.ApplicationId, MessagesId.GeneralError, default(MessagesId), default(SeverityLevel), severityLevel);
                             break;
 
                         default:
@@ -437,7 +437,7 @@ namespace Intel.EVLEVIA.EnergySaver.Service
                     EnsureAlarmClockIsSet(nextWakeDateTime);
 
                     _logger.Log(LoggingLevel.Verbose, "Updating wake timer with expiration: {0} {1}.", nextWakeDateTime.ToShortDateString(), nextWakeDateTime.ToShortTimeString());
-                    _wakeTimer.Change(ConvertDateTimeToNonNegativeMilliseconds(nextWake.Value), -1);
+                    _wakeTimer.Change(ConvertDateTimeToNonNegativeMilliseconds(nextWake.Value), System.Threading.Timeout.Infinite);
                 }
                 catch (Exception ex)
                 {
@@ -638,8 +638,7 @@ namespace Intel.EVLEVIA.EnergySaver.Service
                     MessagesId.FailedToScheduleAlarmClock, SeverityLevel.Error, SeverityLevel.Good);
                 throw new EVLEVIAException(MessagesId.FirmwareError, status);
             }
-            var energySaverAlarmClock = allAlarmClocks.Where(a => a.Id == EnergySaverAlarmClockID).FirstOrDefault();
-            return energySaverAlarmClock;
+            return allAlarmClocks.Where(a => a.Id == EnergySaverAlarmClockID).FirstOrDefault();
         }
 
         /// <summary>   Executes the time change action. </summary>
