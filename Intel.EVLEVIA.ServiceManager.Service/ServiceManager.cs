@@ -1401,7 +1401,7 @@ namespace Intel.EVLEVIA.ServiceManager.Service
                     _logger.Verbose("FW is now unconfigured");
                     ConfigureFw(ref fwPass);
 
-                    _logger.SupportInfo(SupportInfo.ConfigureFwAndSerivceConfigured);
+                    _logger.SupportInfo(SupportInfo.ConfigureFwAndServiceConfigured);
                     _messages.AddMessageWithProductNameAsTitle(MessagesId.ServicePasswordChanged, MessagesId.Empty, Common.SeverityLevel.Warning, Common.SeverityLevel.Warning);
                     return;
                 }

@@ -296,8 +296,8 @@ namespace Intel.EVLEVIA.UI
         {
             // The 64-bit path is tried before the 32-bit one. Each must both exist and pass
             // Authenticode verification to count.
-            var wifi64 = new FileInfo(WindowsUtils.GetcurrentWininstalledDrive() + Intel.EVLEVIA.Common.UI.Properties.Resources.Win64_IntelWiDiWidget_exe);
-            var wifi32 = new FileInfo(WindowsUtils.GetcurrentWininstalledDrive() + Intel.EVLEVIA.Common.UI.Properties.Resources.Win32_IntelWiDiWidget_exe);
+            var wifi64 = new FileInfo(WindowsUtils.GetCurrentWindowsInstalledDrive() + Intel.EVLEVIA.Common.UI.Properties.Resources.Win64_IntelWiDiWidget_exe);
+            var wifi32 = new FileInfo(WindowsUtils.GetCurrentWindowsInstalledDrive() + Intel.EVLEVIA.Common.UI.Properties.Resources.Win32_IntelWiDiWidget_exe);
             if (wifi64.Exists && Authenticode.VerifyFileTrust(wifi64.FullName)) return true;
             if (wifi32.Exists && Authenticode.VerifyFileTrust(wifi32.FullName)) return true;
             return false;

@@ -143,8 +143,8 @@ namespace Intel.EVLEVIA.UI
         /// </summary>
         public static  bool CheckWifiOnPc()
         {
-            var relativePathx64Exist = new FileInfo(WindowsUtils.GetcurrentWininstalledDrive() + Resources.Win64_IntelWiDiWidget_exe);
-            var relativePathx86Exist = new FileInfo(WindowsUtils.GetcurrentWininstalledDrive() + Resources.Win32_IntelWiDiWidget_exe);
+            var relativePathx64Exist = new FileInfo(WindowsUtils.GetCurrentWindowsInstalledDrive() + Resources.Win64_IntelWiDiWidget_exe);
+            var relativePathx86Exist = new FileInfo(WindowsUtils.GetCurrentWindowsInstalledDrive() + Resources.Win32_IntelWiDiWidget_exe);
             if (relativePathx64Exist.Exists && Authenticode.VerifyFileTrust(relativePathx64Exist.FullName))
             {
                 return true;

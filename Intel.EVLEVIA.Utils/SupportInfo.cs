@@ -10,7 +10,7 @@ namespace Intel.EVLEVIA.Utils
         public const string CheckSimpleTabError = "Checking the simple tab failed: {0}";
         public const string CheckUnconfigureFails = "Checking whether the service is unconfigured failed.";
         public const string ConfigurationError = "Configuration error.";
-        public const string ConfigureFwAndSerivceConfigured = "The firmware and the service were configured.";
+        public const string ConfigureFwAndServiceConfigured = "The firmware and the service were configured.";
         public const string CustomApplicationWithNoIconError = "The custom application {0} has no icon.";
         public const string CustomAppwithNoCommand = "The custom application {0} has no launch command.";
         public const string DeviceArrivalFails = "Handling a device arrival failed.";

@@ -39,7 +39,7 @@ namespace Intel.EVLEVIA.Utils
         /// <summary>
         /// Opens the address in the default browser.
         /// </summary>
-        public static bool NevigateToUrl(Uri uri)
+        public static bool NavigateToUrl(Uri uri)
         {
             try
             {
@@ -74,7 +74,7 @@ namespace Intel.EVLEVIA.Utils
         /// <summary>
         /// The root of the drive Windows is installed on, e.g. "C:\".
         /// </summary>
-        public static string GetcurrentWininstalledDrive()
+        public static string GetCurrentWindowsInstalledDrive()
         {
             return Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.Windows));
         }

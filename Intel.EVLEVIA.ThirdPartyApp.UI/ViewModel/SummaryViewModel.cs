@@ -73,7 +73,7 @@ namespace Intel.EVLEVIA.ThirdPartyApp.UI.ViewModel
                 return new RelayCommand(param =>
                 {
                     if (DescriptionLinkUri != null)
-                        WindowsUtils.NevigateToUrl(DescriptionLinkUri);
+                        WindowsUtils.NavigateToUrl(DescriptionLinkUri);
                 });
             }
         }

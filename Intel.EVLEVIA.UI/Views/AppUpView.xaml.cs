@@ -16,7 +16,7 @@ namespace Intel.EVLEVIA.UI.Views
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             // Marks the navigation handled only when the helper returns true.
-            e.Handled = WindowsUtils.NevigateToUrl(e.Uri);
+            e.Handled = WindowsUtils.NavigateToUrl(e.Uri);
         }
     }
 }

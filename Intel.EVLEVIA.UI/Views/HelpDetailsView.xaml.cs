@@ -17,12 +17,12 @@ namespace Intel.EVLEVIA.UI.Views
         }
 
         /// <summary>
-        /// The event is marked handled only when NevigateToUrl reports success, so a failed request
+        /// The event is marked handled only when NavigateToUrl reports success, so a failed request
         /// keeps bubbling.
         /// </summary>
         private void Hyperlink_OnRequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            e.Handled = WindowsUtils.NevigateToUrl(e.Uri);
+            e.Handled = WindowsUtils.NavigateToUrl(e.Uri);
         }
     }
 }

@@ -426,7 +426,7 @@ namespace Intel.EVLEVIA.UI.Views
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            e.Handled = Utils.WindowsUtils.NevigateToUrl(e.Uri);
+            e.Handled = Utils.WindowsUtils.NavigateToUrl(e.Uri);
         }
 
         private void RotateCarousel(object selectedItemViewModel)
