@@ -126,7 +126,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
                 // The current user hasn't selected the task. Update the task to be off and notify the user if he enters Health Center.
                 var td = GetHealthCenterTask().TaskData;
                 td.TaskFrequency = TaskFrequency.Disable;
-                Context.HealthCenter.ScheduelTask(td);
+                Context.HealthCenter.ScheduleTask(td);
             }
 
             Context.Data.TaskRegistered = false;
@@ -191,7 +191,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
                     }
                     else
                     {
-                        Context.HealthCenter.ScheduelTask(whbrTask.TaskData);
+                        Context.HealthCenter.ScheduleTask(whbrTask.TaskData);
                     }
                 }
 
@@ -217,7 +217,7 @@ namespace Intel.EVLEVIA.BackupRecover.Service
                 _taskData.DayOfWeek = tempTask.ScheduledTaskData.ScheduledDayOfWeek;
                 _taskData.TaskFrequency = tempTask.ScheduledTaskData.ScheduledInterval;
 
-                Context.HealthCenter.ScheduelTask(_taskData);
+                Context.HealthCenter.ScheduleTask(_taskData);
                 Context.Data.TaskRegistered = true;
                 Context.ServiceData.Save();
             }

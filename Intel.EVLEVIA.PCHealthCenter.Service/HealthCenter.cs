@@ -131,7 +131,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
         #region IApplication Members
         /// <summary>
         /// Schedules the recommended tasks that the health center does not have yet (by name). A
-        /// task that fails is reported by ScheduelTask and does not fail the configuration.
+        /// task that fails is reported by ScheduleTask and does not fail the configuration.
         /// </summary>
         public void Configure()
         {
@@ -139,7 +139,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
             {
                 try
                 {
-                    ScheduelTask(taskData);
+                    ScheduleTask(taskData);
                 }
                 catch (Exception ex)
                 {
@@ -236,9 +236,9 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
             return task.State != TaskStatus.Disabled;
         }
 
-        public void ScheduelTask(TaskData taskData)
+        public void ScheduleTask(TaskData taskData)
         {
-            ScheduelTask(taskData, true);
+            ScheduleTask(taskData, true);
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
         /// task keeps its original setting date. A disabled frequency removes the task and clears
         /// its alerts.
         /// </summary>
-        private void ScheduelTask(TaskData taskData, bool keepOldTaskSettingDate)
+        private void ScheduleTask(TaskData taskData, bool keepOldTaskSettingDate)
         {
             _logger.Info("Scheduling: " + taskData.Name + ", " + taskData.TaskType + ", "
                 + taskData.TaskFrequency + ", " + taskData.TimeOfDay + ", " + taskData.DayOfWeek);
@@ -1329,7 +1329,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
                         {
                             if (!task.IsConfigurationConsistent)
                             {
-                                ScheduelTask(task.TaskData);
+                                ScheduleTask(task.TaskData);
                             }
                         }
                         catch (Exception e)
@@ -1362,13 +1362,13 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
         {
             try
             {
-                // ToList takes a copy first, because ScheduelTask with Disable removes entries
+                // ToList takes a copy first, because ScheduleTask with Disable removes entries
                 // from _tasks during the loop.
                 foreach (var taskData in _tasks.Where(tmpTask => tmpTask.TaskData.Guid == appGuidPass)
                     .Select(task => task.TaskData).ToList())
                 {
                     taskData.TaskFrequency = TaskFrequency.Disable;
-                    ScheduelTask(taskData);
+                    ScheduleTask(taskData);
                 }
 
                 _messages.AddMessage(HealthCenterImpl.ApplicationId, GlobalApplicationInfo.PcHealthAppName,
@@ -1430,7 +1430,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
 
                     foreach (var taskData in tasksData)
                     {
-                        ScheduelTask(taskData);
+                        ScheduleTask(taskData);
                     }
                 }
                 catch (Exception ex)

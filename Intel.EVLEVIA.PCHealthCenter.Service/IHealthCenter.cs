@@ -16,7 +16,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service
         /// <summary>
         /// Creates, replaces or (with TaskFrequency.Disable) removes a task.
         /// </summary>
-        void ScheduelTask(TaskData taskData);
+        void ScheduleTask(TaskData taskData);
 
         List<HealthCenterTaskBase> EnumerateTasks();
 

@@ -82,7 +82,7 @@ namespace Intel.EVLEVIA.PCHealthCenter.Service.WMI
                 ExecutionCommand = executionCommand,
                 ExecutionCommandArguments = executionCommandArguments
             };
-            return SafeRunWmiTask(() => Imports.HealthCenter.ScheduelTask(taskData), SecurityUtilsUnsafe.ConvertToSecureString(servicePassword), true);
+            return SafeRunWmiTask(() => Imports.HealthCenter.ScheduleTask(taskData), SecurityUtilsUnsafe.ConvertToSecureString(servicePassword), true);
         }
 
         /// <summary>

@@ -115,7 +115,7 @@ namespace Intel.EVLEVIA.BackupRecover.Tests
             public readonly List<TaskData> Scheduled = new List<TaskData>();
             private readonly List<HealthCenterTaskBase> _tasks = new List<HealthCenterTaskBase>();
 
-            public void ScheduelTask(TaskData taskData)
+            public void ScheduleTask(TaskData taskData)
             {
                 lock (_tasks)
                 {
