@@ -136,7 +136,7 @@ namespace Intel.EVLEVIA.Common.UI.Controls
         /// <summary>
         /// Brings the open message boxes to the front, when the main window comes back from the tray.
         /// </summary>
-        public static void SimulateBalloonClicke()
+        public static void SimulateBalloonClick()
         {
             foreach (var box in OpenBoxes.ToList())
             {

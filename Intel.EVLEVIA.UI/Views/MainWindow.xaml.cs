@@ -372,7 +372,7 @@ namespace Intel.EVLEVIA.UI.Views
             try
             {
                 Show();
-                MessageBoxView.SimulateBalloonClicke();
+                MessageBoxView.SimulateBalloonClick();
                 ShowInTaskbar = true;
                 WindowState = WindowState.Normal;
                 Activate();
