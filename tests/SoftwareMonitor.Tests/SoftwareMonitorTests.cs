@@ -83,7 +83,7 @@ namespace Intel.EVLEVIA.SoftwareMonitor.Tests
         public void TheListIsSetAndReadBackAfterARestart()
         {
             _service.WaitForLog("Registered SoftwareMonitor");
-            _service.WaitForLog("Started Intel.EVLEVIA.SoftwareMonitor.Service.SotwareMonitorServicePiece");
+            _service.WaitForLog("Started Intel.EVLEVIA.SoftwareMonitor.Service.SoftwareMonitorServicePiece");
             StartProgram();
             Assert.Equal(Status.Success, SetList(new[] { Program, Missing, "evlevia-test" }, new[] { ProcessType, ProcessType, ServiceType }));
             Assert.Equal((int)SoftwareState.Running, Rows()[Program]["State"]);

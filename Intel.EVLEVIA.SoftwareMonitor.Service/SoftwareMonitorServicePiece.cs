@@ -4,7 +4,7 @@ using System.ComponentModel.Composition;
 namespace Intel.EVLEVIA.SoftwareMonitor.Service
 {
     [Export(typeof(ServicePiece))]
-    class SotwareMonitorServicePiece : ServicePiece
+    class SoftwareMonitorServicePiece : ServicePiece
     {
         /// <summary>
         /// Set by MEF composition; null until the part is composed, so Start or Restart before then
