@@ -398,7 +398,7 @@ namespace Intel.EVLEVIA.Utils
     {
         /// <summary>
         /// None is 0. Every other member has an explicit value in one contiguous run from 28672 up
-        /// to 28707. Because each value is fixed, members may be reordered without changing their
+        /// to 28708. Because each value is fixed, members may be reordered without changing their
         /// numbers, but a new member needs a new, unused value.
         /// </summary>
         None = 0,
